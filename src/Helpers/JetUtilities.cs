@@ -1,0 +1,57 @@
+using System;
+using System.IO;
+
+namespace Welronia.Fpsico.Helpers
+{
+    public class JetUtilities
+    {
+        public const  string AccessOleDbConnectionStringFormat =
+            "Data Source={0};" +
+            "Provider=Microsoft.Jet.OLEDB.4.0;";
+
+        /// <summary>
+        /// Compacts the database into a new file beside it, then replaces the original with the
+        /// compacted copy. The path is taken relative to the application base directory, so
+        /// fileName must be relative. Returns true on success; on failure it shows the error and
+        /// rethrows.
+        /// </summary>
+        public static bool CompactJetDatabase(string fileName)
+        {
+            try
+            {
+                //get current path  
+
+                string app_path = AppDomain.CurrentDomain.BaseDirectory + fileName;
+                //get temporary database path  
+                string compath = Path.Combine(Path.GetDirectoryName(app_path), Guid.NewGuid().ToString("N") + ".mdb");
+                //compact old mdb into new mdb  
+
+                object objJRO = Activator.CreateInstance(Type.GetTypeFromProgID("JRO.JetEngine"));
+
+                var Connection1 = string.Format("Provider=Microsoft.Jet.OLEDB.4.0;Jet OLEDB:Database Password=DATABASE_PASSWORD_PLACEHOLDER;Data source={0}; Persist Security Info=False", app_path);
+                // Engine Type=5 makes the compacted copy a Jet 4.0 format database; both
+                // connections use the same password, so the copy stays protected.
+                var Connection2 = string.Format("Provider=Microsoft.Jet.OLEDB.4.0;Jet OLEDB:Database Password=DATABASE_PASSWORD_PLACEHOLDER;Data source={0}; Jet OLEDB:Engine Type=5", compath);
+                object[] oPara = { Connection1, Connection2 };
+
+                objJRO.GetType().InvokeMember("CompactDatabase", System.Reflection.BindingFlags.InvokeMethod, null, objJRO, oPara);
+                //copy new mdb to old mdb,  
+                File.Delete(app_path);
+                // The original is deleted before the copy, so a failure between these two steps
+                // leaves only the temporary file.
+                File.Copy(compath, app_path, true);
+                File.Delete(compath);
+                //release resource  
+                System.Runtime.InteropServices.Marshal.ReleaseComObject(objJRO);
+                objJRO = null;
+
+                return true;
+            }
+            catch (Exception e)
+            {
+                System.Windows.MessageBox.Show(String.Format("Error: {0} ", e.Message));
+                throw;
+            }
+        }
+    }
+}

@@ -1,0 +1,234 @@
+using Welronia.Fpsico.Utils;
+using Welronia.Fpsico.WpfControls;
+using Welronia.Fpsico.WpfControls.ViewModel.Abstract_Related;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Windows;
+using WPFSetup.Util;
+using Application = System.Windows.Application;
+using MessageBox = System.Windows.MessageBox;
+
+namespace Welronia.Fpsico.Helpers
+{
+    /// <summary>
+    /// Holds parse state between checkValidFormat and createStudy, so createStudy must be called
+    /// after a validation of the same file.
+    /// </summary>
+    public static class OleDbOperacionsOldFormat
+    {
+        static bool haveReadAsterisks = false;
+        static bool badFormat = false;
+        static List<string> tempAnswerList = new List<string>();
+        static List<List<string>> list_VariableAnswers = new List<List<string>>();
+        static List<string> list_VariableQuestions = new List<string>();
+        static List<string> list_Survey = new List<string>();
+        public static bool checkValidFormat(string pathFileName)
+        {
+            // Resets all state so a previous file's questions or answers never leak into this run.
+            haveReadAsterisks = false;
+            badFormat = false;
+            tempAnswerList = new List<string>();
+            list_VariableAnswers = new List<List<string>>();
+            list_VariableQuestions = new List<string>();
+            list_Survey = new List<string>();
+
+
+            try
+            {
+                StreamReader streamReader = new StreamReader(pathFileName, Encoding.UTF8, true, 128);
+                string line = "";
+                decimal countLines = 0;
+                while ((line = streamReader.ReadLine()) != null)
+                {
+                    countLines++;
+                    //check valid line
+                    Dictionary<string, string> dictLineValid = UtilsImportOldFormat.isLineOfTextValid(line, haveReadAsterisks, list_VariableQuestions.Count, list_VariableAnswers);
+                    // A line that matches none of the known kinds marks the whole file as
+                    // malformed.
+                    if (dictLineValid[UtilsImportOldFormat.isVariableAnswer] == false.ToString()
+                        && dictLineValid[UtilsImportOldFormat.isVariableQuestion] == false.ToString()
+                        && dictLineValid[UtilsImportOldFormat.isSeparatorAsterisks] == false.ToString()
+                        && dictLineValid[UtilsImportOldFormat.isSurvey] == false.ToString()
+                        && dictLineValid[UtilsImportOldFormat.isBlankLine] == false.ToString())
+                    {
+                        badFormat = true;
+                    }
+
+                    if (dictLineValid[UtilsImportOldFormat.isVariableAnswer] == true.ToString())//check if is a correct response
+                    {
+                        // Drops the first character of the trimmed line, which is the answer
+                        // marker.
+                        tempAnswerList.Add(line.Trim().Substring(1));
+
+                        //checkWithoutQuestionAndAnswers
+                        if (list_VariableQuestions == null || list_VariableQuestions.Count() == 0)
+                        {
+                            badFormat = true;
+                        }
+                    }
+                    else
+                    {
+                        if (dictLineValid[UtilsImportOldFormat.isVariableQuestion] == true.ToString())//item which contains name of the variable
+                        {
+
+                            string question = "";
+                            // The text after the first dot is the question; later dots are
+                            // removed, not kept, so "3.a.b" becomes "ab".
+                            string[] arrayQuestion = line.Trim().Split('.');
+
+                            for (int i = 1; i < arrayQuestion.Length; i++)
+                            {
+                                question += arrayQuestion[i];
+                            }
+
+                            list_VariableQuestions.Add(question.Trim());
+                        }
+                        else//if its not any other item
+                        {
+                            if (dictLineValid[UtilsImportOldFormat.isSeparatorAsterisks] == true.ToString())//is an asterisk separator symbol
+                            {
+                                haveReadAsterisks = true;
+                            }
+                            else
+                            {
+                                if (dictLineValid[UtilsImportOldFormat.isSurvey] == true.ToString())
+                                {
+                                    list_Survey.Add(line.Trim());
+                                }
+                            }
+                        }
+                    }
+
+
+                    // A new question or a separator closes the current answer group, so answers
+                    // are paired with questions by order.
+                    if (dictLineValid[UtilsImportOldFormat.isVariableQuestion] == true.ToString() || dictLineValid[UtilsImportOldFormat.isSeparatorAsterisks] == true.ToString())
+                    {
+                        //add question to Question List and Answer List
+                        if (tempAnswerList != null && tempAnswerList.Count() > 0 && list_VariableQuestions != null && list_VariableQuestions.Count() > 0)
+                        {
+                            list_VariableAnswers.Add(tempAnswerList);
+                            tempAnswerList = new List<string>();
+                        }
+                        else
+                        {
+                            //faild add new question without answers. Need a separator ****.
+                            if (tempAnswerList != null && tempAnswerList.Count() == 0 && list_VariableQuestions != null && list_VariableQuestions.Count() > 1)
+                            {
+                                badFormat = true;
+                            }
+                        }
+                    }
+
+
+                    // Stops at the first bad line rather than reading the rest of the file.
+                    if (badFormat)
+                        return false;
+                }
+                return true;
+            }
+            catch (Exception e)
+            {
+                // Any read error, including a missing file, is reported as an invalid format.
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Builds the study from the lists filled by checkValidFormat. Does nothing if the last
+        /// check failed or the connection cannot open; any exception is swallowed, so the caller
+        /// gets no signal of failure.
+        /// </summary>
+        public static void createStudy(string destConnectionString)
+        {
+            try
+            {
+                bool opendDestConnection = BDHelperOleDbImportOldFormat.openConnection(destConnectionString);
+                if (!badFormat && opendDestConnection)
+                {
+                    var idStudy = BDHelperOleDbImportOldFormat.InsertStudyFromOldFormat(list_Survey.Count(), 1);
+
+                    BDHelperOleDbImportOldFormat.InsertStudyLanguage(idStudy, 1);
+                    Dictionary<string, List<string>> dick = BDHelperOleDbImportOldFormat.AddFixedQuestionsAndAnswersToStudy(idStudy, 1);
+                    BDHelperOleDbImportOldFormat.getQuestionsTemplatesByStudyTemplateFromBDDestination(1);
+
+                    for (int x = 0; x < list_Survey.Count; x++)
+                    {
+
+                        // Each survey line is comma-separated: field 2 holds the fixed answers and
+                        // field 1 the variable answers, one digit per question, with quotes
+                        // removed.
+                        string strSurvey = list_Survey.ElementAt(x).Split(new[] { ',' })[2].Replace("\"", "").Trim();
+                        string strSurvey_SexState = list_Survey.ElementAt(x).Split(new[] { ',' })[1].Replace("\"", "").Trim();
+
+
+
+                        int idTempSurvey = BDHelperOleDbImportOldFormat.InsertSurvey(idStudy, x + 1);
+
+                        //استبيان fixed values
+                        for (int i = 0; i < strSurvey.Count(); i++)
+                        {
+                            // The i-th digit of the fixed string is matched to the i-th fixed
+                            // question, so the string cannot be longer than the fixed question
+                            // list.
+                            int idQuestion = int.Parse(dick[BDHelperOleDbImportOldFormat.idQuestionList].ElementAt(i));
+                            List<string> list_Answers = BDHelperOleDbImportOldFormat.getAnswersTemplatesByQuestionFromBDDestination(idQuestion);
+                            //PREGUNTAS FIJAS
+                            for (int y = 0; y < list_Answers.Count(); y++)
+                            {
+                                // Digits are 1-based answer positions: a digit 3 selects the
+                                // answer at index 2. The answer id is the part before the first
+                                // underscore.
+                                if (int.Parse(strSurvey[i].ToString()) - 1 == y)
+                                {
+                                   
+                                    int idRiskValoration = int.Parse(list_Answers.ElementAt(y).Split(new[] { '_' })[0]);
+                                    BDHelperOleDbImportOldFormat.InsertSurveyAnswer(idStudy, idTempSurvey, idQuestion, idRiskValoration);
+                                }
+                            }
+
+                        }
+
+                        //استبيان variable values
+
+                        for (int i = 0; i < list_VariableQuestions.Count(); i++)
+                        {
+                            // The variable questions and their answers are inserted again for
+                            // every survey line, not once per study.
+                            int idTempQuestion = BDHelperOleDbImportOldFormat.InsertQuestion(idStudy, i + 1, 1, true);
+                            BDHelperOleDbImportOldFormat.InsertLiteral(list_VariableQuestions.ElementAt(i).Trim(), idStudy, idQuestion: idTempQuestion);
+                            for (int y = 0; y < list_VariableAnswers.ElementAt(i).Count(); y++)
+                            {
+                                int idAnswer = BDHelperOleDbImportOldFormat.InsertAnswer(idTempQuestion, 0);
+                                BDHelperOleDbImportOldFormat.InsertLiteral(list_VariableAnswers.ElementAt(i).ElementAt(y), idStudy, idAnswer: idAnswer);
+                                
+                                // The i-th digit of field 1 selects the answer to variable
+                                // question i, also 1-based.
+                                if (int.Parse(strSurvey_SexState[i].ToString()) - 1 == y)
+                                {
+                                    BDHelperOleDbImportOldFormat.InsertSurveyAnswer(idStudy, idTempSurvey, idTempQuestion, idAnswer);
+                                       
+
+                                }
+                            }
+                        }
+                    }
+
+                    MessageBoxHelper.PrepToCenterMessageBoxOnForm(System.Windows.Application.Current.MainWindow);
+                    MessageBox.Show((System.String)Application.Current.FindResource("ImportedData"), (System.String)Application.Current.FindResource("MBoxTitleFinishedProcess"), MessageBoxButton.OK, MessageBoxImage.Information, MessageBoxResult.OK);
+
+
+                }
+
+                // The connection is closed only when no exception was raised before this point.
+                BDHelperOleDbImportOldFormat.closeConnection();
+            }
+            catch (Exception e)
+            {
+            }
+        }
+    }
+}

@@ -1,0 +1,51 @@
+using Welronia.Fpsico.Models;
+using Welronia.Fpsico.ViewModels;
+using Microsoft.Practices.Unity;
+using System;
+using System.Security.Cryptography;
+using System.Text;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Welronia.Fpsico.Views
+{
+    /// <summary>
+    /// Interaction logic for AdminPassword.xaml
+    /// </summary>
+    public partial class AdminPassword : ContentControl
+    {
+        public AdminPassword(IUnityContainer container)
+        {
+            InitializeComponent();
+            DataContext = container.Resolve<AdminPasswordViewModel>();
+        }
+
+        private void ChangeButton_Click(object sender, RoutedEventArgs e)
+        {
+            var hash = SHA1.Create();
+            var encoder = new ASCIIEncoding();
+            var adminLogin = new AdminPasswordModel();
+            hash.ComputeHash(encoder.GetBytes(Previous.Password));
+            adminLogin.Previous = Convert.ToBase64String(hash.Hash);
+
+            hash.ComputeHash(encoder.GetBytes(New1.Password));
+            adminLogin.New1 = Convert.ToBase64String(hash.Hash);
+
+            hash.ComputeHash(encoder.GetBytes(New2.Password));
+            adminLogin.New2 = Convert.ToBase64String(hash.Hash);
+
+            Previous.Password = string.Empty;
+            New1.Password = string.Empty;
+            New2.Password = string.Empty;
+            ((ViewModels.AdminPasswordViewModel)DataContext).ChangeCommand.Execute(adminLogin);
+        }
+
+        private void CancelButton_Click(object sender, RoutedEventArgs e)
+        {
+            Previous.Password = string.Empty;
+            New1.Password = string.Empty;
+            New2.Password = string.Empty;
+            ((ViewModels.AdminPasswordViewModel)DataContext).CancelCommand.Execute();
+        }
+    }
+}

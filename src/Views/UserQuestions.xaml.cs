@@ -1,0 +1,18 @@
+using Welronia.Fpsico.ViewModels;
+using Microsoft.Practices.Unity;
+using System.Windows.Controls;
+
+namespace Welronia.Fpsico.Views
+{
+    /// <summary>
+    /// Interaction logic for UserQuestions.xaml
+    /// </summary>
+    public partial class UserQuestions : ContentControl
+    {
+        public UserQuestions(IUnityContainer container)
+        {
+            InitializeComponent();
+            DataContext = container.Resolve<UserQuestionsViewModel>();
+        }
+    }
+}
