@@ -1,6 +1,3 @@
-using Welronia.Fpsico.Utils;
-using Welronia.Fpsico.WpfControls;
-using Welronia.Fpsico.WpfControls.ViewModel.Abstract_Related;
 using System;
 using System.Collections.Generic;
 using System.IO;

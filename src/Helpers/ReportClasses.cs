@@ -2,7 +2,6 @@ using iTextSharp.text;
 using iTextSharp.text.pdf;
 using iTextSharp.text.xml.xmp;
 using Welronia.Fpsico.Data;
-using WelroNia.FPSICO_GLOBAL;
 using Microsoft.Win32;
 using System;
 using System.Collections;

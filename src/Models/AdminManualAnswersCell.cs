@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.ComponentModel;
-using Welronia.Fpsico.Util;
 using Prism.Mvvm;
 
 namespace Welronia.Fpsico.Models

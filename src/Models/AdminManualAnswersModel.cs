@@ -6,8 +6,6 @@ using System.Windows;
 using Welronia.Fpsico.Data;
 using Prism.Mvvm;
 using WPFSetup.Util;
-using Welronia.Fpsico.Util;
-using Welronia.Fpsico.WPFGenericClasses.MathClasses;
 
 namespace Welronia.Fpsico.Models
 {

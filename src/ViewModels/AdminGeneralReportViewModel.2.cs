@@ -11,7 +11,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
-using FPSICO3;
 using WPFSetup.Util;
 using Prism.Commands;
 using Prism.Mvvm;

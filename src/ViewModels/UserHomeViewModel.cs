@@ -1,7 +1,6 @@
 using System.Collections.ObjectModel;
 using System.Linq;
 using Welronia.Fpsico.Data;
-using Welronia.Fpsico.Properties;
 using Prism.Commands;
 using Prism.Mvvm;
 using Prism.Regions;
@@ -48,7 +47,7 @@ namespace Welronia.Fpsico.ViewModels
             _regionManager.RequestNavigate("ContentRegion", "UserQuestions");
         }
 
-        public ObservableCollection<string> ComboLanguages { get; set; }
+        public ObservableCollection<Language> ComboLanguages { get; set; }
 
         public Language SelectedLanguage
         {
@@ -93,19 +92,19 @@ namespace Welronia.Fpsico.ViewModels
 
         private void PopulateCombo()
         {
-            ComboLanguages = new ObservableCollection<string>();
+            ComboLanguages = new ObservableCollection<Language>();
             var defaultLang = App.Current.DB.Languages.Where(x => x.Code == "es-ES").FirstOrDefault();
             //LISTA DE LENGUAJES
             if (_hasActiveStudy)
             {
                 foreach (var lang in _currentStudy.Languages)
                 {
-                    ComboLanguages.Add(lang.Description);
+                    ComboLanguages.Add(lang);
                 }
             }
             else
             {
-                ComboLanguages.Add(defaultLang.Description);
+                ComboLanguages.Add(defaultLang);
             }
 
             SelectedLanguage = defaultLang;

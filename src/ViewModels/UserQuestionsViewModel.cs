@@ -1,8 +1,5 @@
 using Welronia.Fpsico.Data;
 using Welronia.Fpsico.Models;
-using Welronia.Fpsico.Util;
-using Welronia.Fpsico.WPFAJP;
-using Welronia.Fpsico.WPFGenericClasses.MathClasses;
 using Prism.Commands;
 using Prism.Mvvm;
 using Prism.Regions;

@@ -1,7 +1,6 @@
 using System.Windows;
 using Welronia.Fpsico.Data;
 using Prism.Commands;
-using Prism.Events;
 using Prism.Mvvm;
 using Prism.Regions;
 

@@ -1,5 +1,5 @@
 using System.Windows.Controls;
-using Microsoft.Practices.Unity;
+using Unity;
 using Welronia.Fpsico.ViewModels;
 
 namespace Welronia.Fpsico.Views

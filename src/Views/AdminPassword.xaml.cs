@@ -1,6 +1,6 @@
 using Welronia.Fpsico.Models;
 using Welronia.Fpsico.ViewModels;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using System.Security.Cryptography;
 using System.Text;

@@ -1,7 +1,6 @@
 using Welronia.Fpsico.Helpers;
 using Welronia.Fpsico.ViewModels;
-using Welronia.Fpsico.Views.Reports;
-using Microsoft.Practices.Unity;
+using Unity;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -1,5 +1,5 @@
 using Welronia.Fpsico.Views;
-using Microsoft.Practices.Unity;
+using Unity;
 using Prism.Regions;
 using System.Windows;
 

@@ -1,5 +1,5 @@
 using Welronia.Fpsico.ViewModels;
-using Microsoft.Practices.Unity;
+using Unity;
 using System.Windows.Controls;
 
 namespace Welronia.Fpsico.Views

@@ -2,7 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Welronia.Fpsico.ViewModels;
 using Welronia.Fpsico.Models;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace Welronia.Fpsico.Views
 {

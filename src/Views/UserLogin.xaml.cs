@@ -4,7 +4,7 @@ using System.Text;
 using System.Windows;
 using System.Windows.Controls;
 using Welronia.Fpsico.ViewModels;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace Welronia.Fpsico.Views
 {

@@ -1,0 +1,58 @@
+using System;
+using System.Linq;
+using System.Windows;
+using Prism.Regions;
+using Unity;
+using Welronia.Fpsico.Data;
+using Welronia.Fpsico.Helpers;
+using Welronia.Fpsico.Views;
+
+namespace Welronia.Fpsico
+{
+    /// <summary>
+    /// Builds the container and the region manager, registers the views under the names the code
+    /// navigates to, loads the Spanish texts and the database, and shows the main window.
+    /// </summary>
+    public partial class App : Application
+    {
+        public static new App Current => (App)Application.Current;
+
+        public FpsicoModel DB { get; private set; }
+
+        public Language CurrentLanguage { get; set; }
+
+        public Constants.FpsicoDbProviders CurrentProvider { get; private set; }
+
+        public static Uri GetLanguageUri(string languageCode)
+        {
+            return new Uri($"pack://application:,,,/Resources/{languageCode}.xaml");
+        }
+
+        public void RefreshDataContext()
+        {
+            DB = new FpsicoModel();
+        }
+
+        protected override void OnStartup(StartupEventArgs e)
+        {
+            base.OnStartup(e);
+
+            Resources.MergedDictionaries.Add(new ResourceDictionary { Source = GetLanguageUri("es-ES") });
+
+            CurrentProvider = Constants.GetFpsicoDbProvider();
+            RefreshDataContext();
+            CurrentLanguage = DB.Languages.First(x => x.Code == "es-ES");
+
+            var container = new UnityContainer();
+            container.RegisterSingleton<RegionManager>();
+            container.RegisterType<object, UserHome>(nameof(UserHome));
+            container.RegisterType<object, UserDisclaimer>(nameof(UserDisclaimer));
+            container.RegisterType<object, UserLogin>(nameof(UserLogin));
+            container.RegisterType<object, UserQuestions>(nameof(UserQuestions));
+            container.RegisterType<object, UserThanks>(nameof(UserThanks));
+
+            MainWindow = container.Resolve<MainWindow>();
+            MainWindow.Show();
+        }
+    }
+}
