@@ -39,6 +39,9 @@ namespace Welronia.Fpsico
 
             Resources.MergedDictionaries.Add(new ResourceDictionary { Source = GetLanguageUri("es-ES") });
 
+            JetUtilities.CreateJetDatabase("fpsico.mdb", @"Database\schema.sql", @"Database\data.sql");
+            JetUtilities.CreateJetDatabase("template.mdb", @"Database\schema.sql");
+
             CurrentProvider = Constants.GetFpsicoDbProvider();
             RefreshDataContext();
             CurrentLanguage = DB.Languages.First(x => x.Code == "es-ES");

@@ -1,4 +1,5 @@
 using System;
+using System.Data.OleDb;
 using System.IO;
 
 namespace Welronia.Fpsico.Helpers
@@ -28,10 +29,10 @@ namespace Welronia.Fpsico.Helpers
 
                 object objJRO = Activator.CreateInstance(Type.GetTypeFromProgID("JRO.JetEngine"));
 
-                var Connection1 = string.Format("Provider=Microsoft.Jet.OLEDB.4.0;Jet OLEDB:Database Password=DATABASE_PASSWORD_PLACEHOLDER;Data source={0}; Persist Security Info=False", app_path);
+                var Connection1 = string.Format("Provider=Microsoft.Jet.OLEDB.4.0;Jet OLEDB:Database Password=YOUR_DB_PASSWORD;Data source={0}; Persist Security Info=False", app_path);
                 // Engine Type=5 makes the compacted copy a Jet 4.0 format database; both
                 // connections use the same password, so the copy stays protected.
-                var Connection2 = string.Format("Provider=Microsoft.Jet.OLEDB.4.0;Jet OLEDB:Database Password=DATABASE_PASSWORD_PLACEHOLDER;Data source={0}; Jet OLEDB:Engine Type=5", compath);
+                var Connection2 = string.Format("Provider=Microsoft.Jet.OLEDB.4.0;Jet OLEDB:Database Password=YOUR_DB_PASSWORD;Data source={0}; Jet OLEDB:Engine Type=5", compath);
                 object[] oPara = { Connection1, Connection2 };
 
                 objJRO.GetType().InvokeMember("CompactDatabase", System.Reflection.BindingFlags.InvokeMethod, null, objJRO, oPara);
@@ -51,6 +52,44 @@ namespace Welronia.Fpsico.Helpers
             {
                 System.Windows.MessageBox.Show(String.Format("Error: {0} ", e.Message));
                 throw;
+            }
+        }
+
+        /// <summary>
+        /// Creates the Jet 4.0 database fileName in the application base directory when it is
+        /// missing, and runs into it, one statement at a time, the SQL scripts named relative to
+        /// the same directory.
+        /// </summary>
+        public static void CreateJetDatabase(string fileName, params string[] scriptNames)
+        {
+            string app_path = AppDomain.CurrentDomain.BaseDirectory + fileName;
+            if (File.Exists(app_path))
+            {
+                return;
+            }
+
+            string connectionString = string.Format(AccessOleDbConnectionStringFormat, app_path);
+            object objCatalog = Activator.CreateInstance(Type.GetTypeFromProgID("ADOX.Catalog"));
+            object objConnection = objCatalog.GetType().InvokeMember("Create", System.Reflection.BindingFlags.InvokeMethod, null, objCatalog, new object[] { connectionString + "Jet OLEDB:Engine Type=5;" });
+            objConnection.GetType().InvokeMember("Close", System.Reflection.BindingFlags.InvokeMethod, null, objConnection, null);
+            System.Runtime.InteropServices.Marshal.ReleaseComObject(objCatalog);
+
+            using (var connection = new OleDbConnection(connectionString))
+            {
+                connection.Open();
+                foreach (string scriptName in scriptNames)
+                {
+                    foreach (string statement in File.ReadAllText(AppDomain.CurrentDomain.BaseDirectory + scriptName).Split(';'))
+                    {
+                        if (!string.IsNullOrWhiteSpace(statement))
+                        {
+                            using (var command = new OleDbCommand(statement, connection))
+                            {
+                                command.ExecuteNonQuery();
+                            }
+                        }
+                    }
+                }
             }
         }
     }
