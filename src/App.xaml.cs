@@ -53,6 +53,8 @@ namespace Welronia.Fpsico
             container.RegisterType<object, UserLogin>(nameof(UserLogin));
             container.RegisterType<object, UserQuestions>(nameof(UserQuestions));
             container.RegisterType<object, UserThanks>(nameof(UserThanks));
+            container.RegisterType<object, AdminList>(nameof(AdminList));
+            container.RegisterType<object, AdminPassword>(nameof(AdminPassword));
 
             MainWindow = container.Resolve<MainWindow>();
             MainWindow.Show();
