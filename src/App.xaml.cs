@@ -55,6 +55,7 @@ namespace Welronia.Fpsico
             container.RegisterType<object, UserThanks>(nameof(UserThanks));
             container.RegisterType<object, AdminList>(nameof(AdminList));
             container.RegisterType<object, AdminPassword>(nameof(AdminPassword));
+            container.RegisterType<object, AdminStudyDetail>(nameof(AdminStudyDetail));
 
             MainWindow = container.Resolve<MainWindow>();
             MainWindow.Show();
