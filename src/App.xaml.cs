@@ -56,6 +56,7 @@ namespace Welronia.Fpsico
             container.RegisterType<object, AdminList>(nameof(AdminList));
             container.RegisterType<object, AdminPassword>(nameof(AdminPassword));
             container.RegisterType<object, AdminStudyDetail>(nameof(AdminStudyDetail));
+            container.RegisterType<object, AdminManualAnswers>(nameof(AdminManualAnswers));
 
             MainWindow = container.Resolve<MainWindow>();
             MainWindow.Show();
