@@ -57,6 +57,7 @@ namespace Welronia.Fpsico
             container.RegisterType<object, AdminPassword>(nameof(AdminPassword));
             container.RegisterType<object, AdminStudyDetail>(nameof(AdminStudyDetail));
             container.RegisterType<object, AdminManualAnswers>(nameof(AdminManualAnswers));
+            container.RegisterType<object, AdminPdfReport>(nameof(AdminPdfReport));
 
             MainWindow = container.Resolve<MainWindow>();
             MainWindow.Show();

@@ -67,15 +67,15 @@ namespace Welronia.Fpsico.Helpers
             // Standard Helvetica in CP1252, not embedded. Text outside that code page cannot be
             // shown with these fonts.
             rc.BaseFont = iTextSharp.text.pdf.BaseFont.CreateFont("Helvetica", iTextSharp.text.pdf.BaseFont.CP1252, false);
-            rc.FontNormal = new iTextSharp.text.Font(iTextSharp.text.FontFactory.GetFont("Arial", 10, 0, iTextSharp.text.Color.BLACK));
-            rc.FontUnderline = new iTextSharp.text.Font(iTextSharp.text.FontFactory.GetFont("Arial", 10, 4, iTextSharp.text.Color.BLACK));
-            rc.FontBold = new iTextSharp.text.Font(iTextSharp.text.FontFactory.GetFont("Arial", 10, 1, iTextSharp.text.Color.BLACK));
-            rc.FontSmall = new iTextSharp.text.Font(rc.BaseFont, 10, 0, iTextSharp.text.Color.BLACK);
-            rc.FontXSmall = new iTextSharp.text.Font(rc.BaseFont, 8, 0, iTextSharp.text.Color.BLACK);
-            rc.FontBig = new iTextSharp.text.Font(rc.BaseFont, 16, 0, iTextSharp.text.Color.BLACK);
-            rc.FontBigBold = new iTextSharp.text.Font(rc.BaseFont, 18, 0, iTextSharp.text.Color.BLACK);
-            rc.FontXtraSmall = new iTextSharp.text.Font(iTextSharp.text.FontFactory.GetFont("Arial", 4, 0, iTextSharp.text.Color.BLACK));
-            rc.FontCursive = new iTextSharp.text.Font(rc.BaseFont, 16, 2, iTextSharp.text.Color.BLACK);
+            rc.FontNormal = new iTextSharp.text.Font(iTextSharp.text.FontFactory.GetFont("Arial", 10, 0, iTextSharp.text.BaseColor.Black));
+            rc.FontUnderline = new iTextSharp.text.Font(iTextSharp.text.FontFactory.GetFont("Arial", 10, 4, iTextSharp.text.BaseColor.Black));
+            rc.FontBold = new iTextSharp.text.Font(iTextSharp.text.FontFactory.GetFont("Arial", 10, 1, iTextSharp.text.BaseColor.Black));
+            rc.FontSmall = new iTextSharp.text.Font(rc.BaseFont, 10, 0, iTextSharp.text.BaseColor.Black);
+            rc.FontXSmall = new iTextSharp.text.Font(rc.BaseFont, 8, 0, iTextSharp.text.BaseColor.Black);
+            rc.FontBig = new iTextSharp.text.Font(rc.BaseFont, 16, 0, iTextSharp.text.BaseColor.Black);
+            rc.FontBigBold = new iTextSharp.text.Font(rc.BaseFont, 18, 0, iTextSharp.text.BaseColor.Black);
+            rc.FontXtraSmall = new iTextSharp.text.Font(iTextSharp.text.FontFactory.GetFont("Arial", 4, 0, iTextSharp.text.BaseColor.Black));
+            rc.FontCursive = new iTextSharp.text.Font(rc.BaseFont, 16, 2, iTextSharp.text.BaseColor.Black);
             this.ProgressProperties = progressProperties;
         }
         #endregion
@@ -592,7 +592,7 @@ namespace Welronia.Fpsico.Helpers
                     PdfPCell cell4 = new PdfPCell(new Phrase(total.ToString() + "%", rc.FontNormal));
                     // Green when the favourable share is at least the unfavourable one, so a tie
                     // (including 0 vs 0) is green.
-                    cell4.BackgroundColor = (pos >= neg) ? new iTextSharp.text.Color(ColorTranslator.FromHtml("#00b04f")) : new iTextSharp.text.Color(ColorTranslator.FromHtml("#ff0000"));
+                    cell4.BackgroundColor = (pos >= neg) ? new iTextSharp.text.BaseColor(ColorTranslator.FromHtml("#00b04f")) : new iTextSharp.text.BaseColor(ColorTranslator.FromHtml("#ff0000"));
                     cell4.BorderWidth = 1;
                     cell4.HorizontalAlignment = 1; //0=Left, 1=Centre, 2=Right
                     MainTable.AddCell(cell4);
@@ -684,19 +684,19 @@ namespace Welronia.Fpsico.Helpers
                         cell2.Padding = cellPadding;
                         if (Zone.Colour == "Verde")
                         {
-                            cell2.BackgroundColor = new iTextSharp.text.Color(ColorTranslator.FromHtml("#00b04f"));
+                            cell2.BackgroundColor = new iTextSharp.text.BaseColor(ColorTranslator.FromHtml("#00b04f"));
                         }
                         if (Zone.Colour == "Amarillo")
                         {
-                            cell2.BackgroundColor = new iTextSharp.text.Color(ColorTranslator.FromHtml("#ffff00"));
+                            cell2.BackgroundColor = new iTextSharp.text.BaseColor(ColorTranslator.FromHtml("#ffff00"));
                         }
                         if (Zone.Colour == "Naranja")
                         {
-                            cell2.BackgroundColor = new iTextSharp.text.Color(ColorTranslator.FromHtml("#ffbf00"));
+                            cell2.BackgroundColor = new iTextSharp.text.BaseColor(ColorTranslator.FromHtml("#ffbf00"));
                         }
                         if (Zone.Colour == "Rojo")
                         {
-                            cell2.BackgroundColor = new iTextSharp.text.Color(ColorTranslator.FromHtml("#ff0000"));
+                            cell2.BackgroundColor = new iTextSharp.text.BaseColor(ColorTranslator.FromHtml("#ff0000"));
                         }
                         cell2.HorizontalAlignment = 1; //0=Left, 1=Centre, 2=Right
                         tableFactorNivelRiesgo.AddCell(cell2);
@@ -1020,7 +1020,7 @@ namespace Welronia.Fpsico.Helpers
                 PdfPTable tableGraphs = CreateTextTable(doc, widths);
                 currentY -= 10;
 
-                Bitmap bmQuestionDetail = GraphicsMaker.Comparativo.GetComparativeQuestionDetailImage(lstResp, resultsToShow, LParametersBar, "", 410, false);
+                Bitmap bmQuestionDetail = GraphicsMaker.Comparativo.GetComparativeQuestionDetailImage(lstResp, resultsToShow, LParametersBar, "", 410, false, true);
                 tableGraphs.AddCell(rc.AddImage(doc, bmQuestionDetail));
                 currentY = InsertTable(doc, writer, currentY, tableGraphs);
             }

@@ -33,14 +33,14 @@ namespace Welronia.Fpsico.Helpers
         {
             rc = new ReportClasses();
             rc.BaseFont = BaseFont.CreateFont("Helvetica", "Cp1252", false);// BaseFont.CreateFont(BaseFont.HELVETICA, BaseFont.CP1252, false);
-            rc.FontNormal = new Font(FontFactory.GetFont("Arial", 10, Font.NORMAL, iTextSharp.text.Color.BLACK));
-            rc.FontUnderline = new Font(FontFactory.GetFont("Arial", 10, Font.UNDERLINE, iTextSharp.text.Color.BLACK));
-            rc.FontBold = new Font(FontFactory.GetFont("Arial", 10, Font.BOLD, iTextSharp.text.Color.BLACK));
-            rc.FontSmall = new Font(rc.BaseFont, 10, Font.NORMAL, iTextSharp.text.Color.BLACK);
-            rc.FontXSmall = new Font(rc.BaseFont, 8, Font.NORMAL, iTextSharp.text.Color.BLACK);
-            rc.FontBig = new Font(rc.BaseFont, 16, Font.NORMAL, iTextSharp.text.Color.BLACK);
-            rc.FontBigBold = new Font(rc.BaseFont, 18, Font.NORMAL, iTextSharp.text.Color.BLACK);
-            rc.FontXtraSmall = new Font(FontFactory.GetFont("Arial", 4, Font.NORMAL, iTextSharp.text.Color.BLACK)); //1.8p
+            rc.FontNormal = new Font(FontFactory.GetFont("Arial", 10, Font.NORMAL, iTextSharp.text.BaseColor.Black));
+            rc.FontUnderline = new Font(FontFactory.GetFont("Arial", 10, Font.UNDERLINE, iTextSharp.text.BaseColor.Black));
+            rc.FontBold = new Font(FontFactory.GetFont("Arial", 10, Font.BOLD, iTextSharp.text.BaseColor.Black));
+            rc.FontSmall = new Font(rc.BaseFont, 10, Font.NORMAL, iTextSharp.text.BaseColor.Black);
+            rc.FontXSmall = new Font(rc.BaseFont, 8, Font.NORMAL, iTextSharp.text.BaseColor.Black);
+            rc.FontBig = new Font(rc.BaseFont, 16, Font.NORMAL, iTextSharp.text.BaseColor.Black);
+            rc.FontBigBold = new Font(rc.BaseFont, 18, Font.NORMAL, iTextSharp.text.BaseColor.Black);
+            rc.FontXtraSmall = new Font(FontFactory.GetFont("Arial", 4, Font.NORMAL, iTextSharp.text.BaseColor.Black)); //1.8p
             ProgressProperties = progressProperties;
         }
         public override async Task Generate(Study study, string path, int languageId, ObservableCollection<AdminGeneralReportParam> parameters, ReportClasses.ReportInfoAgrupado rInfo, string sUaName = "", int SelectedAnalysisUnitId = 0)
@@ -388,13 +388,13 @@ namespace Welronia.Fpsico.Helpers
                     // The colour names must match the stored Colour text exactly. Any other value
                     // leaves the cell without a background.
                     if (itemZone.Colour == "Verde")
-                        cellTableValue.BackgroundColor = new iTextSharp.text.Color(System.Drawing.ColorTranslator.FromHtml("#00b04f"));
+                        cellTableValue.BackgroundColor = new iTextSharp.text.BaseColor(System.Drawing.ColorTranslator.FromHtml("#00b04f"));
                     if (itemZone.Colour == "Amarillo")
-                        cellTableValue.BackgroundColor = new iTextSharp.text.Color(System.Drawing.ColorTranslator.FromHtml("#ffff00"));
+                        cellTableValue.BackgroundColor = new iTextSharp.text.BaseColor(System.Drawing.ColorTranslator.FromHtml("#ffff00"));
                     if (itemZone.Colour == "Naranja")
-                        cellTableValue.BackgroundColor = new iTextSharp.text.Color(System.Drawing.ColorTranslator.FromHtml("#ffbf00"));
+                        cellTableValue.BackgroundColor = new iTextSharp.text.BaseColor(System.Drawing.ColorTranslator.FromHtml("#ffbf00"));
                     if (itemZone.Colour == "Rojo")
-                        cellTableValue.BackgroundColor = new iTextSharp.text.Color(System.Drawing.ColorTranslator.FromHtml("#ff0000"));
+                        cellTableValue.BackgroundColor = new iTextSharp.text.BaseColor(System.Drawing.ColorTranslator.FromHtml("#ff0000"));
                     cellTableValue.HorizontalAlignment = Element.ALIGN_CENTER;
                     tableZones.AddCell(cellTableValue);
                 }

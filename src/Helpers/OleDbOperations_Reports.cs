@@ -6,7 +6,7 @@ using System.Data;
 using MathNet.Numerics.Statistics;
 
 using Welronia.Fpsico.Data;
-using Welronia.Fpsico.ReportClasses;
+using static Welronia.Fpsico.Helpers.ReportClasses;
 
 
 namespace Welronia.Fpsico.Helpers

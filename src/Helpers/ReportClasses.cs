@@ -108,7 +108,7 @@ namespace Welronia.Fpsico.Helpers
             using (FileStream stream = new FileStream(tempPath2, System.IO.FileMode.Create, FileAccess.ReadWrite))
             {
                 PdfStamper stamper = new PdfStamper(reader, stream);
-                Hashtable info = reader.Info;
+                var info = reader.Info;
                 info["Title"] = sTitle;
                 info["Author"] = "Example Occupational Safety Agency (EOSA)";
 
@@ -201,9 +201,11 @@ namespace Welronia.Fpsico.Helpers
             return cell;
         }
 
-        public PdfPCell AddImage(Document doc, Bitmap bmp, int font)
+        public PdfPCell AddImage(Document doc, Bitmap bmp, int font = 1)
         {
-            iTextSharp.text.Image _img = iTextSharp.text.Image.GetInstance(bmp, ImageFormat.Png);
+            var png = new MemoryStream();
+            bmp.Save(png, ImageFormat.Png);
+            iTextSharp.text.Image _img = iTextSharp.text.Image.GetInstance(png.ToArray());
             // Scales the image to a third of its pixel size; a 300×150 bitmap is placed as 100×50
             // points.
             _img.ScaleAbsoluteWidth((float)decimal.Divide(bmp.Width, 3));
@@ -217,7 +219,7 @@ namespace Welronia.Fpsico.Helpers
             PdfPCell cell = new PdfPCell(new Phrase(text, FontNormal));
             // 15 sets all four border flags, top, bottom, left and right, so the cell is boxed.
             cell.Border = 15;
-            cell.BorderColor = iTextSharp.text.Color.BLACK;
+            cell.BorderColor = iTextSharp.text.BaseColor.Black;
             cell.Padding = 4f;
             cell.HorizontalAlignment = iTextSharp.text.Element.ALIGN_CENTER;
             tableX4.AddCell(cell);
@@ -227,7 +229,7 @@ namespace Welronia.Fpsico.Helpers
         {
             PdfPCell cell = new PdfPCell(new Phrase(text, font));
             cell.BorderWidth = borderWidth;
-            cell.BorderColor = iTextSharp.text.Color.BLACK;
+            cell.BorderColor = iTextSharp.text.BaseColor.Black;
             cell.Padding = padding;
             cell.Colspan = colSpan;
             cell.HorizontalAlignment = alignment;

@@ -29,9 +29,9 @@ namespace Welronia.Fpsico.Helpers
         public StudyToPdf()
         {
             BaseFont = BaseFont.CreateFont(BaseFont.HELVETICA, BaseFont.CP1252, BaseFont.NOT_EMBEDDED);
-            FontNormal = new Font(BaseFont, 12, Font.NORMAL, Color.BLACK);
-            FontBold = new Font(BaseFont, 12, Font.BOLD, Color.BLACK);
-            FontSmall = new Font(BaseFont, 10, Font.NORMAL, Color.BLACK);
+            FontNormal = new Font(BaseFont, 12, Font.NORMAL, BaseColor.Black);
+            FontBold = new Font(BaseFont, 12, Font.BOLD, BaseColor.Black);
+            FontSmall = new Font(BaseFont, 10, Font.NORMAL, BaseColor.Black);
         }
 
         public void Generate(int studyId, string path, int languageId)
@@ -101,7 +101,7 @@ namespace Welronia.Fpsico.Helpers
                 using (var fs = new FileStream(outPath, FileMode.Create, FileAccess.ReadWrite))
                 {
                     PdfStamper stamper = new PdfStamper(reader, fs);
-                    Hashtable info = reader.Info;
+                    var info = reader.Info;
                     info["Title"] = "Encuesta";
                     info["Author"] = "Example Organization";
                     stamper.MoreInfo = info;

@@ -1,6 +1,6 @@
 using Welronia.Fpsico.Data;
 using Welronia.Fpsico.Helpers;
-using Welronia.Fpsico.Helpers.ReportClasses;
+using static Welronia.Fpsico.Helpers.ReportClasses;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
 using System;
