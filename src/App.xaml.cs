@@ -58,6 +58,7 @@ namespace Welronia.Fpsico
             container.RegisterType<object, AdminStudyDetail>(nameof(AdminStudyDetail));
             container.RegisterType<object, AdminManualAnswers>(nameof(AdminManualAnswers));
             container.RegisterType<object, AdminPdfReport>(nameof(AdminPdfReport));
+            container.RegisterType<object, AdminGeneralReport>(nameof(AdminGeneralReport));
 
             MainWindow = container.Resolve<MainWindow>();
             MainWindow.Show();

@@ -249,7 +249,9 @@ namespace Welronia.Fpsico.Helpers
             PdfReader pdfReader = new PdfReader(localTemplatepathFile);
 
             //- Open Template to edit
-            PdfStamper pdfStamper = new PdfStamper(pdfReader, new FileStream(filePath, FileMode.Create));
+            // The iTextSharp port leaves the stream open when the stamper closes.
+            var stream = new FileStream(filePath, FileMode.Create);
+            PdfStamper pdfStamper = new PdfStamper(pdfReader, stream);
             // Keeps the stamped text in the unrotated page coordinates.
             pdfStamper.RotateContents = false;
             //Run and edit pages
@@ -332,6 +334,7 @@ namespace Welronia.Fpsico.Helpers
             }
 
             pdfStamper.Close();
+            stream.Close();
         }
 
         public void GenerateSectionResultados(Document doc, PdfWriter writer, string sTitleUA, string sFiltro, Study study, ObservableCollection<AdminGeneralReportParam> Parameters, ref float currentY)

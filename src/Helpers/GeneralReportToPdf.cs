@@ -173,7 +173,9 @@ namespace Welronia.Fpsico.Helpers
         {
             PdfReader reader = new PdfReader(localTemplatepathFile);
 
-            PdfStamper stamper = new PdfStamper(reader, new FileStream(filePath, FileMode.Create));
+            // The iTextSharp port leaves the stream open when the stamper closes.
+            var stream = new FileStream(filePath, FileMode.Create);
+            PdfStamper stamper = new PdfStamper(reader, stream);
 
             stamper.RotateContents = false;
 
@@ -234,6 +236,7 @@ namespace Welronia.Fpsico.Helpers
 
 
             stamper.Close();
+            stream.Close();
         }
 
         public void GenerateSectionResultados(Document doc, PdfWriter writer, string sFooter, Study study, ObservableCollection<AdminGeneralReportParam> Parameters, ref float currentY, ReportClasses.ReportInfoAgrupado rInfo)

@@ -87,7 +87,9 @@ namespace Welronia.Fpsico.Helpers
             string tempPath = Path.GetTempFileName();
 
             Document document = new Document();
-            PdfCopy writer = new PdfCopy(document, new FileStream(tempPath, FileMode.Create));
+            // The iTextSharp port leaves the stream open when the document closes.
+            var tempStream = new FileStream(tempPath, FileMode.Create);
+            PdfCopy writer = new PdfCopy(document, tempStream);
             document.Open();
 
             PdfReader reader1 = new PdfReader(pdf1);
@@ -101,6 +103,7 @@ namespace Welronia.Fpsico.Helpers
             // The document must be closed so that the merged file is finished before it is
             // reopened for stamping.
             document.Close();
+            tempStream.Close();
 
             string tempPath2 = Path.GetTempFileName();
 
