@@ -59,6 +59,8 @@ namespace Welronia.Fpsico
             container.RegisterType<object, AdminManualAnswers>(nameof(AdminManualAnswers));
             container.RegisterType<object, AdminPdfReport>(nameof(AdminPdfReport));
             container.RegisterType<object, AdminGeneralReport>(nameof(AdminGeneralReport));
+            container.RegisterType<object, Export>(nameof(Export));
+            container.RegisterType<object, Import>(nameof(Import));
 
             MainWindow = container.Resolve<MainWindow>();
             MainWindow.Show();

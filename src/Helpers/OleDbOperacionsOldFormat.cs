@@ -35,7 +35,7 @@ namespace Welronia.Fpsico.Helpers
 
             try
             {
-                StreamReader streamReader = new StreamReader(pathFileName, Encoding.UTF8, true, 128);
+                using StreamReader streamReader = new StreamReader(pathFileName, Encoding.UTF8, true, 128);
                 string line = "";
                 decimal countLines = 0;
                 while ((line = streamReader.ReadLine()) != null)
@@ -196,11 +196,11 @@ namespace Welronia.Fpsico.Helpers
                             // The variable questions and their answers are inserted again for
                             // every survey line, not once per study.
                             int idTempQuestion = BDHelperOleDbImportOldFormat.InsertQuestion(idStudy, i + 1, 1, true);
-                            BDHelperOleDbImportOldFormat.InsertLiteral(list_VariableQuestions.ElementAt(i).Trim(), idStudy, idQuestion: idTempQuestion);
+                            BDHelperOleDbImportOldFormat.InsertLiteral(list_VariableQuestions.ElementAt(i).Trim(), idStudy, QuestionId: idTempQuestion);
                             for (int y = 0; y < list_VariableAnswers.ElementAt(i).Count(); y++)
                             {
                                 int idAnswer = BDHelperOleDbImportOldFormat.InsertAnswer(idTempQuestion, 0);
-                                BDHelperOleDbImportOldFormat.InsertLiteral(list_VariableAnswers.ElementAt(i).ElementAt(y), idStudy, idAnswer: idAnswer);
+                                BDHelperOleDbImportOldFormat.InsertLiteral(list_VariableAnswers.ElementAt(i).ElementAt(y), idStudy, AnswerId: idAnswer);
                                 
                                 // The i-th digit of field 1 selects the answer to variable
                                 // question i, also 1-based.
