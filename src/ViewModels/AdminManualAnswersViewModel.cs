@@ -82,6 +82,7 @@ namespace Welronia.Fpsico.ViewModels
             Study = App.Current.DB.Studies.First(x => x.StudyId == studyId);
             VariableAnswers.LoadStudy(Study, true);
             FixedAnswers.LoadStudy(Study, false);
+            RaisePropertyChanged(nameof(Study));
         }
 
         public bool IsNavigationTarget(NavigationContext navigationContext) => false;

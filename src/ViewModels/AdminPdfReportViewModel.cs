@@ -65,6 +65,7 @@ namespace Welronia.Fpsico.ViewModels
             Study = App.Current.DB.Studies.First(x => x.StudyId == studyId);
             Languages = Study.Languages.ToList();
             SelectedLanguage = Languages.FirstOrDefault();
+            RaisePropertyChanged(string.Empty);
         }
 
         public bool IsNavigationTarget(NavigationContext navigationContext) => false;
