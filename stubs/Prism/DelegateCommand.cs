@@ -22,11 +22,7 @@ namespace Prism.Commands
 
         public bool CanExecute(T parameter) => _canExecuteMethod(parameter);
 
-        public void Execute(T parameter)
-        {
-            if (CanExecute(parameter))
-                _executeMethod(parameter);
-        }
+        public void Execute(T parameter) => _executeMethod(parameter);
 
         public void RaiseCanExecuteChanged() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
 
