@@ -1,6 +1,7 @@
-// Plain stand-in for JetEntityFrameworkProvider.JetConnection: the Entity Framework 6 provider for
-// Jet is not served, and rebuilding it would outgrow all its callers. This is only a DbConnection
-// that hands every call on to a System.Data.OleDb connection for the given connection string.
+// Stand-in for JetEntityFrameworkProvider.JetConnection, the connection of the Entity Framework 6
+// provider for Jet, which is not served: a DbConnection that hands every call on to a
+// System.Data.OleDb connection for the given connection string, and reports JetProviderFactory as
+// its factory so that Entity Framework finds the provider of this folder (registered in App.config).
 using System.Data;
 using System.Data.Common;
 using System.Data.OleDb;
@@ -14,7 +15,10 @@ namespace JetEntityFrameworkProvider
         public JetConnection(string connectionString)
         {
             _connection = new OleDbConnection(connectionString);
+            _connection.StateChange += (sender, e) => OnStateChange(e);
         }
+
+        internal OleDbConnection OleDbConnection => _connection;
 
         public override string ConnectionString
         {
@@ -30,7 +34,7 @@ namespace JetEntityFrameworkProvider
 
         public override ConnectionState State => _connection.State;
 
-        protected override DbProviderFactory DbProviderFactory => OleDbFactory.Instance;
+        protected override DbProviderFactory DbProviderFactory => JetProviderFactory.Instance;
 
         public override void ChangeDatabase(string databaseName) => _connection.ChangeDatabase(databaseName);
 
@@ -40,7 +44,7 @@ namespace JetEntityFrameworkProvider
 
         protected override DbTransaction BeginDbTransaction(IsolationLevel isolationLevel) => _connection.BeginTransaction(isolationLevel);
 
-        protected override DbCommand CreateDbCommand() => _connection.CreateCommand();
+        protected override DbCommand CreateDbCommand() => new JetCommand { Connection = this };
 
         protected override void Dispose(bool disposing)
         {
