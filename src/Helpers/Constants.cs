@@ -11,7 +11,7 @@ namespace Welronia.Fpsico.Helpers
     public class Constants
     {
         //Cadenas de conexion
-        public const string FpsicoConnectionString = @"Provider=Microsoft.Jet.OLEDB.4.0;Jet OLEDB:Database Password=YOUR_DB_PASSWORD;Data source={0}fpsico.mdb";
+        public const string FpsicoConnectionString = @"Provider=Microsoft.Jet.OLEDB.4.0;OLE DB Services=-2;Jet OLEDB:Database Password=YOUR_DB_PASSWORD;Data source={0}fpsico.mdb";
         public const string GenericConnectionString = @"Provider=Microsoft.Jet.OLEDB.4.0;Jet OLEDB:Database Password=YOUR_DB_PASSWORD;Data source={0}";
 
         //Microsoft Access Database Engine 2016 Redistributable, https://www.microsoft.com/en-us/download/details.aspx?id=54920
@@ -147,7 +147,7 @@ namespace Welronia.Fpsico.Helpers
             return "";
         }
 
-        public const string ACE12FpsicoConnectionString = @"Provider=Microsoft.ACE.OLEDB.12.0;Jet OLEDB:Database Password=YOUR_DB_PASSWORD;Data source={0}fpsico.mdb";
+        public const string ACE12FpsicoConnectionString = @"Provider=Microsoft.ACE.OLEDB.12.0;OLE DB Services=-2;Jet OLEDB:Database Password=YOUR_DB_PASSWORD;Data source={0}fpsico.mdb";
         public const string ACE12GenericConnectionString = @"Provider=Microsoft.ACE.OLEDB.12.0;Jet OLEDB:Database Password=YOUR_DB_PASSWORD;Data source={0}";
 
     }

@@ -78,7 +78,7 @@ namespace Welronia.Fpsico.Models
                 }
             }
 
-            // The connection is opened here but never closed or disposed.
+            conn.Close();
             return lstRespuestas;
         }
     }

@@ -29,10 +29,10 @@ namespace Welronia.Fpsico.Views
             adminLogin.Previous = Convert.ToBase64String(hash.Hash);
 
             hash.ComputeHash(encoder.GetBytes(New1.Password));
-            adminLogin.New1 = Convert.ToBase64String(hash.Hash);
+            adminLogin.New1 = New1.Password.Length == 0 ? string.Empty : Convert.ToBase64String(hash.Hash);
 
             hash.ComputeHash(encoder.GetBytes(New2.Password));
-            adminLogin.New2 = Convert.ToBase64String(hash.Hash);
+            adminLogin.New2 = New2.Password.Length == 0 ? string.Empty : Convert.ToBase64String(hash.Hash);
 
             Previous.Password = string.Empty;
             New1.Password = string.Empty;

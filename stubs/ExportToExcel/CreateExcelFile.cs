@@ -15,6 +15,9 @@ namespace ExportToExcel
         public static bool CreateExcelDocument<T>(IEnumerable<T> data, string filePath, string name)
         {
             var properties = typeof(T).GetProperties();
+            // Excel takes a sheet name of at most 31 characters, none of them : \ / ? * [ ]
+            string sheetName = new string(name.Where(c => ":\\/?*[]".IndexOf(c) < 0).ToArray());
+            sheetName = sheetName.Substring(0, Math.Min(31, sheetName.Length));
 
             using (var document = SpreadsheetDocument.Create(filePath, SpreadsheetDocumentType.Workbook))
             {
@@ -22,7 +25,7 @@ namespace ExportToExcel
                 var worksheetPart = workbookPart.AddNewPart<WorksheetPart>();
                 var sheetData = new SheetData();
                 worksheetPart.Worksheet = new Worksheet(sheetData);
-                workbookPart.Workbook = new Workbook(new Sheets(new Sheet { Id = workbookPart.GetIdOfPart(worksheetPart), SheetId = 1, Name = name }));
+                workbookPart.Workbook = new Workbook(new Sheets(new Sheet { Id = workbookPart.GetIdOfPart(worksheetPart), SheetId = 1, Name = sheetName }));
 
                 sheetData.AppendChild(CreateRow(properties.Select(x => (object)x.Name)));
                 foreach (var item in data)

@@ -11,9 +11,9 @@ namespace Welronia.Fpsico.Tests
         {
             string baseDirectory = AppDomain.CurrentDomain.BaseDirectory;
 
-            Assert.Equal($@"Provider=Microsoft.Jet.OLEDB.4.0;Jet OLEDB:Database Password=YOUR_DB_PASSWORD;Data source={baseDirectory}\fpsico.mdb",
+            Assert.Equal($@"Provider=Microsoft.Jet.OLEDB.4.0;OLE DB Services=-2;Jet OLEDB:Database Password=YOUR_DB_PASSWORD;Data source={baseDirectory}\fpsico.mdb",
                 Constants.GetConnectionstring(Constants.FpsicoDbProviders.JetOledb4, "FPSICO"));
-            Assert.StartsWith("Provider=Microsoft.ACE.OLEDB.12.0;", Constants.GetConnectionstring(Constants.FpsicoDbProviders.AceOleDb12, "FPSICO"));
+            Assert.StartsWith("Provider=Microsoft.ACE.OLEDB.12.0;OLE DB Services=-2;", Constants.GetConnectionstring(Constants.FpsicoDbProviders.AceOleDb12, "FPSICO"));
             Assert.EndsWith("Data source={0}", Constants.GetConnectionstring(Constants.FpsicoDbProviders.AceOleDb12, "Generic"));
             Assert.Equal("", Constants.GetConnectionstring(Constants.FpsicoDbProviders.None, "FPSICO"));
         }
