@@ -226,8 +226,12 @@ namespace Welronia.Fpsico.Helpers
             }
             catch (Exception)
             {
-                MessageBoxHelper.PrepToCenterMessageBoxOnForm(App.Current.MainWindow);
-                MessageBox.Show((string)App.Current.FindResource("GeneratePDFError"), (string)App.Current.FindResource("MBoxTitleGeneratePDF"), MessageBoxButton.OK, MessageBoxImage.Error);
+                // Generate runs away from the UI thread, where the message box belongs.
+                App.Current.Dispatcher.Invoke(new Action(() =>
+                {
+                    MessageBoxHelper.PrepToCenterMessageBoxOnForm(App.Current.MainWindow);
+                    MessageBox.Show((string)App.Current.FindResource("GeneratePDFError"), (string)App.Current.FindResource("MBoxTitleGeneratePDF"), MessageBoxButton.OK, MessageBoxImage.Error);
+                }));
                 // The error is shown to the user and then rethrown, so the caller still sees the
                 // failure. The finally block hides the progress bar either way.
                 throw;

@@ -154,8 +154,12 @@ namespace Welronia.Fpsico.Helpers
             }
             catch (Exception)
             {
-                MessageBoxHelper.PrepToCenterMessageBoxOnForm(Application.Current.MainWindow);
-                MessageBox.Show(this.ResourceDictionary["GeneratePDFError"].ToString(), this.ResourceDictionary["MBoxTitleGeneratePDF"].ToString(), MessageBoxButton.OK, MessageBoxImage.Hand);
+                // Generate runs away from the UI thread, where the message box belongs.
+                Application.Current.Dispatcher.Invoke(new Action(() =>
+                {
+                    MessageBoxHelper.PrepToCenterMessageBoxOnForm(Application.Current.MainWindow);
+                    MessageBox.Show(this.ResourceDictionary["GeneratePDFError"].ToString(), this.ResourceDictionary["MBoxTitleGeneratePDF"].ToString(), MessageBoxButton.OK, MessageBoxImage.Hand);
+                }));
                 // After showing the localized error, the exception is rethrown so the caller still
                 // sees the failure. The finally block still hides the progress bar.
                 throw;

@@ -68,11 +68,10 @@ namespace Welronia.Fpsico.Helpers
             List<ValoracionResumenEstudio> lData = new List<ValoracionResumenEstudio>();
 
             // A survey filter is applied only when the selection is a strict subset of the study's
-            // completed surveys. In this method an empty list adds no filter, so the whole study
-            // is used.
+            // completed surveys. An empty selection adds "1 = 0", so no rows come back.
             if (iStudyCompleteSurveys > iSurveyListCount)
             {
-                filtro = sSurveyListToString != "" ? " and V.SurveyId in (" + sSurveyListToString + ") " : "";
+                filtro = sSurveyListToString != "" ? " and V.SurveyId in (" + sSurveyListToString + ") " : " and 1 = 0";
             }
 
             if (iFactorId != 0)
@@ -181,8 +180,7 @@ namespace Welronia.Fpsico.Helpers
 
             if (iStudyCompleteSurveys > iSurveyListCount)
             {
-                // Unlike 50, an empty selection here adds "1 = 0", so no rows come back instead of
-                // the whole study.
+                // As at 50, an empty selection adds "1 = 0", so no rows come back.
                 filtro = sSurveyListToString != "" ? " and V.SurveyId in (" + sSurveyListToString + ") " : " and 1 = 0";
             }
 
@@ -325,7 +323,7 @@ namespace Welronia.Fpsico.Helpers
             
             if (rInfo.StudyCompleteSurveys > (rInfo.SurveyList.Count()))
             {
-                filtro = rInfo.SurveyListToString() != "" ? " and SurveyAnswer.SurveyId in (" + rInfo.SurveyListToString() + ") " : "";
+                filtro = rInfo.SurveyListToString() != "" ? " and SurveyAnswer.SurveyId in (" + rInfo.SurveyListToString() + ") " : " and 1 = 0";
             }
             string sql = "";
 
@@ -525,8 +523,8 @@ namespace Welronia.Fpsico.Helpers
             List<ComparativoResumen> dtResumenEstudio = new List<ComparativoResumen>();
             if (iStudyCompleteSurveys > iSurveyListCount)
             {
-                // An empty selection applies no filter here, as at 50.
-                filtro = sSurveyListToString != "" ? " and V.SurveyId in (" + sSurveyListToString + ") " : "";
+                // An empty selection adds "1 = 0" here, as at 50.
+                filtro = sSurveyListToString != "" ? " and V.SurveyId in (" + sSurveyListToString + ") " : " and 1 = 0";
             }
 
             sql = string.Format("SELECT V.StudyId, V.Surveyid, V.FactorId, V.Code, " +

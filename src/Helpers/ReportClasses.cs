@@ -305,7 +305,7 @@ namespace Welronia.Fpsico.Helpers
             private List<ValoracionResumenEstudio> _ValoracionesFactorsList;
             private List<TrabajadoresFactorYRiesgo> _TrabajadoresPorFactorYRiesgoList;
             private List<StatisticData> _EstadisticasPorFactorList;
-            private string _sSurveyListToString;
+            private string _sSurveyListToString = "";
             private int iStudy;
 
             public int StudyUncompleteSurveys { get; set; }
@@ -451,7 +451,7 @@ namespace Welronia.Fpsico.Helpers
             private List<ComparativoResumen> _ComparativoResumenList;
             private List<PreguntasPorFactor> _PreguntasPorFactorList;
             private int iStudy;
-            private string _sSurveyListToString;
+            private string _sSurveyListToString = "";
 
             public int StudyUncompleteSurveys { get; set; }
             public int StudyCompleteSurveys { get; set; }

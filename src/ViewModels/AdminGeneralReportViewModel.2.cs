@@ -189,7 +189,12 @@ namespace Welronia.Fpsico.ViewModels
             get { return this._RespAplicacion; }
             set { this._RespAplicacion = value; this.RaisePropertyChanged("RespAplicacion"); }
         }
-        public int EstudiosIncomp { get; set; }
+        private int _EstudiosIncomp;
+        public int EstudiosIncomp
+        {
+            get { return this._EstudiosIncomp; }
+            set { this._EstudiosIncomp = value; this.RaisePropertyChanged("EstudiosIncomp"); }
+        }
         public int VariablesEnBlanco { get; set; }
         public int FijasEnBlanco { get; set; }
 
