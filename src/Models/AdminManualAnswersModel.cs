@@ -179,8 +179,9 @@ namespace Welronia.Fpsico.Models
             if (alreadyExists)
             {
                 modelSurvey = App.Current.DB.Surveys.FirstOrDefault(x => x.Code == code && x.StudyId == study.StudyId);
-                // The answers of an overwritten survey are replaced by a new list, and only the
-                // answers in the grid are added again.
+                // The old answers of an overwritten survey are removed, loaded or not, and only
+                // the answers in the grid are added again.
+                App.Current.DB.SurveyAnswers.RemoveRange(App.Current.DB.SurveyAnswers.Where(x => x.SurveyId == modelSurvey.SurveyId));
                 modelSurvey.SurveyAnswers = new List<SurveyAnswer>();
             }
             else

@@ -115,7 +115,7 @@ namespace Welronia.Fpsico.ViewModels
             }
 
             App.Current.DB.Literals.RemoveRange(Instructions.Where(x => string.IsNullOrWhiteSpace(x.LiteralText)).ToList());
-            foreach (var literal in VariableQuestions.SelectMany(x => x.Answers.Concat(new[] { x.Text })).Where(x => string.IsNullOrEmpty(x.LiteralText)))
+            foreach (var literal in VariableQuestions.SelectMany(x => x.Answers.Concat(new[] { x.Text })).Where(x => string.IsNullOrWhiteSpace(x.LiteralText)))
             {
                 literal.LiteralText = "-";
             }
