@@ -485,6 +485,10 @@ namespace Welronia.Fpsico.Helpers
                 {
                     cmd.CommandText = sqlReturn;
                     id = (int)cmd.ExecuteScalar();
+                    // An imported survey is a completed one, and the reports count only those.
+                    OleDbCommand cmdCompleted = new OleDbCommand("UPDATE Survey SET IsCompleted = True WHERE SurveyId = @SurveyId", cn);
+                    cmdCompleted.Parameters.AddWithValue("@SurveyId", id);
+                    cmdCompleted.ExecuteNonQuery();
                 }
 
                 if (reintent)
@@ -538,7 +542,8 @@ namespace Welronia.Fpsico.Helpers
 
 
         /// <summary>
-        /// Exactly the owners passed are set; the rest are stored as DBNull.
+        /// Exactly the owners passed are set; the rest are stored as DBNull. StudyId is stored only
+        /// when no other owner is passed.
         /// </summary>
         public static int InsertLiteral(string LiteralText, int StudyId, int? QuestionId = null, int? AnswerId = null,
             int? QuestionTemplateId = null, int? AnswerTemplateId = null, int languageId = 1)
@@ -559,7 +564,8 @@ namespace Welronia.Fpsico.Helpers
                 cmd.Parameters.AddWithValue("@AnswerId", (AnswerId == null) ? (object)DBNull.Value : AnswerId);
                 cmd.Parameters.AddWithValue("@QuestionTemplateId", (QuestionTemplateId == null) ? (object)DBNull.Value : QuestionTemplateId);
                 cmd.Parameters.AddWithValue("@AnswerTemplateId", (AnswerTemplateId == null) ? (object)DBNull.Value : AnswerTemplateId);
-                cmd.Parameters.AddWithValue("@StudyId", StudyId);
+                // Only the study's own texts carry its id.
+                cmd.Parameters.AddWithValue("@StudyId", (QuestionId == null && AnswerId == null && QuestionTemplateId == null && AnswerTemplateId == null) ? (object)StudyId : DBNull.Value);
 
 
                 if (cmd.ExecuteNonQuery() > 0)
@@ -591,7 +597,8 @@ namespace Welronia.Fpsico.Helpers
         public static string idAnswerList = "idAnswerList";
         /// <summary>
         /// Copies every template question of the study template into the study with its literal and
-        /// answers, and returns the template ids under the keys idQuestionList and idAnswerList.
+        /// answers, and returns the new question ids under the key idQuestionList and, at the same
+        /// index under idAnswerList, the new ids of that question's answers joined by '_'.
         /// </summary>
         public static Dictionary<string, List<string>> AddFixedQuestionsAndAnswersToStudy(int idStudy, int idStudyTemplate = 1) 
         {
@@ -613,23 +620,28 @@ namespace Welronia.Fpsico.Helpers
                 while (reader.Read())
                 {
                     int idQuestionTemplate = reader.GetInt32(0);
-                    listIdQuestions.Add(idQuestionTemplate + "");
                     string code = reader.GetString(1);
                     int order = reader.GetInt16(2);
                     int FactorId = reader.GetInt16(3);
                     string textLiteral = reader.GetString(4);
                     int languageId = reader.GetInt16(5);
                     int idQ = InsertQuestion(idStudy, order, FactorId, false, code);
+                    listIdQuestions.Add(idQ + "");
                     InsertLiteral(textLiteral, idStudy, QuestionId: idQ, languageId: languageId);
 
                     List<string> listAnswers = BDHelperOleDbImportOldFormat.getAnswersTemplatesByQuestionFromBDDestination(idQuestionTemplate);
+                    List<string> listIdQuestionAnswers = new List<string>();
                     for (int j = 0; j < listAnswers.Count(); j++)
                     {
-                        listIdAnswers.Add(listAnswers.ElementAt(j).Split('_')[0]);
                         int idA = InsertAnswer(idQ, int.Parse(listAnswers.ElementAt(j).Split('_')[2]));
-                        // Each answer gets the question's text as its literal.
-                        InsertLiteral(textLiteral, idStudy, AnswerId: idA, languageId: languageId);
+                        listIdQuestionAnswers.Add(idA + "");
+                        // Each answer gets its answer template's text as its literal.
+                        OleDbCommand cmdLiteral = new OleDbCommand("SELECT LiteralText FROM Literal WHERE AnswerTemplateId = @AnswerTemplateId AND LanguageId = @LanguageId", cn);
+                        cmdLiteral.Parameters.AddWithValue("@AnswerTemplateId", int.Parse(listAnswers.ElementAt(j).Split('_')[0]));
+                        cmdLiteral.Parameters.AddWithValue("@LanguageId", languageId);
+                        InsertLiteral((string)cmdLiteral.ExecuteScalar(), idStudy, AnswerId: idA, languageId: languageId);
                     }
+                    listIdAnswers.Add(string.Join("_", listIdQuestionAnswers));
 
                     questionCont++;  
                 }  

@@ -152,6 +152,24 @@ namespace Welronia.Fpsico.Helpers
                     Dictionary<string, List<string>> dick = BDHelperOleDbImportOldFormat.AddFixedQuestionsAndAnswersToStudy(idStudy, 1);
                     BDHelperOleDbImportOldFormat.getQuestionsTemplatesByStudyTemplateFromBDDestination(1);
 
+                    // The variable questions and their answers are created once for the study,
+                    // and each survey's answers point at them.
+                    List<int> idVariableQuestions = new List<int>();
+                    List<List<int>> idVariableAnswers = new List<List<int>>();
+                    for (int i = 0; i < list_VariableQuestions.Count(); i++)
+                    {
+                        int idTempQuestion = BDHelperOleDbImportOldFormat.InsertQuestion(idStudy, i + 1, 1, true);
+                        BDHelperOleDbImportOldFormat.InsertLiteral(list_VariableQuestions.ElementAt(i).Trim(), idStudy, QuestionId: idTempQuestion);
+                        idVariableQuestions.Add(idTempQuestion);
+                        idVariableAnswers.Add(new List<int>());
+                        for (int y = 0; y < list_VariableAnswers.ElementAt(i).Count(); y++)
+                        {
+                            int idAnswer = BDHelperOleDbImportOldFormat.InsertAnswer(idTempQuestion, 0);
+                            BDHelperOleDbImportOldFormat.InsertLiteral(list_VariableAnswers.ElementAt(i).ElementAt(y), idStudy, AnswerId: idAnswer);
+                            idVariableAnswers[i].Add(idAnswer);
+                        }
+                    }
+
                     for (int x = 0; x < list_Survey.Count; x++)
                     {
 
@@ -172,17 +190,16 @@ namespace Welronia.Fpsico.Helpers
                             // question, so the string cannot be longer than the fixed question
                             // list.
                             int idQuestion = int.Parse(dick[BDHelperOleDbImportOldFormat.idQuestionList].ElementAt(i));
-                            List<string> list_Answers = BDHelperOleDbImportOldFormat.getAnswersTemplatesByQuestionFromBDDestination(idQuestion);
+                            List<string> list_Answers = dick[BDHelperOleDbImportOldFormat.idAnswerList].ElementAt(i).Split('_').ToList();
                             //PREGUNTAS FIJAS
                             for (int y = 0; y < list_Answers.Count(); y++)
                             {
                                 // Digits are 1-based answer positions: a digit 3 selects the
-                                // answer at index 2. The answer id is the part before the first
-                                // underscore.
+                                // answer at index 2.
                                 if (int.Parse(strSurvey[i].ToString()) - 1 == y)
                                 {
                                    
-                                    int idRiskValoration = int.Parse(list_Answers.ElementAt(y).Split(new[] { '_' })[0]);
+                                    int idRiskValoration = int.Parse(list_Answers.ElementAt(y));
                                     BDHelperOleDbImportOldFormat.InsertSurveyAnswer(idStudy, idTempSurvey, idQuestion, idRiskValoration);
                                 }
                             }
@@ -193,20 +210,13 @@ namespace Welronia.Fpsico.Helpers
 
                         for (int i = 0; i < list_VariableQuestions.Count(); i++)
                         {
-                            // The variable questions and their answers are inserted again for
-                            // every survey line, not once per study.
-                            int idTempQuestion = BDHelperOleDbImportOldFormat.InsertQuestion(idStudy, i + 1, 1, true);
-                            BDHelperOleDbImportOldFormat.InsertLiteral(list_VariableQuestions.ElementAt(i).Trim(), idStudy, QuestionId: idTempQuestion);
-                            for (int y = 0; y < list_VariableAnswers.ElementAt(i).Count(); y++)
+                            for (int y = 0; y < idVariableAnswers[i].Count(); y++)
                             {
-                                int idAnswer = BDHelperOleDbImportOldFormat.InsertAnswer(idTempQuestion, 0);
-                                BDHelperOleDbImportOldFormat.InsertLiteral(list_VariableAnswers.ElementAt(i).ElementAt(y), idStudy, AnswerId: idAnswer);
-                                
                                 // The i-th digit of field 1 selects the answer to variable
                                 // question i, also 1-based.
                                 if (int.Parse(strSurvey_SexState[i].ToString()) - 1 == y)
                                 {
-                                    BDHelperOleDbImportOldFormat.InsertSurveyAnswer(idStudy, idTempSurvey, idTempQuestion, idAnswer);
+                                    BDHelperOleDbImportOldFormat.InsertSurveyAnswer(idStudy, idTempSurvey, idVariableQuestions[i], idVariableAnswers[i][y]);
                                        
 
                                 }

@@ -565,9 +565,9 @@ namespace Welronia.Fpsico.Helpers
             // Get the last ID inserted
             OleDbCommand cmdGetLastId = new OleDbCommand("SELECT max(SurveyId) from Survey", destConnection);
             // The bound used when a retry cleans up partial work. Rows already present in the
-            // destination are never deleted. Parsing fails if Survey is empty, because max() then
-            // returns null.
-            long destLastId = long.Parse(cmdGetLastId.ExecuteScalar().ToString());
+            // destination are never deleted. An empty Survey gives a null max(), which counts as 0.
+            object lastId = cmdGetLastId.ExecuteScalar();
+            long destLastId = lastId == DBNull.Value ? 0 : long.Parse(lastId.ToString());
 
             destConnection.Close();
 
