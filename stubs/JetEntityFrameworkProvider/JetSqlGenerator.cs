@@ -1,7 +1,7 @@
 // Stand-in for the SQL generation of JetEntityFrameworkProvider, the Entity Framework 6 provider for
 // Jet, which is not served: it writes Jet SQL for the command trees that this program's queries and
-// SaveChanges produce (scan, filter, projection, sort, TOP, DISTINCT, grouping with aggregates, inner
-// and left outer joins, EXISTS, IN, IIF, and INSERT, UPDATE and DELETE), and no more. Every
+// SaveChanges produce (scan, filter, projection, sort, TOP, DISTINCT, COUNT, inner joins, EXISTS, IN,
+// IIF, and INSERT, UPDATE and DELETE), and no more. Every
 // relational step that cannot join the SELECT beneath it wraps that SELECT as a derived table. Values
 // go as OleDb parameters, in the order in which they stand in the text.
 using System;
@@ -302,32 +302,14 @@ namespace JetEntityFrameworkProvider
                     select.OrderBy = null;
                     return select;
                 }
-                case DbJoinExpression join:
+                case DbJoinExpression join when join.ExpressionKind == DbExpressionKind.InnerJoin:
                 {
-                    if (join.ExpressionKind == DbExpressionKind.FullOuterJoin)
-                        throw new NotSupportedException("Jet provider: FULL OUTER JOIN");
                     var left = JoinInput(join.Left);
                     var right = JoinInput(join.Right);
-                    string kind = join.ExpressionKind == DbExpressionKind.LeftOuterJoin ? " LEFT JOIN " : " INNER JOIN ";
                     var row = new Symbol();
                     row.Members.Add(new KeyValuePair<string, Symbol>(join.Left.VariableName, left.Item2));
                     row.Members.Add(new KeyValuePair<string, Symbol>(join.Right.VariableName, right.Item2));
-                    return new SqlSelect { From = left.Item1 + kind + right.Item1 + " ON " + Sql(join.JoinCondition), Row = row, IsJoin = true };
-                }
-                case DbCrossJoinExpression crossJoin:
-                {
-                    var row = new Symbol();
-                    var sources = new List<string>();
-                    foreach (var input in crossJoin.Inputs)
-                    {
-                        var source = JoinInput(input);
-                        sources.Add(source.Item1);
-                        row.Members.Add(new KeyValuePair<string, Symbol>(input.VariableName, source.Item2));
-                    }
-                    // Jet takes no comma list among joins, so the statement is always wrapped.
-                    var select = new SqlSelect { From = string.Join(", ", sources), Row = row };
-                    Materialize(select);
-                    return select;
+                    return new SqlSelect { From = left.Item1 + " INNER JOIN " + right.Item1 + " ON " + Sql(join.JoinCondition), Row = row, IsJoin = true };
                 }
                 case DbNewInstanceExpression newInstance when newInstance.Arguments.Count == 1:
                     // A single-row table, as Any gives.
@@ -392,13 +374,11 @@ namespace JetEntityFrameworkProvider
 
         private string Aggregate(DbAggregate aggregate)
         {
+            // Count() is the only aggregate: it counts a constant, that is every row.
             var function = aggregate as DbFunctionAggregate;
-            if (function == null || function.Distinct)
+            if (function == null || function.Distinct || function.Function.Name != "Count" || !(function.Arguments[0] is DbConstantExpression))
                 throw new NotSupportedException("Jet provider: this aggregate");
-            string name = function.Function.Name.ToUpperInvariant();
-            if (name == "COUNT" || name == "BIGCOUNT")
-                return function.Arguments[0] is DbConstantExpression ? "COUNT(*)" : "COUNT(" + Sql(function.Arguments[0]) + ")";
-            return name + "(" + Sql(function.Arguments[0]) + ")";
+            return "COUNT(*)";
         }
 
         #endregion
@@ -484,19 +464,16 @@ namespace JetEntityFrameworkProvider
         private static bool IsNumber(TypeUsage type)
         {
             var kind = (type.EdmType as PrimitiveType)?.PrimitiveTypeKind;
-            return kind == PrimitiveTypeKind.Byte || kind == PrimitiveTypeKind.Int16 || kind == PrimitiveTypeKind.Int32 || kind == PrimitiveTypeKind.Int64
-                || kind == PrimitiveTypeKind.Single || kind == PrimitiveTypeKind.Double || kind == PrimitiveTypeKind.Decimal;
+            return kind == PrimitiveTypeKind.Int16 || kind == PrimitiveTypeKind.Int32;
         }
-
-        public override string Visit(DbIsEmptyExpression expression) => "NOT EXISTS (" + Render(Relation(expression.Argument, "IsEmpty")) + ")";
-
-        public override string Visit(DbElementExpression expression) => "(" + Render(Relation(expression.Argument, "Element")) + ")";
 
         public override string Visit(DbExpression expression)
         {
             throw new NotSupportedException("Jet provider: " + expression.ExpressionKind);
         }
 
+        public override string Visit(DbElementExpression expression) => Visit((DbExpression)expression);
+        public override string Visit(DbIsEmptyExpression expression) => Visit((DbExpression)expression);
         public override string Visit(DbQuantifierExpression expression) => Visit((DbExpression)expression);
         public override string Visit(DbApplyExpression expression) => Visit((DbExpression)expression);
         public override string Visit(DbArithmeticExpression expression) => Visit((DbExpression)expression);
