@@ -121,9 +121,7 @@ namespace JetEntityFrameworkProvider
 
         private static Type[] ColumnTypes(TypeUsage element)
         {
-            var structural = element.EdmType as StructuralType;
-            var members = structural != null ? structural.Members.Select(m => m.TypeUsage) : new[] { element };
-            return members.Select(t => (t.EdmType as PrimitiveType)?.ClrEquivalentType).ToArray();
+            return ((StructuralType)element.EdmType).Members.Select(m => (m.TypeUsage.EdmType as PrimitiveType)?.ClrEquivalentType).ToArray();
         }
 
         private static string Quote(string name) => "[" + name + "]";
@@ -222,7 +220,7 @@ namespace JetEntityFrameworkProvider
         private SqlSelect Wrap(SqlSelect select, string hint)
         {
             var source = AsSource(select, hint, false);
-            return new SqlSelect { From = source.Item1, Row = source.Item2, IsJoin = select.IsPlain && select.IsJoin };
+            return new SqlSelect { From = source.Item1, Row = source.Item2 };
         }
 
         private SqlSelect Input(DbExpressionBinding binding, Func<SqlSelect, bool> canMerge) => Input(binding.Expression, binding.VariableName, canMerge);
