@@ -84,6 +84,8 @@ namespace JetEntityFrameworkProvider
             }
         }
 
+        public override bool SupportsInExpression() => true;
+
         protected override XmlReader GetDbInformation(string informationType)
         {
             throw new ProviderIncompatibleException("Jet provider: no " + informationType);

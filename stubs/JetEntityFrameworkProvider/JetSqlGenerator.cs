@@ -440,7 +440,7 @@ namespace JetEntityFrameworkProvider
 
         public override string Visit(DbIsNullExpression expression) => "(" + Sql(expression.Argument) + " IS NULL)";
 
-        public override string Visit(DbInExpression expression) => "(" + Sql(expression.Item) + " IN (" + string.Join(", ", expression.List.Select(Visit)) + "))";
+        public override string Visit(DbInExpression expression) => "(" + Sql(expression.Item) + " IN (" + string.Join(",", expression.List.Select(Sql)) + "))";
 
         public override string Visit(DbCaseExpression expression)
         {
