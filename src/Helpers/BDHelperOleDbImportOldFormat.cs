@@ -19,21 +19,27 @@ namespace Welronia.Fpsico.Helpers
 
         /// <summary>
         /// Allows one retry after a failure: on exception a method reopens the connection, sets
-        /// this flag and calls itself once; success clears it. A second failure returns the default
-        /// (empty list, 0 or -1).
+        /// this flag and calls itself once, and clears it when that call ends. A failure while the
+        /// flag is set, in the retry or in a call it makes, is thrown.
         /// </summary>
         static private bool reintent = false;
 
         /// <summary>
-        /// An empty or blank string falls back to the application's own database; any open
-        /// connection is closed first.
+        /// The connection string last opened, which a retry opens again.
+        /// </summary>
+        static private string lastConnectionString = null;
+
+        /// <summary>
+        /// An empty or blank string falls back to the database last opened, or else to the
+        /// application's own database; any open connection is closed first.
         /// </summary>
         public static bool openConnection(String destConnectionString = "")
         {
             if (destConnectionString == null || destConnectionString.Trim() == "")
             {
-                destConnectionString = Constants.GetConnectionstring(App.Current.CurrentProvider, "FPSICO");
+                destConnectionString = lastConnectionString ?? Constants.GetConnectionstring(App.Current.CurrentProvider, "FPSICO");
             }
+            lastConnectionString = destConnectionString;
             try
             {
                 if (null != cn)
@@ -99,11 +105,6 @@ namespace Welronia.Fpsico.Helpers
                 {
                     listStudies.Add("(" + reader.GetInt32(0) + ") " + reader.GetString(1));
                 }
-
-                if (reintent)
-                {
-                    reintent = false;
-                }
             }
             catch (Exception ex)
             {
@@ -112,7 +113,11 @@ namespace Welronia.Fpsico.Helpers
                     reintent = true;
                     closeConnection();
                     openConnection();
-                    listStudies = getStudiesFromBDOrigin(fileDLG);
+                    try { listStudies = getStudiesFromBDOrigin(fileDLG); } finally { reintent = false; }
+                }
+                else
+                {
+                    throw;
                 }
             }
 
@@ -132,11 +137,6 @@ namespace Welronia.Fpsico.Helpers
                 {
                     listStudies.Add("(" + reader.GetInt32(0) + ") " + reader.GetString(1));
                 }
-
-                if (reintent)
-                {
-                    reintent = false;
-                }
             }
             catch (Exception ex)
             {
@@ -145,7 +145,11 @@ namespace Welronia.Fpsico.Helpers
                     reintent = true;
                     closeConnection();
                     openConnection();
-                    listStudies = getStudiesFromBDDestination();
+                    try { listStudies = getStudiesFromBDDestination(); } finally { reintent = false; }
+                }
+                else
+                {
+                    throw;
                 }
             }
 
@@ -168,10 +172,6 @@ namespace Welronia.Fpsico.Helpers
                 {
                     answers.Add(reader.GetInt32(0) + "_" + reader.GetInt32(1) + "_" + reader.GetInt16(2));
                 }
-                if (reintent)
-                {
-                    reintent = false;
-                }
             }
             catch (Exception ex)
             {
@@ -180,7 +180,11 @@ namespace Welronia.Fpsico.Helpers
                     closeConnection();
                     openConnection();
                     reintent = true;
-                    answers = getAnswersTemplatesByQuestionFromBDDestination(idQuestionTemplate);
+                    try { answers = getAnswersTemplatesByQuestionFromBDDestination(idQuestionTemplate); } finally { reintent = false; }
+                }
+                else
+                {
+                    throw;
                 }
             }
             return answers;
@@ -204,10 +208,6 @@ namespace Welronia.Fpsico.Helpers
                         + "_" + reader.GetInt32(3) + "_" + reader.GetInt16(4) 
                         );
                 }
-                if (reintent)
-                {
-                    reintent = false;
-                }
             }
             catch (Exception ex)
             {
@@ -216,7 +216,11 @@ namespace Welronia.Fpsico.Helpers
                     closeConnection();
                     openConnection();
                     reintent = true;
-                    questions = getQuestionsTemplatesByStudyTemplateFromBDDestination(idStudyTemplate);
+                    try { questions = getQuestionsTemplatesByStudyTemplateFromBDDestination(idStudyTemplate); } finally { reintent = false; }
+                }
+                else
+                {
+                    throw;
                 }
             }
             return questions;
@@ -237,10 +241,6 @@ namespace Welronia.Fpsico.Helpers
                     // COUNT(*) yields a single row, so the last value read is the count.
                     cont = reader.GetInt32(0);
                 }
-                if (reintent)
-                {
-                    reintent = false;
-                }
             }
             catch (Exception ex)
             {
@@ -249,7 +249,11 @@ namespace Welronia.Fpsico.Helpers
                     closeConnection();
                     openConnection();
                     reintent = true;
-                    cont = getCountOfFixedAnswersBDDestination(idStudyTemplate);
+                    try { cont = getCountOfFixedAnswersBDDestination(idStudyTemplate); } finally { reintent = false; }
+                }
+                else
+                {
+                    throw;
                 }
             }
             return cont;
@@ -270,10 +274,6 @@ namespace Welronia.Fpsico.Helpers
                 {
                     cont.Add(reader.GetInt32(0));
                 }
-                if (reintent)
-                {
-                    reintent = false;
-                }
             }
             catch (Exception ex)
             {
@@ -282,7 +282,11 @@ namespace Welronia.Fpsico.Helpers
                     closeConnection();
                     openConnection();
                     reintent = true;
-                    cont = getCountOfFixedAnswersForEveryQuestionTemplateBDDestination();
+                    try { cont = getCountOfFixedAnswersForEveryQuestionTemplateBDDestination(); } finally { reintent = false; }
+                }
+                else
+                {
+                    throw;
                 }
             }
             return cont;
@@ -312,11 +316,6 @@ namespace Welronia.Fpsico.Helpers
 
                 // On a retry after the insert succeeded, a second study row is created.
                 id = (int)cmd.ExecuteScalar();
-
-                if (reintent)
-                {
-                    reintent = false;
-                }
             }
             catch (Exception ex)
             {
@@ -325,7 +324,11 @@ namespace Welronia.Fpsico.Helpers
                     closeConnection();
                     openConnection();
                     reintent = true;
-                    id = InsertStudyFromOldFormat(Population, StudyTemplateId);
+                    try { id = InsertStudyFromOldFormat(Population, StudyTemplateId); } finally { reintent = false; }
+                }
+                else
+                {
+                    throw;
                 }
             }
             return id;
@@ -345,10 +348,6 @@ namespace Welronia.Fpsico.Helpers
 
                 // Returns the affected-row count, not an id.
                 id = cmd.ExecuteNonQuery();
-                if (reintent)
-                {
-                    reintent = false;
-                }
             }
             catch (Exception ex)
             {
@@ -357,7 +356,11 @@ namespace Welronia.Fpsico.Helpers
                     closeConnection();
                     openConnection();
                     reintent = true;
-                    id = InsertStudyLanguage(StudyId, LanguageId);
+                    try { id = InsertStudyLanguage(StudyId, LanguageId); } finally { reintent = false; }
+                }
+                else
+                {
+                    throw;
                 }
             }
             return id;
@@ -392,16 +395,11 @@ namespace Welronia.Fpsico.Helpers
                 cmd.Parameters.AddWithValue("@FactorId", FactorId);
                 cmd.Parameters.AddWithValue("@IsVariable", isVariable);
 
-                // -1 is returned if no row was inserted or both attempts failed.
+                // -1 is returned if no row was inserted.
                 if (cmd.ExecuteNonQuery() > 0)
                 {
                     cmd.CommandText = sqlReturn;
                     id = (int)cmd.ExecuteScalar();
-                }
-
-                if (reintent)
-                {
-                    reintent = false;
                 }
             }
             catch (Exception ex)
@@ -411,7 +409,11 @@ namespace Welronia.Fpsico.Helpers
                     closeConnection();
                     openConnection();
                     reintent = true;
-                    id = InsertQuestion(idStudy, order, FactorId, isVariable, code);
+                    try { id = InsertQuestion(idStudy, order, FactorId, isVariable, code); } finally { reintent = false; }
+                }
+                else
+                {
+                    throw;
                 }
             }
 
@@ -438,11 +440,6 @@ namespace Welronia.Fpsico.Helpers
                     cmd.CommandText = sqlReturn;
                     id = (int)cmd.ExecuteScalar();
                 }
-
-                if (reintent)
-                {
-                    reintent = false;
-                }
             }
             catch (Exception ex)
             {
@@ -451,7 +448,11 @@ namespace Welronia.Fpsico.Helpers
                     closeConnection();
                     openConnection();
                     reintent = true;
-                    id = InsertAnswer(QuestionId, weight);
+                    try { id = InsertAnswer(QuestionId, weight); } finally { reintent = false; }
+                }
+                else
+                {
+                    throw;
                 }
             }
 
@@ -490,11 +491,6 @@ namespace Welronia.Fpsico.Helpers
                     cmdCompleted.Parameters.AddWithValue("@SurveyId", id);
                     cmdCompleted.ExecuteNonQuery();
                 }
-
-                if (reintent)
-                {
-                    reintent = false;
-                }
             }
             catch (Exception ex)
             {
@@ -503,7 +499,11 @@ namespace Welronia.Fpsico.Helpers
                     closeConnection();
                     openConnection();
                     reintent = true;
-                    id = InsertSurvey(StudyId, code);
+                    try { id = InsertSurvey(StudyId, code); } finally { reintent = false; }
+                }
+                else
+                {
+                    throw;
                 }
             }
 
@@ -523,10 +523,6 @@ namespace Welronia.Fpsico.Helpers
 
 
                 cmd.ExecuteNonQuery();
-                if (reintent)
-                {
-                    reintent = false;
-                }
             }
             catch (Exception ex)
             {
@@ -535,7 +531,11 @@ namespace Welronia.Fpsico.Helpers
                     closeConnection();
                     openConnection();
                     reintent = true;
-                    InsertSurveyAnswer(StudyId, SurveyId, QuestionId, AnswerId);
+                    try { InsertSurveyAnswer(StudyId, SurveyId, QuestionId, AnswerId); } finally { reintent = false; }
+                }
+                else
+                {
+                    throw;
                 }
             }
         }
@@ -573,11 +573,6 @@ namespace Welronia.Fpsico.Helpers
                     cmd.CommandText = sqlReturn;
                     id = (int)cmd.ExecuteScalar();
                 }
-
-                if (reintent)
-                {
-                    reintent = false;
-                }
             }
             catch (Exception ex)
             {
@@ -586,7 +581,11 @@ namespace Welronia.Fpsico.Helpers
                     closeConnection();
                     openConnection();
                     reintent = true;
-                    id = InsertLiteral(LiteralText, StudyId, QuestionId, AnswerId, QuestionTemplateId, AnswerTemplateId, languageId);
+                    try { id = InsertLiteral(LiteralText, StudyId, QuestionId, AnswerId, QuestionTemplateId, AnswerTemplateId, languageId); } finally { reintent = false; }
+                }
+                else
+                {
+                    throw;
                 }
             }
 
@@ -597,10 +596,10 @@ namespace Welronia.Fpsico.Helpers
         public static string idAnswerList = "idAnswerList";
         /// <summary>
         /// Copies every template question of the study template into the study with its literal and
-        /// answers, and returns the new question ids under the key idQuestionList and, at the same
+        /// answers in language languageId, and returns the new question ids under the key idQuestionList and, at the same
         /// index under idAnswerList, the new ids of that question's answers joined by '_'.
         /// </summary>
-        public static Dictionary<string, List<string>> AddFixedQuestionsAndAnswersToStudy(int idStudy, int idStudyTemplate = 1) 
+        public static Dictionary<string, List<string>> AddFixedQuestionsAndAnswersToStudy(int idStudy, int idStudyTemplate = 1, int languageId = 1) 
         {
             checkIfConnectionIsOpenedAndOpenConnection();
 
@@ -608,10 +607,10 @@ namespace Welronia.Fpsico.Helpers
             try
             {
 
-                // The join gives one row per question literal, so a question with literals in
-                // several languages is inserted once per language.
-                OleDbCommand cmd = new OleDbCommand("SELECT qt.QuestionTemplateId, qt.Code, qt.[Order], qt.FactorId, l.LiteralText, l.LanguageId FROM(QuestionTemplate qt INNER JOIN Literal l ON qt.QuestionTemplateId = l.QuestionTemplateId) WHERE(qt.StudyTemplateId = @idStudyTemplate)", cn);  
+                // The join gives one row per question, with its literal in the study's language.
+                OleDbCommand cmd = new OleDbCommand("SELECT qt.QuestionTemplateId, qt.Code, qt.[Order], qt.FactorId, l.LiteralText, l.LanguageId FROM(QuestionTemplate qt INNER JOIN Literal l ON qt.QuestionTemplateId = l.QuestionTemplateId) WHERE(qt.StudyTemplateId = @idStudyTemplate AND l.LanguageId = @LanguageId)", cn);  
                 cmd.Parameters.AddWithValue("@idStudyTemplate", idStudyTemplate);
+                cmd.Parameters.AddWithValue("@LanguageId", languageId);
                 OleDbDataReader reader = cmd.ExecuteReader();
 
                 int questionCont = 0;
@@ -624,7 +623,7 @@ namespace Welronia.Fpsico.Helpers
                     int order = reader.GetInt16(2);
                     int FactorId = reader.GetInt16(3);
                     string textLiteral = reader.GetString(4);
-                    int languageId = reader.GetInt16(5);
+                    languageId = reader.GetInt16(5);
                     int idQ = InsertQuestion(idStudy, order, FactorId, false, code);
                     listIdQuestions.Add(idQ + "");
                     InsertLiteral(textLiteral, idStudy, QuestionId: idQ, languageId: languageId);
@@ -648,10 +647,6 @@ namespace Welronia.Fpsico.Helpers
 
                 li.Add(BDHelperOleDbImportOldFormat.idQuestionList, listIdQuestions);
                 li.Add(BDHelperOleDbImportOldFormat.idAnswerList, listIdAnswers);
-                if (reintent)
-                {
-                    reintent = false;
-                }
             }
             catch (Exception ex)
             {
@@ -660,7 +655,11 @@ namespace Welronia.Fpsico.Helpers
                     closeConnection();
                     openConnection();
                     reintent = true;
-                    li = AddFixedQuestionsAndAnswersToStudy(idStudy, idStudyTemplate);
+                    try { li = AddFixedQuestionsAndAnswersToStudy(idStudy, idStudyTemplate, languageId); } finally { reintent = false; }
+                }
+                else
+                {
+                    throw;
                 }
             }
             return li;

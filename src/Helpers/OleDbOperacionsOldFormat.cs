@@ -136,8 +136,8 @@ namespace Welronia.Fpsico.Helpers
 
         /// <summary>
         /// Builds the study from the lists filled by checkValidFormat. Does nothing if the last
-        /// check failed or the connection cannot open; any exception is swallowed, so the caller
-        /// gets no signal of failure.
+        /// check failed or the connection cannot open; any exception reaches the caller, and the
+        /// connection is closed either way.
         /// </summary>
         public static void createStudy(string destConnectionString)
         {
@@ -229,12 +229,14 @@ namespace Welronia.Fpsico.Helpers
 
 
                 }
-
-                // The connection is closed only when no exception was raised before this point.
-                BDHelperOleDbImportOldFormat.closeConnection();
             }
             catch (Exception e)
             {
+                throw;
+            }
+            finally
+            {
+                BDHelperOleDbImportOldFormat.closeConnection();
             }
         }
     }

@@ -575,10 +575,12 @@ namespace Welronia.Fpsico.Helpers
             long lastSourceIdWorking = -1;
             bool finished = false;
             // Loops until one pass completes without an exception. Any failure triggers cleanup
-            // and a new attempt from the last finished survey, so a failure that keeps recurring
-            // loops forever.
+            // and a new attempt from the last finished survey; a pass that fails before finishing
+            // a survey ends the import with its exception, so a failure that keeps recurring
+            // reaches the caller.
             while (finished == false)
             {
+                long passStartSourceId = lastSourceIdWorking;
                 try
                 {
                     sourceConnection = new OleDbConnection(sourceConnectionString);
@@ -790,6 +792,10 @@ namespace Welronia.Fpsico.Helpers
                     // first pass the bound is the highest SurveyId that existed before the import
                     // started.
                     new OleDbCommand($"delete * from Survey where Surveyid > {lastDestIdWorking}", destConnection).ExecuteNonQuery();
+                    if (lastSourceIdWorking == passStartSourceId)
+                    {
+                        throw;
+                    }
                 }
                 finally
                 {
@@ -993,7 +999,7 @@ namespace Welronia.Fpsico.Helpers
                         while (destAnswersReader.Read())
                         {
                             aTemplateId.Value = destAnswersReader.GetInt32(0);
-                            weight.Value = (!destAnswersReader.IsDBNull(1) ? (short?)destAnswersReader.GetInt16(1) : null);
+                            weight.Value = (!destAnswersReader.IsDBNull(1) ? (object)destAnswersReader.GetInt16(1) : DBNull.Value);
                             questionId.Value = destAnswersReader.GetInt32(2);
                             insertAnswersQuery.ExecuteNonQuery();
                         }

@@ -13,7 +13,7 @@ namespace Welronia.Fpsico.Models
       public class ExportToXlsDataModel
    {
        ///Prototypo SQL
-       private const string sVwExportData = @"Select DISTINCT SSAQFL.StudyId, SSAQFL.ISCompleted, SSAQFL.SurveyId, SSAQFL.QuestionId, SSAQFL.Order, SSAQFL.IsVariable, SSAQFL.Factor, SSAQFL.Code as numPregunta, left(Literal.LiteralText,255) as Pregunta, SSAQFL.Respuesta from literal inner join (Select SSAQF.StudyId, SSAQF.ISCompleted, SSAQF.SurveyId, SSAQF.QuestionId, SSAQF.Order, SSAQF.IsVariable, SSAQF.Code, SSAQF.FactorId, SSAQF.Factor, left(Literal.LiteralText,255) as Respuesta from Literal inner join (Select SSAQ.StudyId, SSAQ.ISCompleted, SSAQ.SurveyId, SSAQ.QuestionId, SSAQ.Order, SSAQ.IsVariable, SSAQ.Code, SSAQ.FactorId, SSAQ.AnswerId, Factor.Code as Factor from Factor right join (SELECT  SSA.StudyId, SSA.ISCompleted, SSA.SurveyId, SSA.AnswerId, Question.QuestionId, Question.Order, Question.IsVariable, Question.Code, Question.FactorId from Question inner join (Select S.StudyId, S.IsCompleted, SurveyAnswer.SurveyId, SurveyAnswer.QuestionId, SurveyAnswer.AnswerId from SurveyAnswer inner join (Select StudyId, SurveyId, IsCompleted from Survey  where StudyID = {0}) S on SurveyAnswer.SurveyId = S.SurveyId) SSA  on Question.QuestionId = SSA.QuestionId and Question.StudyID = SSA.StudyID) SSAQ  on SSAQ.FactorId = Factor.FactorId) SSAQF  on SSAQF.AnswerId = Literal.AnswerId) SSAQFL  on SSAQFL.QuestionId = Literal.QuestionId ORDER BY SSAQFL.StudyId, SSAQFL.IsVariable DESC, SSAQFL.Order";
+       private const string sVwExportData = @"Select DISTINCT SSAQFL.StudyId, SSAQFL.ISCompleted, SSAQFL.SurveyId, SSAQFL.QuestionId, SSAQFL.Order, SSAQFL.IsVariable, SSAQFL.Factor, SSAQFL.Code as numPregunta, left(Literal.LiteralText,255) as Pregunta, SSAQFL.Respuesta from literal inner join (Select SSAQF.StudyId, SSAQF.ISCompleted, SSAQF.SurveyId, SSAQF.QuestionId, SSAQF.Order, SSAQF.IsVariable, SSAQF.Code, SSAQF.FactorId, SSAQF.Factor, left(Literal.LiteralText,255) as Respuesta from Literal inner join (Select SSAQ.StudyId, SSAQ.ISCompleted, SSAQ.SurveyId, SSAQ.QuestionId, SSAQ.Order, SSAQ.IsVariable, SSAQ.Code, SSAQ.FactorId, SSAQ.AnswerId, Factor.Code as Factor from Factor right join (SELECT  SSA.StudyId, SSA.ISCompleted, SSA.SurveyId, SSA.AnswerId, Question.QuestionId, Question.Order, Question.IsVariable, Question.Code, Question.FactorId from Question inner join (Select S.StudyId, S.IsCompleted, SurveyAnswer.SurveyId, SurveyAnswer.QuestionId, SurveyAnswer.AnswerId from SurveyAnswer inner join (Select StudyId, SurveyId, IsCompleted from Survey  where StudyID = {0}) S on SurveyAnswer.SurveyId = S.SurveyId) SSA  on Question.QuestionId = SSA.QuestionId and Question.StudyID = SSA.StudyID) SSAQ  on SSAQ.FactorId = Factor.FactorId) SSAQF  on SSAQF.AnswerId = Literal.AnswerId where Literal.LanguageId = @AnswerLanguageId) SSAQFL  on SSAQFL.QuestionId = Literal.QuestionId where Literal.LanguageId = @LanguageId ORDER BY SSAQFL.StudyId, SSAQFL.IsVariable DESC, SSAQFL.Order";
 
         public int StudyId { get; set; }
         public short LanguageId { get; set; }
@@ -26,22 +26,23 @@ namespace Welronia.Fpsico.Models
         public string Respuesta { get; set; }
 
         /// <summary>
-        /// shLanguage is never used, so literals of every language are joined in and one question
-        /// can come back once per language.
+        /// The question and answer texts are those of language shLanguage.
         /// </summary>
         public static List<ExportToXlsDataModel> Get_ExportData(short shLanguage, int iStudyId)
         {
             string cn = Constants.GetConnectionstring(App.Current.CurrentProvider, "FPSICO");
-            OleDbConnection conn = new OleDbConnection
+            using OleDbConnection conn = new OleDbConnection
             {
                 ConnectionString = cn
             };
-            OleDbCommand cmd = new OleDbCommand();
+            using OleDbCommand cmd = new OleDbCommand();
             cmd.Connection = conn;
             cmd.CommandType = System.Data.CommandType.Text;
             // The study id is formatted straight into the SQL; it is an int, so only digits reach
             // the text.
             cmd.CommandText = string.Format(sVwExportData, iStudyId);
+            cmd.Parameters.AddWithValue("@AnswerLanguageId", shLanguage);
+            cmd.Parameters.AddWithValue("@LanguageId", shLanguage);
             // Zero means no timeout, so a large study blocks until the query finishes.
             cmd.CommandTimeout = 0;
             conn.Open(); //Se abre la conexión
