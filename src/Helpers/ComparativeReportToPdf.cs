@@ -73,7 +73,7 @@ namespace Welronia.Fpsico.Helpers
             rc.FontSmall = new iTextSharp.text.Font(rc.BaseFont, 10, 0, iTextSharp.text.BaseColor.Black);
             rc.FontXSmall = new iTextSharp.text.Font(rc.BaseFont, 8, 0, iTextSharp.text.BaseColor.Black);
             rc.FontBig = new iTextSharp.text.Font(rc.BaseFont, 16, 0, iTextSharp.text.BaseColor.Black);
-            rc.FontBigBold = new iTextSharp.text.Font(rc.BaseFont, 18, 0, iTextSharp.text.BaseColor.Black);
+            rc.FontBigBold = new iTextSharp.text.Font(rc.BaseFont, 18, 1, iTextSharp.text.BaseColor.Black);
             rc.FontXtraSmall = new iTextSharp.text.Font(iTextSharp.text.FontFactory.GetFont("Arial", 4, 0, iTextSharp.text.BaseColor.Black));
             rc.FontCursive = new iTextSharp.text.Font(rc.BaseFont, 16, 2, iTextSharp.text.BaseColor.Black);
             this.ProgressProperties = progressProperties;
@@ -240,6 +240,7 @@ namespace Welronia.Fpsico.Helpers
             {
                 // Runs on the UI thread because ProgressProperties is bound to the window.
                 App.Current.Dispatcher.Invoke(new Action(() => { ProgressProperties.ShowProgress = false; }), DispatcherPriority.Send);
+                _database.Dispose();
             }
         }
 
@@ -1070,7 +1071,7 @@ namespace Welronia.Fpsico.Helpers
         public string ObtenerTextoFiltro(int languageId, ObservableCollection<Welronia.Fpsico.ViewModels.AdminGeneralReportParam> parameters)
         {
             string sFiltro = "";
-            FpsicoModel FPSICODB = new FpsicoModel();
+            using FpsicoModel FPSICODB = new FpsicoModel();
             foreach (var item in parameters)
             {
                 // An answer id of 0 means no filter on that question.

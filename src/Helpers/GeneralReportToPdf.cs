@@ -339,7 +339,7 @@ namespace Welronia.Fpsico.Helpers
             OleDbOperations_Reports oleDbOpReport = new OleDbOperations_Reports();
 
             // These zone descriptions come from the study's template and feed the per-factor
-            // charts. The zone table below reads all zones instead.
+            // charts. The zone table below reads the same zones.
             var lZones = _database.Zones.Where(x => x.StudyTemplateId == study.StudyTemplateId).OrderBy(x => x.ZoneId).Select(x => x.Description).ToList();
 
             foreach (var item in lFactors)
@@ -378,11 +378,11 @@ namespace Welronia.Fpsico.Helpers
                 // The headers and the values come from two passes over the same ZoneId ordering.
                 // This keeps each count under its own zone name, filling one row of four cells
                 // each.
-                foreach (var itemZone in App.Current.DB.Zones.OrderBy(x => x.ZoneId))
+                foreach (var itemZone in App.Current.DB.Zones.Where(x => x.StudyTemplateId == study.StudyTemplateId).OrderBy(x => x.ZoneId))
                 {
                     rc.SetCell(ref tableZones, itemZone.Description);
                 }
-                foreach (var itemZone in App.Current.DB.Zones.OrderBy(x => x.ZoneId))
+                foreach (var itemZone in App.Current.DB.Zones.Where(x => x.StudyTemplateId == study.StudyTemplateId).OrderBy(x => x.ZoneId))
                 {
                     // The factor's position in lFactors, counted from 1, is used as the key. This
                     // only works while that position lines up with how rInfo numbers factors. If
@@ -570,11 +570,11 @@ namespace Welronia.Fpsico.Helpers
 
                 // Each answer's share is rounded to one decimal before summing, so the sum can
                 // miss 100. For example, 3 answers of 1 vote each out of 3 surveys give 33.3 +
-                // 33.3 + 33.3 = 99.9.
-                double dPorcentaje = (double)lPreguntasFiltradas.Sum(x => Decimal.Round(Decimal.Divide(x.Count * 100, iSurveys), 1));
-                // The rounding remainder goes to the last answer that has a nonzero count. This
-                // step needs at least one such answer in the filtered list.
-                int iRespuestaUltima = lPreguntasFiltradas.Where(x => x.Count != 0).Last().AnswerId;
+                // 33.3 + 33.3 = 99.9. With no surveys every share is 0.
+                double dPorcentaje = iSurveys > 0 ? (double)lPreguntasFiltradas.Sum(x => Decimal.Round(Decimal.Divide(x.Count * 100, iSurveys), 1)) : 0;
+                // The rounding remainder goes to the last answer that has a nonzero count. With no
+                // such answer, no answer gets it.
+                int iRespuestaUltima = lPreguntasFiltradas.Where(x => x.Count != 0).LastOrDefault()?.AnswerId ?? 0;
                 // Remainder that brings the column to exactly 100. In the 3 × 33.3 example it is
                 // 0.1, so the last answer shows 33.4.
                 double d = Math.Round(100 - dPorcentaje, 1);
@@ -584,7 +584,7 @@ namespace Welronia.Fpsico.Helpers
                     rc.SetCell(ref textTableD1, itemResp.Respuesta);
                     // Same rounding as the sum above, so that adding d afterwards makes the shown
                     // values add up to 100.0.
-                    double r = (double)Decimal.Round(Decimal.Divide(itemResp.Count, iSurveys) * 100, 1);
+                    double r = iSurveys > 0 ? (double)Decimal.Round(Decimal.Divide(itemResp.Count, iSurveys) * 100, 1) : 0;
                     // Only one answer gets the correction. Answers with a zero count are never
                     // adjusted, so they always print 0 %.
                     if (d != 0 && itemResp.AnswerId == iRespuestaUltima)
@@ -647,7 +647,7 @@ namespace Welronia.Fpsico.Helpers
         public string ObtenerTextoFiltro(int languageId, ObservableCollection<AdminGeneralReportParam> parameters)
         {
             string s = "";
-            FpsicoModel db = new FpsicoModel();
+            using FpsicoModel db = new FpsicoModel();
             foreach (var item in parameters)
             {
                 // A SelectedAnswerId of 0 means no filter on that question.

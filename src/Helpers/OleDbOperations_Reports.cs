@@ -21,7 +21,8 @@ namespace Welronia.Fpsico.Helpers
         /// <summary>
         /// Per completed survey and factor, this view sums the answer weights and picks the zone
         /// whose RankFrom..RankTo range contains the sum. A sum that falls in no range gives a null
-        /// ZoneId. TOP 1 keeps one zone when ranges overlap. {0} is the study id.
+        /// ZoneId, which is read as zone 0. TOP 1 keeps one zone when ranges overlap. {0} is the
+        /// study id.
         /// </summary>
         const string sVwFactorsWeightByZone = "SELECT G3.StudyId, G3.Surveyid, G3.FactorId, G3.Code, G3.SumOfSumOfWeight   , (SELECT TOP 1 FZ.ZoneId FROM FactorZone AS FZ WHERE G3.SumOfSumOfWeight Between FZ.RankFrom and FZ.RankTo and FZ.FActorId = G3.FactorId) AS ZoneId FROM ( SELECT G.StudyId, G.SurveyId, G.FactorId, F.Code, Sum(G.SumOfWeight) AS SumOfSumOfWeight FROM Factor F inner join ( select SSAQA.StudyId, SSAQA.SurveyId, SSAQA.FactorId, F.Code, sum(SSAQA.Weight) AS SumOfWeight from Factor F inner join ( select SSAQ.StudyId, SSAQ.SurveyId, SSAQ.IsCompleted, SSAQ.FactorId, A.Weight from Answer A inner join ( select SSA.StudyId, SSA.SurveyId, SSA.IsCompleted, SSA.AnswerId, Q.FactorId from Question Q INNER JOIN ( select S.StudyId, SA.SurveyId, S.IsCompleted, SA.QuestionId, SA.AnswerId from SurveyAnswer SA inner join (select SurveyId, StudyId, IsCompleted from Survey where StudyID = {0}) S ON SA.SurveyId = S.SurveyId) SSA ON Q.QuestionId = SSA.QuestionId) SSAQ ON A.AnswerId = SSAQ.AnswerId) SSAQA ON F.FactorId = SSAQA.FactorId WHERE SSAQA.IsCompleted = true GROUP BY SSAQA.StudyId, SSAQA.SurveyId, SSAQA.FactorId, F.Code) G on F.FactorId = G.FactorId GROUP BY G.StudyId, G.SurveyId, F.Code, G.FactorId ) G3 ";
         /// <summary>
@@ -105,7 +106,7 @@ namespace Welronia.Fpsico.Helpers
                         // it is read as text and parsed. A fractional sum would make Int32.Parse
                         // throw.
                         newItem.TotalWeight = Int32.Parse(dr[3].ToString());
-                        newItem.ZoneId = dr.GetInt16(4);
+                        newItem.ZoneId = dr.IsDBNull(4) ? (short)0 : dr.GetInt16(4);
                         newItem.Workers = dr.GetInt32(5);
                         // Percent of the selected surveys that fall in this zone, kept to one
                         // decimal. Example: 7 workers out of 30 surveys gives 23.333…, which
@@ -199,7 +200,7 @@ namespace Welronia.Fpsico.Helpers
                     {
                         TrabajadoresFactorYRiesgo newItem = new TrabajadoresFactorYRiesgo();
                         newItem.FactorId = dr.GetInt16(0);
-                        newItem.ZoneId = dr.GetInt16(1);
+                        newItem.ZoneId = dr.IsDBNull(1) ? (short)0 : dr.GetInt16(1);
                         newItem.Workers = dr.GetInt32(2);
                         lData.Add(newItem);
                     }
@@ -548,7 +549,7 @@ namespace Welronia.Fpsico.Helpers
                         newItem.FactorId = dr.GetInt16(2);
                         newItem.Code = dr.GetString(3);
                         newItem.TotalWeight = Int32.Parse(dr[4].ToString());
-                        newItem.ZoneId = dr.GetInt16(5);
+                        newItem.ZoneId = dr.IsDBNull(5) ? (short)0 : dr.GetInt16(5);
 
                         // SingleOrDefault throws if a survey id appears twice in SurveyList. An
                         // unmatched survey gets 0, which leaves AU null and AUId 0 below.

@@ -104,6 +104,8 @@ namespace Welronia.Fpsico.Helpers
             // reopened for stamping.
             document.Close();
             tempStream.Close();
+            reader1.Close();
+            reader2.Close();
 
             string tempPath2 = Path.GetTempFileName();
 
@@ -130,6 +132,7 @@ namespace Welronia.Fpsico.Helpers
                 // The stamper must close before EncryptPdf reads tempPath2, or the file would be
                 // incomplete.
                 stamper.Close();
+                reader.Close();
 
                 stream.Close();
             }
@@ -165,9 +168,9 @@ namespace Welronia.Fpsico.Helpers
             bool bIsSaved = false;
             PdfReader reader = new PdfReader(sPdfSource);
 
-            // On an IOException, for example when the target file is open elsewhere, the next name
-            // is tried: "name (0).pdf", then "name (1).pdf", and so on. The loop retries without
-            // limit, so an IOException that keeps recurring never ends it.
+            // On an IOException over a target file that exists, for example one open elsewhere,
+            // the next name is tried: "name (0).pdf", then "name (1).pdf", and so on. Any other
+            // IOException, such as a missing folder, is thrown.
             while (!bIsSaved)
             {
                 try
@@ -179,7 +182,7 @@ namespace Welronia.Fpsico.Helpers
                         fs.Close();
                     }
                 }
-                catch (IOException)
+                catch (IOException) when (File.Exists(sPdfNew + ".pdf"))
                 {
                     sPdfNew = sPdfNewTemp + " (" + i + ")";
                     i++;
@@ -191,9 +194,8 @@ namespace Welronia.Fpsico.Helpers
 
         public PdfPCell AddParagraph(Document doc, string Text, Font font)
         {
-            // Line breaks and double spaces are removed, so text pasted from an indented source
-            // collapses. Note that "a  b" becomes "ab", not "a b".
-            string text = Text.Replace(Environment.NewLine, string.Empty).Replace("  ", string.Empty);
+            // Line breaks become spaces and double spaces single ones, so "a  b" becomes "a b".
+            string text = Text.Replace(Environment.NewLine, " ").Replace("  ", " ");
             PdfPCell cell = new PdfPCell();
             Paragraph p = new Paragraph(18, text, font);
 
@@ -250,7 +252,7 @@ namespace Welronia.Fpsico.Helpers
                 BmpBitmapEncoder enc = new BmpBitmapEncoder();
                 enc.Frames.Add(BitmapFrame.Create(image));
                 enc.Save(outStream);
-                var bitmap = new Bitmap(outStream);
+                using var bitmap = new Bitmap(outStream);
                 using (MemoryStream memory_stream = new MemoryStream())
                 {
                     bitmap.Save((System.IO.Stream)memory_stream, ImageFormat.Bmp);

@@ -237,7 +237,7 @@ namespace Welronia.Fpsico.Helpers
                 bitmapEncoder.Frames.Add(BitmapFrame.Create(bn));
                 bitmapEncoder.Save(ms);
 
-                var tempBitmap = new System.Drawing.Bitmap(ms);
+                using var tempBitmap = new System.Drawing.Bitmap(ms);
                 using (MemoryStream tms = new MemoryStream())
                 {
                     tempBitmap.Save(tms, System.Drawing.Imaging.ImageFormat.Bmp);

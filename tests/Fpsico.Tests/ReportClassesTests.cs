@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading.Tasks;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
 using Welronia.Fpsico.Helpers;
@@ -59,6 +60,10 @@ namespace Welronia.Fpsico.Tests
             Assert.True(reader.IsEncrypted());
             Assert.Equal(PdfWriter.ALLOW_PRINTING, reader.Permissions & (PdfWriter.ALLOW_PRINTING | PdfWriter.ALLOW_COPY | PdfWriter.ALLOW_MODIFY_CONTENTS));
             reader.Close();
+
+            // A folder that is missing is an error, not a reason to try other names.
+            var missingFolder = Task.Run(() => reportClasses.EncryptPdf(source, Path.Combine(_folder, "Falta", "Encuesta")));
+            Assert.IsType<DirectoryNotFoundException>(Assert.Throws<AggregateException>(() => missingFolder.Wait(TimeSpan.FromSeconds(30))).InnerException);
         }
 
         [Fact]
