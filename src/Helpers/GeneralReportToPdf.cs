@@ -63,28 +63,29 @@ namespace Welronia.Fpsico.Helpers
 
             _database = new FpsicoModel();
 
-            Application.Current.Dispatcher.Invoke(
-                new Action(() =>
-                {
-                    ProgressProperties.IsIndeterminated = true;
-                    ProgressProperties.ShowProgress = true;
-                    ProgressProperties.ProgressMessage = "Paso 2 de 5 - Calculando trabajadores por factor y riesgo ...";
-                }), DispatcherPriority.Send);
-            // These loads must run before the results section, which reads both workers per risk
-            // level and statistics per factor from rInfo.
-            rInfo.LoadTrabajadoresPorFactorYRiesgo();
- 
-            Application.Current.Dispatcher.Invoke(
-                new Action(() =>
-                {
-                    ProgressProperties.IsIndeterminated = true;
-                    ProgressProperties.ShowProgress = true;
-                    ProgressProperties.ProgressMessage = "Paso 3 de 5 - Calculando estadísticas por factor ...";
-                }), DispatcherPriority.Send);
-            rInfo.LoadEstadisticasPorFactor();
-
             try
             {
+                Application.Current.Dispatcher.Invoke(
+                    new Action(() =>
+                    {
+                        ProgressProperties.IsIndeterminated = true;
+                        ProgressProperties.ShowProgress = true;
+                        ProgressProperties.ProgressMessage = "Paso 2 de 5 - Calculando trabajadores por factor y riesgo ...";
+                    }), DispatcherPriority.Send);
+                // These loads must run before the results section, which reads both workers per
+                // risk level and statistics per factor from rInfo. A failure in them is reported
+                // by the catch below like any other.
+                rInfo.LoadTrabajadoresPorFactorYRiesgo();
+ 
+                Application.Current.Dispatcher.Invoke(
+                    new Action(() =>
+                    {
+                        ProgressProperties.IsIndeterminated = true;
+                        ProgressProperties.ShowProgress = true;
+                        ProgressProperties.ProgressMessage = "Paso 3 de 5 - Calculando estadísticas por factor ...";
+                    }), DispatcherPriority.Send);
+                rInfo.LoadEstadisticasPorFactor();
+
                 string titleFooter = ObtenerTextoFiltro(languageId, parameters);
                 var localTemplatepathFile = AppDomain.CurrentDomain.BaseDirectory + "\\" + this.ResourceDictionary["PdfReportAgrupadoTemplate"];
                 var targetPdfFinal = Path.GetTempFileName();

@@ -14,11 +14,6 @@ namespace Welronia.Fpsico.Helpers
     /// </summary>
     public class GraphicsMaker
     {
-        /// <summary>
-        /// Shared by every static method and replaced with a new context on each call, so calls on
-        /// different threads replace each other's context.
-        /// </summary>
-        static FpsicoModel _database;
         private bool _hasError;
         /// <summary>
         /// Every pixel size and font size is multiplied by this, so layout constants below are in
@@ -80,7 +75,7 @@ namespace Welronia.Fpsico.Helpers
             /// <returns></returns>
             public static Bitmap GetMainFactorsImage(Study Study, Language Language, int width, ReportClasses.ReportInfoAgrupado rInfo, List<Factor> lFactors, bool bTitle, bool bBorder)
             {
-                _database = new FpsicoModel();
+                using FpsicoModel _database = new FpsicoModel();
                 OleDbOperations_Reports oleOps_Reports = new OleDbOperations_Reports();
 
                 var ValorsFactor = rInfo.ValoracionesFactorsList(0); // principals
@@ -170,7 +165,7 @@ namespace Welronia.Fpsico.Helpers
             /// <returns></returns>
             public static Bitmap GetQuestionDetailImage(Study Study, Language Language, int width, int iSurveys, List<PreguntasPorFactor> lRespuestas, bool bTitle, bool bBorder)
             {
-                _database = new FpsicoModel();
+                using FpsicoModel _database = new FpsicoModel();
 
                 // Legend labels are sorted by AnswerId, but the values below follow the order of
                 // lRespuestas as given, so lRespuestas must already be in AnswerId order or the
@@ -237,7 +232,7 @@ namespace Welronia.Fpsico.Helpers
             /// <returns></returns>
             public static Bitmap GetParticipationRate(Study study, Language Language, int width, ReportClasses.ReportInfo rInfo)
             {
-                _database = new FpsicoModel();
+                using FpsicoModel _database = new FpsicoModel();
 
                 int iCountEP1 = rInfo.SurveyListToListId().Count();
                 // Population is a nullable column; .Value throws when it is null or when no study
@@ -263,7 +258,7 @@ namespace Welronia.Fpsico.Helpers
             /// <returns></returns>
             public static Bitmap GetParticipationRate_byVariable(Study study, Language language, int width, ReportClasses.ReportInfo rInfo, Question q)
             {
-                _database = new FpsicoModel();
+                using FpsicoModel _database = new FpsicoModel();
 
                 List<int> lSurveyId = rInfo.SurveyListToListId();
                 // When rInfo covers every survey of the study, answers are counted by study
@@ -589,6 +584,7 @@ namespace Welronia.Fpsico.Helpers
                     {
                         if (bBorder)
                         {
+                            g.FillRectangle(bBorderGrafic, new Rectangle(0, 0, width, height));
                             g.FillRectangle(bBgndGlobal, new Rectangle(alt, alt, width - (2 * alt), height - (2 * alt)));
                         }
                         else
@@ -782,8 +778,8 @@ namespace Welronia.Fpsico.Helpers
                         // The scale step is maxValue / 5, rounded up, so the top gridline is the
                         // smallest multiple of 5 at or above the largest value. For example, a
                         // maximum of 23 gives steps of 5 and a top label of 25. When every value
-                        // is 0, maxLabel is 0 and the bar width divides by zero.
-                        labelHeight = resto != 0 ? int.Parse((linealScaleVal / scaleSteps).ToString()) + 1 : int.Parse((linealScaleVal / scaleSteps).ToString());
+                        // is 0, the steps are 1 and the top label 5.
+                        labelHeight = resto != 0 || maxValue == 0 ? int.Parse((linealScaleVal / scaleSteps).ToString()) + 1 : int.Parse((linealScaleVal / scaleSteps).ToString());
 
                         int maxLabel = (labelHeight * scaleSteps);
                         for (int i = 0; i <= scaleSteps; i++)
@@ -894,7 +890,7 @@ namespace Welronia.Fpsico.Helpers
             /// <returns></returns>
             public static List<Bitmap> GetComparativoResumenImage(Study Study, Language language, int width, ReportClasses.ReportInfoComparativo rInfo, List<Factor> lFactors, bool bTitle, bool bBorder, List<string> lAU)
             {
-                _database = new FpsicoModel();
+                using FpsicoModel _database = new FpsicoModel();
                 List<Bitmap> listGraficos = new List<Bitmap>();
 
                 OleDbOperations_Reports oleOps_Reports = new OleDbOperations_Reports();
@@ -1080,7 +1076,7 @@ namespace Welronia.Fpsico.Helpers
             /// <returns></returns>
             public static Bitmap GetComparativoFactorsImage(Study Study, Language Language, int width, ReportClasses.ReportInfoComparativo rInfo, Factor factor, bool bTitle, bool bBorder, List<string> lAU)
             {
-                _database = new FpsicoModel();
+                using FpsicoModel _database = new FpsicoModel();
                 OleDbOperations_Reports oleOps_Reports = new OleDbOperations_Reports();
 
                 var DTComparativoResumen = rInfo.ComparativoResumen();
@@ -1108,7 +1104,8 @@ namespace Welronia.Fpsico.Helpers
                     // Each zone share is rounded to one decimal, so the four shares can sum to
                     // something other than 100. The remainder goes to the highest non-zero zone,
                     // from 4 down to 1. For example, 1/3, 1/3, 1/3 and 0 round to 33.3 + 33.3 +
-                    // 33.3 + 0 = 99.9, so zone 3 becomes 33.4.
+                    // 33.3 + 0 = 99.9, so zone 3 becomes 33.4. A unit with no rows keeps four
+                    // empty zones.
                     double valorFix = Math.Round(100 - sumValues, 1);
                     // The difference is rounded to one decimal first, so floating-point noise in
                     // the sum does not trigger a correction by itself.
@@ -1126,7 +1123,7 @@ namespace Welronia.Fpsico.Helpers
                         {
                             valorZone2 = valorZone2 + valorFix;
                         }
-                        else
+                        else if (valorZone1 != 0)
                         {
                             valorZone1 = valorZone1 + valorFix;
                         }
@@ -1397,6 +1394,7 @@ namespace Welronia.Fpsico.Helpers
                     {
                         if (bBorder)
                         {
+                            g.FillRectangle(bBorderGrafic, new Rectangle(0, 0, width, height));
                             g.FillRectangle(bBgndGlobal, new Rectangle(alt, alt, width - (2 * alt), height - (2 * alt)));
                         }
                         else

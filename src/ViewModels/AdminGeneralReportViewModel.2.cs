@@ -101,18 +101,20 @@ namespace Welronia.Fpsico.ViewModels
 
         string _old_HashParameters;
         ImageSource _MainImage;
+
+        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
+
         /// <summary>
-        /// Builds a cache key by concatenating each parameter's SelectedAnswerId in collection
-        /// order, with no separator. Different selections can therefore give the same key, for
-        /// example ids 1 and 23 versus 12 and 3 both give "123", and the cached image would then be
-        /// reused.
+        /// Builds a cache key from each parameter's SelectedAnswerId in collection order, each
+        /// followed by a comma, so ids 1 and 23 give "1,23," and 12 and 3 give "12,3,".
         /// </summary>
         string GetHashParameters(ObservableCollection<AdminGeneralReportParam> Parameters)
         {
             var re = "";
             foreach (var p in Parameters)
             {
-                re += p.SelectedAnswerId;
+                re += p.SelectedAnswerId + ",";
             }
             return re;
         }
@@ -132,14 +134,17 @@ namespace Welronia.Fpsico.ViewModels
 
                 List<Factor> factors = App.Current.DB.Factors.Select(x => x).ToList();
 
-                var image = GraphicsMaker.Agrupado.GetMainFactorsImage(Study, App.Current.CurrentLanguage, 495, rInfo, factors, false, false);
+                using var image = GraphicsMaker.Agrupado.GetMainFactorsImage(Study, App.Current.CurrentLanguage, 495, rInfo, factors, false, false);
 
                 // The bitmap is resized to the GDI image's own width and height, so the WPF source
-                // keeps the pixel size that GraphicsMaker drew at the width of 495.
+                // keeps the pixel size that GraphicsMaker drew at the width of 495. The WPF source
+                // is a copy, so the GDI bitmap handle is deleted once it is made.
+                IntPtr hBitmap = image.GetHbitmap();
                 this._MainImage = Imaging.CreateBitmapSourceFromHBitmap(
-                    image.GetHbitmap(),
+                    hBitmap,
                     IntPtr.Zero, System.Windows.Int32Rect.Empty,
                     System.Windows.Media.Imaging.BitmapSizeOptions.FromWidthAndHeight(image.Width, image.Height));
+                DeleteObject(hBitmap);
 
                 Poblacion = App.Current.DB.Studies.Where(x => x.StudyId == Study.StudyId).Select(x => x.Population).SingleOrDefault();
                 // Total responses count the completed surveys in the report plus the study's
@@ -353,6 +358,8 @@ namespace Welronia.Fpsico.ViewModels
                 }
                 catch (Exception)
                 {
+                    // The generator has already shown its error message; the failure only skips
+                    // the success message.
                 }
 
                 // The cursor is reset after both success and a swallowed failure. An exception
@@ -445,13 +452,15 @@ namespace Welronia.Fpsico.ViewModels
 
             List<Factor> factors = App.Current.DB.Factors.Select(x => x).ToList();
 
-            var mainFactors = GraphicsMaker.Agrupado.GetMainFactorsImage(Study, App.Current.CurrentLanguage, 495, rInfo, factors, false, false);
+            using var mainFactors = GraphicsMaker.Agrupado.GetMainFactorsImage(Study, App.Current.CurrentLanguage, 495, rInfo, factors, false, false);
             // Setting GetMainImage raises the change notification. The getter then sees the key
             // has changed and draws the chart again and refreshes the counters.
+            IntPtr hBitmap = mainFactors.GetHbitmap();
             GetMainImage = (ImageSource)Imaging.CreateBitmapSourceFromHBitmap(
-                mainFactors.GetHbitmap(),
+                hBitmap,
                 IntPtr.Zero, Int32Rect.Empty,
                 System.Windows.Media.Imaging.BitmapSizeOptions.FromWidthAndHeight(mainFactors.Width, mainFactors.Height));
+            DeleteObject(hBitmap);
 
         }
     }
