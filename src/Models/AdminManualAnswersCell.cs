@@ -114,6 +114,7 @@ namespace Welronia.Fpsico.Models
                 // Clears the errors of every property, not only Value.
                 propErrors.Clear();
             }
+            ErrorsChanged?.Invoke(this, new DataErrorsChangedEventArgs(nameof(Value)));
         }
     }
 }

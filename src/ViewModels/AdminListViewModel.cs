@@ -72,10 +72,20 @@ namespace Welronia.Fpsico.ViewModels
         }
 
         private bool _isBusy;
+        /// <summary>
+        /// Every command can execute only while this is false, so a change asks them all again.
+        /// </summary>
         public bool IsBusy
         {
             get { return _isBusy; }
-            set { SetProperty(ref _isBusy, value); }
+            set
+            {
+                SetProperty(ref _isBusy, value);
+                foreach (var command in new[] { CloseSessionCommand, ImportStudyCommand, NewStudyCommand, DisclaimerCommand, HelpCommand, PasswordCommand, EditStudyCommand, ManualStudyCommand, PdfStudyCommand, ReportStudyCommand, ExportStudyCommand, DuplicateStudyCommand, DeleteStudyCommand, ExportDescriptiveDataCommand })
+                {
+                    command.RaiseCanExecuteChanged();
+                }
+            }
         }
 
         public AdminListViewModel(RegionManager regionManager)
@@ -354,7 +364,8 @@ namespace Welronia.Fpsico.ViewModels
                 string destConnectionString = Constants.GetConnectionstring(App.Current.CurrentProvider, "FPSICO");
                 await Task.Run(() => OleDbOperations.DuplicateStudy(study.StudyId, sourceConnectionString, destConnectionString, false, true, this));
 
-                Studies = new ObservableCollection<Study>(App.Current.DB.Studies.OrderBy(x => x.StudyId));
+                App.Current.RefreshDataContext();
+                Studies = new ObservableCollection<Study>(App.Current.DB.Studies.Where(x => x.State != StudyState.Importing && x.State != StudyState.Deleting).OrderBy(x => x.StudyId));
                 RaisePropertyChanged(nameof(Studies));
             }
             catch (Exception) { }
@@ -400,7 +411,8 @@ namespace Welronia.Fpsico.ViewModels
                 string sourceConnectionString = Constants.GetConnectionstring(App.Current.CurrentProvider, "FPSICO");
                 await Task.Run(() => OleDbOperations.DeleteStudy(study.StudyId, sourceConnectionString, this));
 
-                Studies = new ObservableCollection<Study>(App.Current.DB.Studies.OrderBy(x => x.StudyId));
+                App.Current.RefreshDataContext();
+                Studies = new ObservableCollection<Study>(App.Current.DB.Studies.Where(x => x.State != StudyState.Importing && x.State != StudyState.Deleting).OrderBy(x => x.StudyId));
                 RaisePropertyChanged(nameof(Studies));
             }
             catch (Exception) { }

@@ -221,7 +221,7 @@ namespace Welronia.Fpsico.ViewModels
                         _filePath = dialog.FileName;
                         FileName = Path.GetFileName(dialog.FileName);
 
-                        if (Path.GetExtension(_filePath) == ".txt")
+                        if (string.Equals(Path.GetExtension(_filePath), ".txt", StringComparison.OrdinalIgnoreCase))
                         {
                             //Es un txt de importación, BBDD antigua
                             ImportTypeIsMDB = false;
@@ -279,7 +279,7 @@ namespace Welronia.Fpsico.ViewModels
 
                 Mouse.OverrideCursor = Cursors.Wait;
 
-                if (Path.GetExtension(_filePath) == ".txt")
+                if (string.Equals(Path.GetExtension(_filePath), ".txt", StringComparison.OrdinalIgnoreCase))
                 {
                     //Importar de un txt
                     int targetStructureElements = App.Current.DB.StudyTemplates.First(x => x.StudyTemplateId == 1).QuestionTemplates.Count; //Número de elementos que esperamos en la línea de importación

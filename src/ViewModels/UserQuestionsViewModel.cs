@@ -61,9 +61,9 @@ namespace Welronia.Fpsico.ViewModels
         {
             get
             {
-                // Integer division over all questions, variable ones included, so a remainder is
-                // dropped: 10 questions give 3, not 4.
-                return SurveyQuestions.Count / _questionsPerPage;
+                // The variable questions, if any, fill one page and the templated ones one page for
+                // each _questionsPerPage, the last one maybe short: 10 templated questions give 4.
+                return (SurveyVariableQuestions.Count > 0 ? 1 : 0) + (SurveyTemplatedQuestions.Count + _questionsPerPage - 1) / _questionsPerPage;
             }
         }
 

@@ -22,7 +22,7 @@ namespace Welronia.Fpsico.Views
 
         private void ChangeButton_Click(object sender, RoutedEventArgs e)
         {
-            var hash = SHA1.Create();
+            using var hash = SHA1.Create();
             var encoder = new ASCIIEncoding();
             var adminLogin = new AdminPasswordModel();
             hash.ComputeHash(encoder.GetBytes(Previous.Password));

@@ -21,7 +21,7 @@ namespace Welronia.Fpsico.Views
 
         private void LoginButton_Click(object sender, RoutedEventArgs e)
         {
-            var hash = SHA1.Create();
+            using var hash = SHA1.Create();
             var encoder = new ASCIIEncoding();
 
             hash.ComputeHash(encoder.GetBytes(Password.Password));
