@@ -364,9 +364,8 @@ namespace Welronia.Fpsico.ViewModels
                 string destConnectionString = Constants.GetConnectionstring(App.Current.CurrentProvider, "FPSICO");
                 await Task.Run(() => OleDbOperations.DuplicateStudy(study.StudyId, sourceConnectionString, destConnectionString, false, true, this));
 
-                App.Current.RefreshDataContext();
-                Studies = new ObservableCollection<Study>(App.Current.DB.Studies.Where(x => x.State != StudyState.Importing && x.State != StudyState.Deleting).OrderBy(x => x.StudyId));
-                RaisePropertyChanged(nameof(Studies));
+                // The list is read afresh, as on arriving at this screen.
+                OnNavigatedTo(null);
             }
             catch (Exception) { }
             finally
@@ -411,9 +410,8 @@ namespace Welronia.Fpsico.ViewModels
                 string sourceConnectionString = Constants.GetConnectionstring(App.Current.CurrentProvider, "FPSICO");
                 await Task.Run(() => OleDbOperations.DeleteStudy(study.StudyId, sourceConnectionString, this));
 
-                App.Current.RefreshDataContext();
-                Studies = new ObservableCollection<Study>(App.Current.DB.Studies.Where(x => x.State != StudyState.Importing && x.State != StudyState.Deleting).OrderBy(x => x.StudyId));
-                RaisePropertyChanged(nameof(Studies));
+                // The list is read afresh, as on arriving at this screen.
+                OnNavigatedTo(null);
             }
             catch (Exception) { }
             finally
