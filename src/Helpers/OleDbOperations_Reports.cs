@@ -121,10 +121,10 @@ namespace Welronia.Fpsico.Helpers
                 foreach (short itemFactor in App.Current.DB.Factors.Select(x => x.FactorId))
                 {
                     if (lData.Any(x => x.FactorId == itemFactor) &&
-                        lData.Where(x => x.FactorId == itemFactor).Sum(x => x.Percent) < 100)
+                        Math.Round(lData.Where(x => x.FactorId == itemFactor).Sum(x => x.Percent), 1) == 99.9)
                     {
                         // Shared rounding pass: each percent is rounded to one decimal, so the
-                        // zones of one factor can sum to 99.9. When a factor's total is under 100,
+                        // zones of one factor can sum to 99.9. When a factor's total is 99.9,
                         // 0.1 is added to its last row. Rows arrive ordered by Code, so "last" is
                         // the last zone row read for that factor.
                         lData.Where(x => x.FactorId == itemFactor).Last().Percent += 0.1;
@@ -133,8 +133,8 @@ namespace Welronia.Fpsico.Helpers
             }
 
             // Second balancing pass, keyed by factor Code. A total of 99.9 gains 0.1 and a total
-            // of 100.1 loses 0.1, on the last row with a nonzero percent. Because the pass at 86
-            // may already have added 0.1, a total can reach 100.1 here and be taken back down.
+            // of 100.1 loses 0.1, on the last row with a nonzero percent. The pass above has
+            // already brought a total of 99.9 to 100.
             foreach (string itemCode in lData.Select(x => x.Code).Distinct())
             {
                 List<ValoracionResumenEstudio> lData2 = lData.Where(x => x.Code == itemCode).ToList();
