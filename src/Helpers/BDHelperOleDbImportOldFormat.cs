@@ -596,8 +596,9 @@ namespace Welronia.Fpsico.Helpers
         public static string idAnswerList = "idAnswerList";
         /// <summary>
         /// Copies every template question of the study template into the study with its literal and
-        /// answers in language languageId, and returns the new question ids under the key idQuestionList and, at the same
-        /// index under idAnswerList, the new ids of that question's answers joined by '_'.
+        /// answers in language languageId, and returns the new question ids under the key
+        /// idQuestionList and, at the same index under idAnswerList, the new ids of that
+        /// question's answers joined by '_'.
         /// </summary>
         public static Dictionary<string, List<string>> AddFixedQuestionsAndAnswersToStudy(int idStudy, int idStudyTemplate = 1, int languageId = 1) 
         {
@@ -623,7 +624,6 @@ namespace Welronia.Fpsico.Helpers
                     int order = reader.GetInt16(2);
                     int FactorId = reader.GetInt16(3);
                     string textLiteral = reader.GetString(4);
-                    languageId = reader.GetInt16(5);
                     int idQ = InsertQuestion(idStudy, order, FactorId, false, code);
                     listIdQuestions.Add(idQ + "");
                     InsertLiteral(textLiteral, idStudy, QuestionId: idQ, languageId: languageId);

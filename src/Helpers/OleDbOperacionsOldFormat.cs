@@ -230,10 +230,6 @@ namespace Welronia.Fpsico.Helpers
 
                 }
             }
-            catch (Exception e)
-            {
-                throw;
-            }
             finally
             {
                 BDHelperOleDbImportOldFormat.closeConnection();
