@@ -52,11 +52,11 @@ namespace Welronia.Fpsico.Helpers
                     {
                         using (OleDbCommand query = new OleDbCommand("INSERT INTO Study (Name, StudyTemplateId, Population, State, Description) VALUES (?, ?, ?, ?, ?)", destConnection))
                         {
-                            OleDbDataReader studydReader = study.ExecuteReader();
-                            studydReader.Read();
-                            oldState = (StudyState)studydReader["State"];
+                            OleDbDataReader studyReader = study.ExecuteReader();
+                            studyReader.Read();
+                            oldState = (StudyState)studyReader["State"];
 
-                            var name = (string)studydReader["Name"];
+                            var name = (string)studyReader["Name"];
                             // The copy is marked as Importing while it is being built. Its final
                             // state is written only at the end, so a copy that stops partway stays
                             // recognisable as incomplete.
@@ -64,7 +64,7 @@ namespace Welronia.Fpsico.Helpers
 
                             // When the destination is meant to be edited, the name gets a suffix
                             // so the copy can be told apart from the original.
-                            if (allowModifyDest == true)
+                            if (allowModifyDest)
                             {
                                 name = name + " (Copia)";
                             }
@@ -72,19 +72,19 @@ namespace Welronia.Fpsico.Helpers
                             // OLE DB binds ? placeholders by position and ignores the names, so
                             // parameters must be added in the same order as the column list.
                             query.Parameters.AddWithValue("@Name", name);
-                            query.Parameters.AddWithValue("@StudyTemplateId", studydReader["StudyTemplateId"]);
+                            query.Parameters.AddWithValue("@StudyTemplateId", studyReader["StudyTemplateId"]);
                             // Kept so the real population can be restored at the end. The copied
                             // Population value is replaced once the copy completes.
-                            oldPopulation = Int32.Parse(studydReader["Population"].ToString());
-                            query.Parameters.AddWithValue("@Population", studydReader["Population"]);
+                            oldPopulation = Int32.Parse(studyReader["Population"].ToString());
+                            query.Parameters.AddWithValue("@Population", studyReader["Population"]);
                             query.Parameters.AddWithValue("@State", newState);
-                            query.Parameters.AddWithValue("@Description", studydReader["Description"]);
+                            query.Parameters.AddWithValue("@Description", studyReader["Description"]);
                             query.ExecuteNonQuery();
 
                             // Retrieve the inserted ID
                             destStudyId = (int)cmdGetLastId.ExecuteScalar();
 
-                            studydReader.Close();
+                            studyReader.Close();
                         }
                     }
 
@@ -224,7 +224,7 @@ namespace Welronia.Fpsico.Helpers
                             {
                                 progressProperties.StartingValue = progressCounter;
                                 progressProperties.EndValue = (int)sourceCount.ExecuteScalar();
-                                progressProperties.ProgressMessage = $"Paso 5 de 5: Actualizando respuestas (por pregunta) ...";
+                                progressProperties.ProgressMessage = "Paso 5 de 5: Actualizando respuestas (por pregunta) ...";
                             }, DispatcherPriority.Send);
                         }
                         using (OleDbCommand questionQuery = new OleDbCommand("INSERT INTO Question (Code, [Order], StudyId, FactorId, IsVariable, QuestionTemplateId) VALUES (?, ?, ?, ?, ?, ?)", destConnection))
@@ -462,14 +462,14 @@ namespace Welronia.Fpsico.Helpers
                     destConnection.Open();
 
                     // Check the StudyTemplateId (both must match)
-                    using (var sourceStudytCmd = new OleDbCommand($"SELECT StudyTemplateId FROM Study WHERE StudyId = {sourceStudyId}", sourceConnection))
+                    using (var sourceStudyCmd = new OleDbCommand($"SELECT StudyTemplateId FROM Study WHERE StudyId = {sourceStudyId}", sourceConnection))
                     {
-                        using (var destStudytCmd = new OleDbCommand($"SELECT StudyTemplateId FROM Study WHERE StudyId = {destStudyId}", destConnection))
+                        using (var destStudyCmd = new OleDbCommand($"SELECT StudyTemplateId FROM Study WHERE StudyId = {destStudyId}", destConnection))
                         {
                             // The as cast gives null when the study does not exist. Two missing
                             // studies therefore compare equal and pass this check.
-                            var sourceStudyTempIdResult = sourceStudytCmd.ExecuteScalar() as int?;
-                            var destStudyTempIdResult = destStudytCmd.ExecuteScalar() as int?;
+                            var sourceStudyTempIdResult = sourceStudyCmd.ExecuteScalar() as int?;
+                            var destStudyTempIdResult = destStudyCmd.ExecuteScalar() as int?;
 
                             if (sourceStudyTempIdResult != destStudyTempIdResult)
                             {
@@ -562,7 +562,7 @@ namespace Welronia.Fpsico.Helpers
 
             destConnection.Open();
 
-            // Get the last ID inserted
+            // The highest SurveyId in the destination before the import
             OleDbCommand cmdGetLastId = new OleDbCommand("SELECT max(SurveyId) from Survey", destConnection);
             // The bound used when a retry cleans up partial work. Rows already present in the
             // destination are never deleted. An empty Survey gives a null max(), which counts as 0.
@@ -578,7 +578,7 @@ namespace Welronia.Fpsico.Helpers
             // and a new attempt from the last finished survey; a pass that fails before finishing
             // a survey ends the import with its exception, so a failure that keeps recurring
             // reaches the caller.
-            while (finished == false)
+            while (!finished)
             {
                 long passStartSourceId = lastSourceIdWorking;
                 try
@@ -596,23 +596,15 @@ namespace Welronia.Fpsico.Helpers
                     // connections.
                     using (OleDbCommand templateQACommand = new OleDbCommand($"SELECT QuestionTemplate.QuestionTemplateId, AnswerTemplate.AnswerTemplateId, Question.QuestionId, Answer.AnswerId FROM((QuestionTemplate    INNER JOIN AnswerTemplate ON QuestionTemplate.QuestionTemplateId = AnswerTemplate.QuestionTemplateId)    INNER JOIN Question ON QuestionTemplate.QuestionTemplateId = Question.QuestionTemplateId)    INNER JOIN Answer ON(Question.QuestionId = Answer.QuestionId) AND (AnswerTemplate.AnswerTemplateId = Answer.AnswerTemplateId) WHERE (((Question.StudyId)={destStudyId})) ORDER BY  Question.QuestionId, Answer.AnswerId", destConnection))
                     {
-                        OleDbDataReader templateQAReader;
-                        try
-                        {
-                            templateQAReader = templateQACommand.ExecuteReader();
-                        }
-                        catch (Exception)
-                        {
-                            throw;
-                        }
+                        OleDbDataReader templateQAReader = templateQACommand.ExecuteReader();
                         while (templateQAReader.Read())
                         {
                             // The key packs both template ids into one number. For
                             // QuestionTemplateId 12 and AnswerTemplateId 345 the key is 12 *
                             // 1000000 + 345 = 12000345. Keys stay distinct only while
                             // AnswerTemplateId is below 1000000.
-                            long lId = (int)templateQAReader["QuestionTemplateId"] * 1000000 + (int)templateQAReader["AnswerTemplateId"];
-                            templateQA[lId] = new int[] { (int)templateQAReader["QuestionId"], (int)templateQAReader["AnswerId"] };
+                            long templateKey = (int)templateQAReader["QuestionTemplateId"] * 1000000 + (int)templateQAReader["AnswerTemplateId"];
+                            templateQA[templateKey] = new int[] { (int)templateQAReader["QuestionId"], (int)templateQAReader["AnswerId"] };
                         }
                     }
 
@@ -685,10 +677,10 @@ namespace Welronia.Fpsico.Helpers
                                             // A template pair that has no matching destination
                                             // answer makes the indexer throw, and the retry loop
                                             // then takes over.
-                                            long lId = (int)sourceSurveyAnswersForTemplateReader["QuestionTemplateId"] * 1000000 + (int)sourceSurveyAnswersForTemplateReader["AnswerTemplateId"];
+                                            long templateKey = (int)sourceSurveyAnswersForTemplateReader["QuestionTemplateId"] * 1000000 + (int)sourceSurveyAnswersForTemplateReader["AnswerTemplateId"];
                                             newSurveyIdValue.Value = newDestSurveyId;
-                                            newQuestionIdValue.Value = templateQA[lId][0];
-                                            newAnswerIdValue.Value = templateQA[lId][1];
+                                            newQuestionIdValue.Value = templateQA[templateKey][0];
+                                            newAnswerIdValue.Value = templateQA[templateKey][1];
                                             surveyAnswersQueryForTemplate.ExecuteNonQuery();
                                         }
                                         sourceSurveyAnswersForTemplateReader.Close();
@@ -707,12 +699,12 @@ namespace Welronia.Fpsico.Helpers
                                         surveyAnswersQueryForNotTemplate.Parameters.Add(newQuestionIdValue);
                                         var newAnswerIdValue = new OleDbParameter("@AnswerId", OleDbType.Integer);
                                         surveyAnswersQueryForNotTemplate.Parameters.Add(newAnswerIdValue);
-                                        OleDbDataReader sourceSurveyAnswersForTemplateReader = sourceSurveyAnswersForNotTemplate.ExecuteReader();
+                                        OleDbDataReader sourceSurveyAnswersForNotTemplateReader = sourceSurveyAnswersForNotTemplate.ExecuteReader();
 
-                                        while (sourceSurveyAnswersForTemplateReader.Read())
+                                        while (sourceSurveyAnswersForNotTemplateReader.Read())
                                         {
                                             // Get Questionid
-                                            int QuestionIdTemp;
+                                            int destQuestionId;
                                             // Variable questions are matched across studies by
                                             // Code, not by template. ExecuteScalar returns the
                                             // first matching row, so the Code is expected to be
@@ -720,16 +712,16 @@ namespace Welronia.Fpsico.Helpers
                                             using (OleDbCommand getQuestionId = new OleDbCommand("SELECT QuestionId FROM Question WHERE StudyId = ? AND Code = ?", destConnection))
                                             {
                                                 getQuestionId.Parameters.AddWithValue("@StudyId", destStudyId);
-                                                getQuestionId.Parameters.AddWithValue("@Code", sourceSurveyAnswersForTemplateReader["Code"]);
-                                                QuestionIdTemp = (int)getQuestionId.ExecuteScalar();
+                                                getQuestionId.Parameters.AddWithValue("@Code", sourceSurveyAnswersForNotTemplateReader["Code"]);
+                                                destQuestionId = (int)getQuestionId.ExecuteScalar();
                                             }
 
                                             // Get AnswerId (position is key)
-                                            int sourceAnswerTempId = 0;
-                                            using (OleDbCommand overrideAnswersOfQuestionSource = new OleDbCommand($"SELECT AnswerId FROM Answer WHERE QuestionId = {sourceSurveyAnswersForTemplateReader["QuestionId"]} ORDER BY AnswerId", sourceConnection))
+                                            int destAnswerId = 0;
+                                            using (OleDbCommand overrideAnswersOfQuestionSource = new OleDbCommand($"SELECT AnswerId FROM Answer WHERE QuestionId = {sourceSurveyAnswersForNotTemplateReader["QuestionId"]} ORDER BY AnswerId", sourceConnection))
                                             {
 
-                                                using (OleDbCommand overrideAnswersOfQuestionDest = new OleDbCommand($"SELECT AnswerId FROM Answer WHERE QuestionId = {QuestionIdTemp} ORDER BY AnswerId", destConnection))
+                                                using (OleDbCommand overrideAnswersOfQuestionDest = new OleDbCommand($"SELECT AnswerId FROM Answer WHERE QuestionId = {destQuestionId} ORDER BY AnswerId", destConnection))
                                                 {
                                                     OleDbDataReader overrideAnswersOfQuestionSourceReader = overrideAnswersOfQuestionSource.ExecuteReader();
                                                     OleDbDataReader overrideAnswersOfQuestionDestReader = overrideAnswersOfQuestionDest.ExecuteReader();
@@ -740,9 +732,9 @@ namespace Welronia.Fpsico.Helpers
                                                         // have the same number of answers. CheckStudy
                                                         // verifies this count beforehand.
                                                         overrideAnswersOfQuestionDestReader.Read();
-                                                        if ((int)overrideAnswersOfQuestionSourceReader["AnswerId"] == (int)sourceSurveyAnswersForTemplateReader["AnswerId"])
+                                                        if ((int)overrideAnswersOfQuestionSourceReader["AnswerId"] == (int)sourceSurveyAnswersForNotTemplateReader["AnswerId"])
                                                         {
-                                                            sourceAnswerTempId = (int)overrideAnswersOfQuestionDestReader["AnswerId"];
+                                                            destAnswerId = (int)overrideAnswersOfQuestionDestReader["AnswerId"];
                                                         }
                                                     }
 
@@ -750,11 +742,11 @@ namespace Welronia.Fpsico.Helpers
                                             }
 
                                             newSurveyIdValue.Value = newDestSurveyId;
-                                            newQuestionIdValue.Value = QuestionIdTemp;
-                                            newAnswerIdValue.Value = sourceAnswerTempId; ;
+                                            newQuestionIdValue.Value = destQuestionId;
+                                            newAnswerIdValue.Value = destAnswerId;
                                             surveyAnswersQueryForNotTemplate.ExecuteNonQuery();
                                         }
-                                        sourceSurveyAnswersForTemplateReader.Close();
+                                        sourceSurveyAnswersForNotTemplateReader.Close();
                                     }
                                 }
 
@@ -781,7 +773,7 @@ namespace Welronia.Fpsico.Helpers
                 }
                 catch (Exception)
                 {
-                    if (destConnection.State == System.Data.ConnectionState.Open)
+                    if (destConnection.State == ConnectionState.Open)
                     {
                         destConnection.Close();                      
                     }
@@ -799,12 +791,12 @@ namespace Welronia.Fpsico.Helpers
                 }
                 finally
                 {
-                    if (sourceConnection.State == System.Data.ConnectionState.Open)
+                    if (sourceConnection.State == ConnectionState.Open)
                     {
                         sourceConnection.Close();
                     }
 
-                    if (destConnection.State == System.Data.ConnectionState.Open)
+                    if (destConnection.State == ConnectionState.Open)
                     {
                         destConnection.Close();
                     }
@@ -909,14 +901,13 @@ namespace Welronia.Fpsico.Helpers
                         int questionTemplateId = destReader.GetInt32(0);
                         string code = destReader.GetString(1);
                         short order = destReader.GetInt16(2);
-                        int? studyTemplateIdTmp = studyTemplateId;
                         // FactorId may be null in the table. It is kept as null rather than 0.
                         short? factorId = destReader.IsDBNull(4) ? (short?)null : destReader.GetInt16(4);
 
                         qt.QuestionTemplateId = questionTemplateId;
                         qt.Code = code;
                         qt.Order = order;
-                        qt.StudyTemplateId = studyTemplateIdTmp;
+                        qt.StudyTemplateId = studyTemplateId;
                         qt.FactorId = factorId;
                         result.Add(qt);
                     }
@@ -938,7 +929,7 @@ namespace Welronia.Fpsico.Helpers
                 destConnection.Open();
                 foreach (var qt in questionTemplates)
                 {
-                    using (OleDbCommand dest = new OleDbCommand($"INSERT INTO Question (Code, [Order], StudyId, FactorId, IsVariable, QuestionTemplateId) VALUES (?, ?, ?, ?, ?, ?)", destConnection))
+                    using (OleDbCommand dest = new OleDbCommand("INSERT INTO Question (Code, [Order], StudyId, FactorId, IsVariable, QuestionTemplateId) VALUES (?, ?, ?, ?, ?, ?)", destConnection))
                     {
                         var code = new OleDbParameter("@Code", OleDbType.VarChar);
                         dest.Parameters.Add(code);
@@ -984,7 +975,7 @@ namespace Welronia.Fpsico.Helpers
             {
                 destConnection.Open();
                 
-                using (OleDbCommand insertAnswersQuery = new OleDbCommand($"INSERT INTO Answer (Weight, QuestionId, AnswerTemplateId) VALUES (?, ?, ?)", destConnection))
+                using (OleDbCommand insertAnswersQuery = new OleDbCommand("INSERT INTO Answer (Weight, QuestionId, AnswerTemplateId) VALUES (?, ?, ?)", destConnection))
                 {
                     var weight = new OleDbParameter("@Weight", OleDbType.SmallInt);
                     insertAnswersQuery.Parameters.Add(weight);
@@ -1017,7 +1008,7 @@ namespace Welronia.Fpsico.Helpers
             using (OleDbConnection destConnection = new OleDbConnection(destConnectionString))
             {
                 destConnection.Open();
-                using (OleDbCommand queryLiterals = new OleDbCommand($"INSERT INTO Literal (LanguageId, LiteralText, QuestionId) VALUES (?, ?, ?)", destConnection))
+                using (OleDbCommand queryLiterals = new OleDbCommand("INSERT INTO Literal (LanguageId, LiteralText, QuestionId) VALUES (?, ?, ?)", destConnection))
                 {
                     var newLanguageId = new OleDbParameter("@LanguageId", OleDbType.SmallInt);
                     queryLiterals.Parameters.Add(newLanguageId);
@@ -1053,7 +1044,7 @@ namespace Welronia.Fpsico.Helpers
             using (OleDbConnection destConnection = new OleDbConnection(destConnectionString))
             {
                 destConnection.Open();
-                using (OleDbCommand queryLiterals = new OleDbCommand($"INSERT INTO Literal (LanguageId, LiteralText, AnswerId) VALUES (?, ?, ?)", destConnection))
+                using (OleDbCommand queryLiterals = new OleDbCommand("INSERT INTO Literal (LanguageId, LiteralText, AnswerId) VALUES (?, ?, ?)", destConnection))
                 {
                     var newLanguageId = new OleDbParameter("@LanguageId", OleDbType.SmallInt);
                     queryLiterals.Parameters.Add(newLanguageId);
@@ -1087,7 +1078,7 @@ namespace Welronia.Fpsico.Helpers
             using (var destConnection = new OleDbConnection(destConnectionString))
             {
                 destConnection.Open();
-                using (OleDbCommand queryLanguage = new OleDbCommand($"INSERT INTO StudyLanguage (StudyId, LanguageId) VALUES (?, ?)", destConnection))
+                using (OleDbCommand queryLanguage = new OleDbCommand("INSERT INTO StudyLanguage (StudyId, LanguageId) VALUES (?, ?)", destConnection))
                 {
                     queryLanguage.Parameters.AddWithValue("@StudyId", studyId);
                     queryLanguage.Parameters.AddWithValue("@Language", languageId);
