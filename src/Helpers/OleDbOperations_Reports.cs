@@ -90,7 +90,7 @@ namespace Welronia.Fpsico.Helpers
 
             using (OleDbCommand Command = new OleDbCommand(sql, sourceConnection))
             {
-                Command.CommandType = System.Data.CommandType.Text;
+                Command.CommandType = CommandType.Text;
                 // A timeout of 0 means no limit. The nested view queries can be slow on large
                 // studies.
                 Command.CommandTimeout = 0;
@@ -181,7 +181,7 @@ namespace Welronia.Fpsico.Helpers
 
             if (iStudyCompleteSurveys > iSurveyListCount)
             {
-                // As at 50, an empty selection adds "1 = 0", so no rows come back.
+                // As in GetValoracionResumenEstudio, an empty selection adds "1 = 0", so no rows come back.
                 filtro = sSurveyListToString != "" ? " and V.SurveyId in (" + sSurveyListToString + ") " : " and 1 = 0";
             }
 
@@ -192,7 +192,7 @@ namespace Welronia.Fpsico.Helpers
 
             using (OleDbCommand Command = new OleDbCommand(sql, sourceConnection))
             {
-                Command.CommandType = System.Data.CommandType.Text;
+                Command.CommandType = CommandType.Text;
                 Command.CommandTimeout = 0;
                 using (OleDbDataReader dr = Command.ExecuteReader())
                 {
@@ -231,41 +231,41 @@ namespace Welronia.Fpsico.Helpers
             List<SamplesFactor> lDataSample = new List<SamplesFactor>();
             using (OleDbCommand Command = new OleDbCommand(sql, sourceConnection))
             {
-                Command.CommandType = System.Data.CommandType.Text;
+                Command.CommandType = CommandType.Text;
                 Command.CommandTimeout = 0;
                 using (OleDbDataReader dr = Command.ExecuteReader())
                 {
                     while (dr.Read())
                     {
-                        SamplesFactor newitem = new SamplesFactor();
-                        newitem.Sample =  dr.GetDouble(0);
-                        newitem.FactorId = dr.GetInt16(3);
-                        newitem.Rank = dr.GetInt32(1) + "-" + dr.GetInt32(2);
-                        lDataSample.Add(newitem);
+                        SamplesFactor newItem = new SamplesFactor();
+                        newItem.Sample =  dr.GetDouble(0);
+                        newItem.FactorId = dr.GetInt16(3);
+                        newItem.Rank = dr.GetInt32(1) + "-" + dr.GetInt32(2);
+                        lDataSample.Add(newItem);
                     }
                 }
             }
             List<StatisticData> lDataStatistics = new List<StatisticData>();
-            // Factor ids 1 to 9 are fixed here. A factor missing from Factors makes factor null
-            // and throws at 197.
-            for (short FactorId = 1; FactorId <= 9; FactorId++)
+            // Factor ids 1 to 9 are fixed here. A factor missing from Factors makes factor null,
+            // and reading its range throws.
+            for (short factorId = 1; factorId <= 9; factorId++)
             {
-                List<double> samples = lDataSample.Where(x => x.FactorId == FactorId).Select(x => x.Sample).ToList();
-                Factor factor = App.Current.DB.Factors.Where(x => x.FactorId == FactorId).SingleOrDefault();
+                List<double> samples = lDataSample.Where(x => x.FactorId == factorId).Select(x => x.Sample).ToList();
+                Factor factor = App.Current.DB.Factors.Where(x => x.FactorId == factorId).SingleOrDefault();
                 string rank = factor.RankFrom + "-" + factor.RankTo;
 
                 // With an empty sample list, MathNet yields NaN for the mean, median and
                 // deviation, and with a single sample the deviation is NaN as well.
                 DescriptiveStatistics ds = new DescriptiveStatistics(samples);
 
-                StatisticData lData = new StatisticData();
-                lData.FactorId = FactorId;
-                lData.Mean = ds.Mean;
-                lData.StandardDeviation = ds.StandardDeviation;
-                lData.Median = MathNet.Numerics.Statistics.Statistics.Median(samples);
-                lData.Rank = rank;
+                StatisticData statistics = new StatisticData();
+                statistics.FactorId = factorId;
+                statistics.Mean = ds.Mean;
+                statistics.StandardDeviation = ds.StandardDeviation;
+                statistics.Median = MathNet.Numerics.Statistics.Statistics.Median(samples);
+                statistics.Rank = rank;
 
-                lDataStatistics.Add(lData);
+                lDataStatistics.Add(statistics);
             }
 
             return lDataStatistics;
@@ -283,34 +283,34 @@ namespace Welronia.Fpsico.Helpers
         /// </summary>
         public StatisticData GetComparativoDatosPorFactor(int iStudyId, short iFactorId, List<ComparativoResumen> lVal = null, string AU = "") // Informe de LA plantilla
         {
-            List<ComparativoResumen> lComparatovoResumen = lVal.Where(x => x.AU == AU && x.FactorId == iFactorId).Select(x => x).ToList();
+            List<ComparativoResumen> lComparativoResumen = lVal.Where(x => x.AU == AU && x.FactorId == iFactorId).ToList();
 
             List<SamplesFactor> lDataSample = new List<SamplesFactor>();
 
             Factor factor = App.Current.DB.Factors.Where(x => x.FactorId == iFactorId).SingleOrDefault();
             string rank = factor.RankFrom + "-" + factor.RankTo;
 
-            foreach (ComparativoResumen a in lComparatovoResumen)
+            foreach (ComparativoResumen a in lComparativoResumen)
             {
-                SamplesFactor newitem = new SamplesFactor();
-                newitem.Sample = a.TotalWeight;
-                newitem.FactorId = a.FactorId;
-                newitem.Rank = rank;
-                lDataSample.Add(newitem);
+                SamplesFactor newItem = new SamplesFactor();
+                newItem.Sample = a.TotalWeight;
+                newItem.FactorId = a.FactorId;
+                newItem.Rank = rank;
+                lDataSample.Add(newItem);
             }
 
             List<double> samples = lDataSample.Where(x => x.FactorId == iFactorId).Select(x => x.Sample).ToList();
 
             DescriptiveStatistics ds = new DescriptiveStatistics(samples);
 
-            StatisticData lData = new StatisticData();
-            lData.FactorId = (iFactorId);
-            lData.Mean = ds.Mean;
-            lData.StandardDeviation = ds.StandardDeviation;
-            lData.Median = MathNet.Numerics.Statistics.Statistics.Median(samples);
-            lData.Rank = rank;
+            StatisticData statistics = new StatisticData();
+            statistics.FactorId = iFactorId;
+            statistics.Mean = ds.Mean;
+            statistics.StandardDeviation = ds.StandardDeviation;
+            statistics.Median = MathNet.Numerics.Statistics.Statistics.Median(samples);
+            statistics.Rank = rank;
 
-            return lData;
+            return statistics;
         }
 
 
@@ -330,7 +330,7 @@ namespace Welronia.Fpsico.Helpers
 
             // Factor 3 also takes questions with codes 21 and 22, and factor 9 takes code 19. The
             // UNION removes rows that both branches return. GetComparativo_DatosPreguntasPorFactor
-            // reassigns those same codes at 592.
+            // reassigns those same codes.
             switch (FactorId.ToString())
             {
                 case "3":
@@ -417,7 +417,7 @@ namespace Welronia.Fpsico.Helpers
 
             using (OleDbCommand Command = new OleDbCommand(sql, sourceConnection))
             {
-                Command.CommandType = System.Data.CommandType.Text;
+                Command.CommandType = CommandType.Text;
                 Command.CommandTimeout = 0;
                 using (OleDbDataReader dr = Command.ExecuteReader())
                 {
@@ -435,7 +435,7 @@ namespace Welronia.Fpsico.Helpers
 
                         newItem.Respuesta = (App.Current.DB.Literals.Where(x => x.AnswerId == newItem.AnswerId && x.LanguageId == 1)
                                         .Select(x => x.LiteralText)).FirstOrDefault().ToString();
-                        // Builds ", a, b, c". The leading comma is removed at 374, and
+                        // Builds ", a, b, c". The leading comma is removed after the loop, and
                         // Substring(1, …) keeps the space that follows it.
                         sAnswersNotBeIncluded = sAnswersNotBeIncluded + ", " + newItem.AnswerId;
 
@@ -490,7 +490,7 @@ namespace Welronia.Fpsico.Helpers
                                                                         ON Study.StudyId = Question.StudyId
                                                                         WHERE LQ.LanguageId = 1 AND LA.LanguageId = 1 AND Study.StudyId = {0} and Question.QuestionId = {1} {2}ORDER BY Question.QuestionId, Answer.AnswerId", iStudyId, iQuestionId, filtro), sourceConnection))
             {
-                Command.CommandType = System.Data.CommandType.Text;
+                Command.CommandType = CommandType.Text;
                 Command.CommandTimeout = 0;
                 using (OleDbDataReader dr = Command.ExecuteReader())
                 {
@@ -521,10 +521,10 @@ namespace Welronia.Fpsico.Helpers
         {
             String sql = "";
             string filtro = " ";
-            List<ComparativoResumen> dtResumenEstudio = new List<ComparativoResumen>();
+            List<ComparativoResumen> lResumenEstudio = new List<ComparativoResumen>();
             if (iStudyCompleteSurveys > iSurveyListCount)
             {
-                // An empty selection adds "1 = 0" here, as at 50.
+                // An empty selection adds "1 = 0" here, as in GetValoracionResumenEstudio.
                 filtro = sSurveyListToString != "" ? " and V.SurveyId in (" + sSurveyListToString + ") " : " and 1 = 0";
             }
 
@@ -537,7 +537,7 @@ namespace Welronia.Fpsico.Helpers
 
             using (OleDbCommand Command = new OleDbCommand(sql, sourceConnection))
             {
-                Command.CommandType = System.Data.CommandType.Text;
+                Command.CommandType = CommandType.Text;
                 Command.CommandTimeout = 0;
                 using (OleDbDataReader dr = Command.ExecuteReader())
                 {
@@ -557,12 +557,12 @@ namespace Welronia.Fpsico.Helpers
                         newItem.AU = AUList.Where(x => x.AnswerId == iUASurveyAnswerId).Select(x => x.AnswerText).SingleOrDefault();
                         newItem.AUId = AUList.Where(x => x.AnswerId == iUASurveyAnswerId).Select(x => x.AnswerId).SingleOrDefault();
 
-                        dtResumenEstudio.Add(newItem);
+                        lResumenEstudio.Add(newItem);
                     }
                 }
             }
 
-            return dtResumenEstudio;
+            return lResumenEstudio;
 
         }
 
@@ -587,35 +587,28 @@ namespace Welronia.Fpsico.Helpers
 
             using (OleDbCommand Command = new OleDbCommand(sql, sourceConnection))
             {
-                Command.CommandType = System.Data.CommandType.Text;
+                Command.CommandType = CommandType.Text;
                 Command.CommandTimeout = 0;
                 using (OleDbDataReader dr = Command.ExecuteReader())
                 {
                     while (dr.Read())
                     {
-                        try
-                        {
-                            PreguntasPorFactor newItem = new PreguntasPorFactor();
-                            newItem.SurveyId = dr.GetInt32(0);
-                            newItem.QuestionId = dr.GetInt32(1);
-                            newItem.AnswerId = dr.GetInt32(2);
-                            // Questions without a code or factor map to "0" and 0.
-                            newItem.Code = dr.IsDBNull(3) ? "0" : dr.GetString(3);
-                            newItem.FactorId = dr.IsDBNull(4) ? (short)0 : dr.GetInt16(4);
-                            newItem.Pregunta = "";
-                            newItem.Respuesta = "";
-                            newItem.AU = "";
+                        PreguntasPorFactor newItem = new PreguntasPorFactor();
+                        newItem.SurveyId = dr.GetInt32(0);
+                        newItem.QuestionId = dr.GetInt32(1);
+                        newItem.AnswerId = dr.GetInt32(2);
+                        // Questions without a code or factor map to "0" and 0.
+                        newItem.Code = dr.IsDBNull(3) ? "0" : dr.GetString(3);
+                        newItem.FactorId = dr.IsDBNull(4) ? (short)0 : dr.GetInt16(4);
+                        newItem.Pregunta = "";
+                        newItem.Respuesta = "";
+                        newItem.AU = "";
 
-                            // Ids of answers that were chosen, used below to exclude them from the
-                            // zero-count rows.
-                            lAnswerIdAdded.Add(newItem.AnswerId);
+                        // Ids of answers that were chosen, used below to exclude them from the
+                        // zero-count rows.
+                        lAnswerIdAdded.Add(newItem.AnswerId);
 
-                            lData.Add(newItem);
-                        }
-                        catch (Exception)
-                        {
-                            throw;
-                        }
+                        lData.Add(newItem);
                     }
                 }
             }
@@ -629,8 +622,7 @@ namespace Welronia.Fpsico.Helpers
 
             // Pregunta and Respuesta are still empty at this point, so the grouping is effectively
             // by question, answer, code, factor and analysis unit.
-            foreach (var itemGroup in lData.GroupBy(p => new { p.QuestionId, p.AnswerId, p.Code, p.FactorId, p.Pregunta, p.Respuesta, p.AU })
-                    .Select(g => g))
+            foreach (var itemGroup in lData.GroupBy(p => new { p.QuestionId, p.AnswerId, p.Code, p.FactorId, p.Pregunta, p.Respuesta, p.AU }))
             {
                 PreguntasPorFactor newItemGr = new PreguntasPorFactor
                 {
@@ -648,14 +640,14 @@ namespace Welronia.Fpsico.Helpers
 
             string sAnswersNotBeIncluded = "";
 
-            foreach (long AnswerAdded in lAnswerIdAdded.ToList().Distinct())
+            foreach (long answerAdded in lAnswerIdAdded.Distinct())
             {
                 // Ids are prepended, so the list comes out in reverse order. Order does not matter
                 // for NOT IN.
-                sAnswersNotBeIncluded = ", " + AnswerAdded + sAnswersNotBeIncluded;
+                sAnswersNotBeIncluded = ", " + answerAdded + sAnswersNotBeIncluded;
             }
             // When no answers were read, the string is still empty and the trim is skipped. The
-            // string stays empty, so the query at 561 applies no filter.
+            // string stays empty, so GetRestoRespuestasPregunta applies no filter.
             if (lAnswerIdAdded.Count > 0)
             {
                 sAnswersNotBeIncluded = sAnswersNotBeIncluded.Substring(1, sAnswersNotBeIncluded.Length - 1);
@@ -697,7 +689,7 @@ namespace Welronia.Fpsico.Helpers
             }
 
             // Codes 21 and 22 are reported under factor 3 and code 19 under factor 9, matching the
-            // grouping at 262.
+            // grouping in GetDatosPreguntasPorFactor.
             lData2.Where(x => x.Code == "21").ToList().ForEach(a => { a.FactorId = 3; });
             lData2.Where(x => x.Code == "22").ToList().ForEach(a => { a.FactorId = 3; });
             lData2.Where(x => x.Code == "19").ToList().ForEach(a => { a.FactorId = 9; });
