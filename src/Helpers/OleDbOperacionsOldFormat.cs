@@ -37,10 +37,8 @@ namespace Welronia.Fpsico.Helpers
             {
                 using StreamReader streamReader = new StreamReader(pathFileName, Encoding.UTF8, true, 128);
                 string line = "";
-                decimal countLines = 0;
                 while ((line = streamReader.ReadLine()) != null)
                 {
-                    countLines++;
                     //check valid line
                     Dictionary<string, string> dictLineValid = UtilsImportOldFormat.isLineOfTextValid(line, haveReadAsterisks, list_VariableQuestions.Count, list_VariableAnswers);
                     // A line that matches none of the known kinds marks the whole file as
@@ -112,7 +110,7 @@ namespace Welronia.Fpsico.Helpers
                         }
                         else
                         {
-                            //faild add new question without answers. Need a separator ****.
+                            //failed add new question without answers. Need a separator ****.
                             if (tempAnswerList != null && tempAnswerList.Count() == 0 && list_VariableQuestions != null && list_VariableQuestions.Count() > 1)
                             {
                                 badFormat = true;
@@ -127,7 +125,7 @@ namespace Welronia.Fpsico.Helpers
                 }
                 return true;
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 // Any read error, including a missing file, is reported as an invalid format.
                 return false;
@@ -143,13 +141,13 @@ namespace Welronia.Fpsico.Helpers
         {
             try
             {
-                bool opendDestConnection = BDHelperOleDbImportOldFormat.openConnection(destConnectionString);
-                if (!badFormat && opendDestConnection)
+                bool openedDestConnection = BDHelperOleDbImportOldFormat.openConnection(destConnectionString);
+                if (!badFormat && openedDestConnection)
                 {
                     var idStudy = BDHelperOleDbImportOldFormat.InsertStudyFromOldFormat(list_Survey.Count(), 1);
 
                     BDHelperOleDbImportOldFormat.InsertStudyLanguage(idStudy, 1);
-                    Dictionary<string, List<string>> dick = BDHelperOleDbImportOldFormat.AddFixedQuestionsAndAnswersToStudy(idStudy, 1);
+                    Dictionary<string, List<string>> fixedIds = BDHelperOleDbImportOldFormat.AddFixedQuestionsAndAnswersToStudy(idStudy, 1);
                     BDHelperOleDbImportOldFormat.getQuestionsTemplatesByStudyTemplateFromBDDestination(1);
 
                     // The variable questions and their answers are created once for the study,
@@ -176,37 +174,37 @@ namespace Welronia.Fpsico.Helpers
                         // Each survey line is comma-separated: field 2 holds the fixed answers and
                         // field 1 the variable answers, one digit per question, with quotes
                         // removed.
-                        string strSurvey = list_Survey.ElementAt(x).Split(new[] { ',' })[2].Replace("\"", "").Trim();
-                        string strSurvey_SexState = list_Survey.ElementAt(x).Split(new[] { ',' })[1].Replace("\"", "").Trim();
+                        string strFixedAnswers = list_Survey.ElementAt(x).Split(new[] { ',' })[2].Replace("\"", "").Trim();
+                        string strVariableAnswers = list_Survey.ElementAt(x).Split(new[] { ',' })[1].Replace("\"", "").Trim();
 
 
 
                         int idTempSurvey = BDHelperOleDbImportOldFormat.InsertSurvey(idStudy, x + 1);
 
-                        //استبيان fixed values
-                        for (int i = 0; i < strSurvey.Count(); i++)
+                        //Survey fixed values
+                        for (int i = 0; i < strFixedAnswers.Count(); i++)
                         {
                             // The i-th digit of the fixed string is matched to the i-th fixed
                             // question, so the string cannot be longer than the fixed question
                             // list.
-                            int idQuestion = int.Parse(dick[BDHelperOleDbImportOldFormat.idQuestionList].ElementAt(i));
-                            List<string> list_Answers = dick[BDHelperOleDbImportOldFormat.idAnswerList].ElementAt(i).Split('_').ToList();
+                            int idQuestion = int.Parse(fixedIds[BDHelperOleDbImportOldFormat.idQuestionList].ElementAt(i));
+                            List<string> list_Answers = fixedIds[BDHelperOleDbImportOldFormat.idAnswerList].ElementAt(i).Split('_').ToList();
                             //PREGUNTAS FIJAS
                             for (int y = 0; y < list_Answers.Count(); y++)
                             {
                                 // Digits are 1-based answer positions: a digit 3 selects the
                                 // answer at index 2.
-                                if (int.Parse(strSurvey[i].ToString()) - 1 == y)
+                                if (int.Parse(strFixedAnswers[i].ToString()) - 1 == y)
                                 {
                                    
-                                    int idRiskValoration = int.Parse(list_Answers.ElementAt(y));
-                                    BDHelperOleDbImportOldFormat.InsertSurveyAnswer(idStudy, idTempSurvey, idQuestion, idRiskValoration);
+                                    int idAnswer = int.Parse(list_Answers.ElementAt(y));
+                                    BDHelperOleDbImportOldFormat.InsertSurveyAnswer(idStudy, idTempSurvey, idQuestion, idAnswer);
                                 }
                             }
 
                         }
 
-                        //استبيان variable values
+                        //Survey variable values
 
                         for (int i = 0; i < list_VariableQuestions.Count(); i++)
                         {
@@ -214,7 +212,7 @@ namespace Welronia.Fpsico.Helpers
                             {
                                 // The i-th digit of field 1 selects the answer to variable
                                 // question i, also 1-based.
-                                if (int.Parse(strSurvey_SexState[i].ToString()) - 1 == y)
+                                if (int.Parse(strVariableAnswers[i].ToString()) - 1 == y)
                                 {
                                     BDHelperOleDbImportOldFormat.InsertSurveyAnswer(idStudy, idTempSurvey, idVariableQuestions[i], idVariableAnswers[i][y]);
                                        
@@ -224,8 +222,8 @@ namespace Welronia.Fpsico.Helpers
                         }
                     }
 
-                    MessageBoxHelper.PrepToCenterMessageBoxOnForm(System.Windows.Application.Current.MainWindow);
-                    MessageBox.Show((System.String)Application.Current.FindResource("ImportedData"), (System.String)Application.Current.FindResource("MBoxTitleFinishedProcess"), MessageBoxButton.OK, MessageBoxImage.Information, MessageBoxResult.OK);
+                    MessageBoxHelper.PrepToCenterMessageBoxOnForm(Application.Current.MainWindow);
+                    MessageBox.Show((string)Application.Current.FindResource("ImportedData"), (string)Application.Current.FindResource("MBoxTitleFinishedProcess"), MessageBoxButton.OK, MessageBoxImage.Information, MessageBoxResult.OK);
 
 
                 }
