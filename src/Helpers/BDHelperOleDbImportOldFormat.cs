@@ -22,7 +22,7 @@ namespace Welronia.Fpsico.Helpers
         /// this flag and calls itself once, and clears it when that call ends. A failure while the
         /// flag is set, in the retry or in a call it makes, is thrown.
         /// </summary>
-        static private bool reintent = false;
+        static private bool retrying = false;
 
         /// <summary>
         /// The connection string last opened, which a retry opens again.
@@ -49,7 +49,7 @@ namespace Welronia.Fpsico.Helpers
                 cn = new OleDbConnection(destConnectionString);
                 cn.Open();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return false; //no se ha abierto la conexion BD
             }
@@ -67,7 +67,7 @@ namespace Welronia.Fpsico.Helpers
                     cn = null;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return false; //no se ha cerrado la conexion BD
             }
@@ -106,14 +106,14 @@ namespace Welronia.Fpsico.Helpers
                     listStudies.Add("(" + reader.GetInt32(0) + ") " + reader.GetString(1));
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                if (!reintent)
+                if (!retrying)
                 {
-                    reintent = true;
+                    retrying = true;
                     closeConnection();
                     openConnection();
-                    try { listStudies = getStudiesFromBDOrigin(fileDLG); } finally { reintent = false; }
+                    try { listStudies = getStudiesFromBDOrigin(fileDLG); } finally { retrying = false; }
                 }
                 else
                 {
@@ -138,14 +138,14 @@ namespace Welronia.Fpsico.Helpers
                     listStudies.Add("(" + reader.GetInt32(0) + ") " + reader.GetString(1));
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                if (!reintent)
+                if (!retrying)
                 {
-                    reintent = true;
+                    retrying = true;
                     closeConnection();
                     openConnection();
-                    try { listStudies = getStudiesFromBDDestination(); } finally { reintent = false; }
+                    try { listStudies = getStudiesFromBDDestination(); } finally { retrying = false; }
                 }
                 else
                 {
@@ -173,14 +173,14 @@ namespace Welronia.Fpsico.Helpers
                     answers.Add(reader.GetInt32(0) + "_" + reader.GetInt32(1) + "_" + reader.GetInt16(2));
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                if (!reintent)
+                if (!retrying)
                 {
                     closeConnection();
                     openConnection();
-                    reintent = true;
-                    try { answers = getAnswersTemplatesByQuestionFromBDDestination(idQuestionTemplate); } finally { reintent = false; }
+                    retrying = true;
+                    try { answers = getAnswersTemplatesByQuestionFromBDDestination(idQuestionTemplate); } finally { retrying = false; }
                 }
                 else
                 {
@@ -209,14 +209,14 @@ namespace Welronia.Fpsico.Helpers
                         );
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                if (!reintent)
+                if (!retrying)
                 {
                     closeConnection();
                     openConnection();
-                    reintent = true;
-                    try { questions = getQuestionsTemplatesByStudyTemplateFromBDDestination(idStudyTemplate); } finally { reintent = false; }
+                    retrying = true;
+                    try { questions = getQuestionsTemplatesByStudyTemplateFromBDDestination(idStudyTemplate); } finally { retrying = false; }
                 }
                 else
                 {
@@ -229,7 +229,7 @@ namespace Welronia.Fpsico.Helpers
         public static int getCountOfFixedAnswersBDDestination(int idStudyTemplate = 1)
         {
             checkIfConnectionIsOpenedAndOpenConnection();
-            int cont = 0;
+            int count = 0;
             try
             {
                 OleDbCommand cmd = new OleDbCommand("SELECT count(*) FROM QuestionTemplate WHERE StudyTemplateId = @StudyTemplateId;", cn);
@@ -239,30 +239,30 @@ namespace Welronia.Fpsico.Helpers
                 while (reader.Read())
                 {
                     // COUNT(*) yields a single row, so the last value read is the count.
-                    cont = reader.GetInt32(0);
+                    count = reader.GetInt32(0);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                if (!reintent)
+                if (!retrying)
                 {
                     closeConnection();
                     openConnection();
-                    reintent = true;
-                    try { cont = getCountOfFixedAnswersBDDestination(idStudyTemplate); } finally { reintent = false; }
+                    retrying = true;
+                    try { count = getCountOfFixedAnswersBDDestination(idStudyTemplate); } finally { retrying = false; }
                 }
                 else
                 {
                     throw;
                 }
             }
-            return cont;
+            return count;
         }
 
         public static List<int> getCountOfFixedAnswersForEveryQuestionTemplateBDDestination()
         {
             checkIfConnectionIsOpenedAndOpenConnection();
-            List<int> cont = new List<int>();
+            List<int> counts = new List<int>();
             try
             {
                 // One count per question template, in the order Access returns the groups, with no
@@ -272,24 +272,24 @@ namespace Welronia.Fpsico.Helpers
 
                 while (reader.Read())
                 {
-                    cont.Add(reader.GetInt32(0));
+                    counts.Add(reader.GetInt32(0));
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                if (!reintent)
+                if (!retrying)
                 {
                     closeConnection();
                     openConnection();
-                    reintent = true;
-                    try { cont = getCountOfFixedAnswersForEveryQuestionTemplateBDDestination(); } finally { reintent = false; }
+                    retrying = true;
+                    try { counts = getCountOfFixedAnswersForEveryQuestionTemplateBDDestination(); } finally { retrying = false; }
                 }
                 else
                 {
                     throw;
                 }
             }
-            return cont;
+            return counts;
         }
 
         /// <summary>
@@ -317,14 +317,14 @@ namespace Welronia.Fpsico.Helpers
                 // On a retry after the insert succeeded, a second study row is created.
                 id = (int)cmd.ExecuteScalar();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                if (!reintent)
+                if (!retrying)
                 {
                     closeConnection();
                     openConnection();
-                    reintent = true;
-                    try { id = InsertStudyFromOldFormat(Population, StudyTemplateId); } finally { reintent = false; }
+                    retrying = true;
+                    try { id = InsertStudyFromOldFormat(Population, StudyTemplateId); } finally { retrying = false; }
                 }
                 else
                 {
@@ -337,7 +337,7 @@ namespace Welronia.Fpsico.Helpers
         public static int InsertStudyLanguage(int StudyId, int LanguageId = 1)
         {
             checkIfConnectionIsOpenedAndOpenConnection();
-            int id = 0;
+            int rows = 0;
             try
             {
                 OleDbCommand cmd = new OleDbCommand("INSERT INTO StudyLanguage(StudyId, LanguageId) VALUES (@StudyId, @LanguageId);", cn);
@@ -347,23 +347,23 @@ namespace Welronia.Fpsico.Helpers
 
 
                 // Returns the affected-row count, not an id.
-                id = cmd.ExecuteNonQuery();
+                rows = cmd.ExecuteNonQuery();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                if (!reintent)
+                if (!retrying)
                 {
                     closeConnection();
                     openConnection();
-                    reintent = true;
-                    try { id = InsertStudyLanguage(StudyId, LanguageId); } finally { reintent = false; }
+                    retrying = true;
+                    try { rows = InsertStudyLanguage(StudyId, LanguageId); } finally { retrying = false; }
                 }
                 else
                 {
                     throw;
                 }
             }
-            return id;
+            return rows;
         }
 
         /// <summary>
@@ -402,14 +402,14 @@ namespace Welronia.Fpsico.Helpers
                     id = (int)cmd.ExecuteScalar();
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                if (!reintent)
+                if (!retrying)
                 {
                     closeConnection();
                     openConnection();
-                    reintent = true;
-                    try { id = InsertQuestion(idStudy, order, FactorId, isVariable, code); } finally { reintent = false; }
+                    retrying = true;
+                    try { id = InsertQuestion(idStudy, order, FactorId, isVariable, code); } finally { retrying = false; }
                 }
                 else
                 {
@@ -441,14 +441,14 @@ namespace Welronia.Fpsico.Helpers
                     id = (int)cmd.ExecuteScalar();
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                if (!reintent)
+                if (!retrying)
                 {
                     closeConnection();
                     openConnection();
-                    reintent = true;
-                    try { id = InsertAnswer(QuestionId, weight); } finally { reintent = false; }
+                    retrying = true;
+                    try { id = InsertAnswer(QuestionId, weight); } finally { retrying = false; }
                 }
                 else
                 {
@@ -492,14 +492,14 @@ namespace Welronia.Fpsico.Helpers
                     cmdCompleted.ExecuteNonQuery();
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                if (!reintent)
+                if (!retrying)
                 {
                     closeConnection();
                     openConnection();
-                    reintent = true;
-                    try { id = InsertSurvey(StudyId, code); } finally { reintent = false; }
+                    retrying = true;
+                    try { id = InsertSurvey(StudyId, code); } finally { retrying = false; }
                 }
                 else
                 {
@@ -524,14 +524,14 @@ namespace Welronia.Fpsico.Helpers
 
                 cmd.ExecuteNonQuery();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                if (!reintent)
+                if (!retrying)
                 {
                     closeConnection();
                     openConnection();
-                    reintent = true;
-                    try { InsertSurveyAnswer(StudyId, SurveyId, QuestionId, AnswerId); } finally { reintent = false; }
+                    retrying = true;
+                    try { InsertSurveyAnswer(StudyId, SurveyId, QuestionId, AnswerId); } finally { retrying = false; }
                 }
                 else
                 {
@@ -574,14 +574,14 @@ namespace Welronia.Fpsico.Helpers
                     id = (int)cmd.ExecuteScalar();
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                if (!reintent)
+                if (!retrying)
                 {
                     closeConnection();
                     openConnection();
-                    reintent = true;
-                    try { id = InsertLiteral(LiteralText, StudyId, QuestionId, AnswerId, QuestionTemplateId, AnswerTemplateId, languageId); } finally { reintent = false; }
+                    retrying = true;
+                    try { id = InsertLiteral(LiteralText, StudyId, QuestionId, AnswerId, QuestionTemplateId, AnswerTemplateId, languageId); } finally { retrying = false; }
                 }
                 else
                 {
@@ -604,7 +604,7 @@ namespace Welronia.Fpsico.Helpers
         {
             checkIfConnectionIsOpenedAndOpenConnection();
 
-            Dictionary<string, List<string>> li = new Dictionary<string, List<string>>();
+            Dictionary<string, List<string>> fixedIds = new Dictionary<string, List<string>>();
             try
             {
 
@@ -614,7 +614,6 @@ namespace Welronia.Fpsico.Helpers
                 cmd.Parameters.AddWithValue("@LanguageId", languageId);
                 OleDbDataReader reader = cmd.ExecuteReader();
 
-                int questionCont = 0;
                 List<string> listIdQuestions = new List<string>();
                 List<string> listIdAnswers = new List<string>();
                 while (reader.Read())
@@ -622,47 +621,45 @@ namespace Welronia.Fpsico.Helpers
                     int idQuestionTemplate = reader.GetInt32(0);
                     string code = reader.GetString(1);
                     int order = reader.GetInt16(2);
-                    int FactorId = reader.GetInt16(3);
+                    int factorId = reader.GetInt16(3);
                     string textLiteral = reader.GetString(4);
-                    int idQ = InsertQuestion(idStudy, order, FactorId, false, code);
-                    listIdQuestions.Add(idQ + "");
-                    InsertLiteral(textLiteral, idStudy, QuestionId: idQ, languageId: languageId);
+                    int idQuestion = InsertQuestion(idStudy, order, factorId, false, code);
+                    listIdQuestions.Add(idQuestion + "");
+                    InsertLiteral(textLiteral, idStudy, QuestionId: idQuestion, languageId: languageId);
 
-                    List<string> listAnswers = BDHelperOleDbImportOldFormat.getAnswersTemplatesByQuestionFromBDDestination(idQuestionTemplate);
+                    List<string> listAnswers = getAnswersTemplatesByQuestionFromBDDestination(idQuestionTemplate);
                     List<string> listIdQuestionAnswers = new List<string>();
                     for (int j = 0; j < listAnswers.Count(); j++)
                     {
-                        int idA = InsertAnswer(idQ, int.Parse(listAnswers.ElementAt(j).Split('_')[2]));
-                        listIdQuestionAnswers.Add(idA + "");
+                        int idAnswer = InsertAnswer(idQuestion, int.Parse(listAnswers.ElementAt(j).Split('_')[2]));
+                        listIdQuestionAnswers.Add(idAnswer + "");
                         // Each answer gets its answer template's text as its literal.
                         OleDbCommand cmdLiteral = new OleDbCommand("SELECT LiteralText FROM Literal WHERE AnswerTemplateId = @AnswerTemplateId AND LanguageId = @LanguageId", cn);
                         cmdLiteral.Parameters.AddWithValue("@AnswerTemplateId", int.Parse(listAnswers.ElementAt(j).Split('_')[0]));
                         cmdLiteral.Parameters.AddWithValue("@LanguageId", languageId);
-                        InsertLiteral((string)cmdLiteral.ExecuteScalar(), idStudy, AnswerId: idA, languageId: languageId);
+                        InsertLiteral((string)cmdLiteral.ExecuteScalar(), idStudy, AnswerId: idAnswer, languageId: languageId);
                     }
                     listIdAnswers.Add(string.Join("_", listIdQuestionAnswers));
+                }
 
-                    questionCont++;  
-                }  
-
-                li.Add(BDHelperOleDbImportOldFormat.idQuestionList, listIdQuestions);
-                li.Add(BDHelperOleDbImportOldFormat.idAnswerList, listIdAnswers);
+                fixedIds.Add(idQuestionList, listIdQuestions);
+                fixedIds.Add(idAnswerList, listIdAnswers);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                if (!reintent)
+                if (!retrying)
                 {
                     closeConnection();
                     openConnection();
-                    reintent = true;
-                    try { li = AddFixedQuestionsAndAnswersToStudy(idStudy, idStudyTemplate, languageId); } finally { reintent = false; }
+                    retrying = true;
+                    try { fixedIds = AddFixedQuestionsAndAnswersToStudy(idStudy, idStudyTemplate, languageId); } finally { retrying = false; }
                 }
                 else
                 {
                     throw;
                 }
             }
-            return li;
+            return fixedIds;
         }
 
     }
