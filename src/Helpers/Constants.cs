@@ -28,8 +28,8 @@ namespace Welronia.Fpsico.Helpers
         /// </summary>
         static bool AceOleDb12Present()
         {
-            OleDbEnumerator enm = new OleDbEnumerator();
-            DataTable providers = enm.GetElements();
+            OleDbEnumerator enumerator = new OleDbEnumerator();
+            DataTable providers = enumerator.GetElements();
             bool isNameSourceFound = false;
             bool isCLSIDSourceFound = false;
 
@@ -65,8 +65,8 @@ namespace Welronia.Fpsico.Helpers
 
         static bool JetOledb4Present()
         {
-            OleDbEnumerator enm = new OleDbEnumerator();
-            DataTable providers = enm.GetElements();
+            OleDbEnumerator enumerator = new OleDbEnumerator();
+            DataTable providers = enumerator.GetElements();
             bool isNameSourceFound = false;
             bool isCLSIDSourceFound = false;
 
@@ -105,11 +105,10 @@ namespace Welronia.Fpsico.Helpers
         /// </summary>
         public static FpsicoDbProviders GetFpsicoDbProvider()
         {
-            FpsicoDbProviders res = FpsicoDbProviders.None;
             if (AceOleDb12Present()) { return FpsicoDbProviders.AceOleDb12;  }
             if (JetOledb4Present()) { return FpsicoDbProviders.JetOledb4; }
   
-            return res;           
+            return FpsicoDbProviders.None;
         }
 
         /// <summary>

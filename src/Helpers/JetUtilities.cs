@@ -6,7 +6,7 @@ namespace Welronia.Fpsico.Helpers
 {
     public class JetUtilities
     {
-        public const  string AccessOleDbConnectionStringFormat =
+        public const string AccessOleDbConnectionStringFormat =
             "Data Source={0};" +
             "Provider=Microsoft.Jet.OLEDB.4.0;";
 
@@ -22,29 +22,28 @@ namespace Welronia.Fpsico.Helpers
             {
                 //get current path  
 
-                string app_path = AppDomain.CurrentDomain.BaseDirectory + fileName;
+                string appPath = AppDomain.CurrentDomain.BaseDirectory + fileName;
                 //get temporary database path  
-                string compath = Path.Combine(Path.GetDirectoryName(app_path), Guid.NewGuid().ToString("N") + ".mdb");
+                string compactedPath = Path.Combine(Path.GetDirectoryName(appPath), Guid.NewGuid().ToString("N") + ".mdb");
                 //compact old mdb into new mdb  
 
                 object objJRO = Activator.CreateInstance(Type.GetTypeFromProgID("JRO.JetEngine"));
 
-                var Connection1 = string.Format("Provider=Microsoft.Jet.OLEDB.4.0;Jet OLEDB:Database Password=YOUR_DB_PASSWORD;Data source={0}; Persist Security Info=False", app_path);
+                var sourceConnectionString = string.Format("Provider=Microsoft.Jet.OLEDB.4.0;Jet OLEDB:Database Password=YOUR_DB_PASSWORD;Data source={0}; Persist Security Info=False", appPath);
                 // Engine Type=5 makes the compacted copy a Jet 4.0 format database; both
                 // connections use the same password, so the copy stays protected.
-                var Connection2 = string.Format("Provider=Microsoft.Jet.OLEDB.4.0;Jet OLEDB:Database Password=YOUR_DB_PASSWORD;Data source={0}; Jet OLEDB:Engine Type=5", compath);
-                object[] oPara = { Connection1, Connection2 };
+                var compactedConnectionString = string.Format("Provider=Microsoft.Jet.OLEDB.4.0;Jet OLEDB:Database Password=YOUR_DB_PASSWORD;Data source={0}; Jet OLEDB:Engine Type=5", compactedPath);
+                object[] parameters = { sourceConnectionString, compactedConnectionString };
 
-                objJRO.GetType().InvokeMember("CompactDatabase", System.Reflection.BindingFlags.InvokeMethod, null, objJRO, oPara);
+                objJRO.GetType().InvokeMember("CompactDatabase", System.Reflection.BindingFlags.InvokeMethod, null, objJRO, parameters);
                 //copy new mdb to old mdb,  
-                File.Delete(app_path);
+                File.Delete(appPath);
                 // The original is deleted before the copy, so a failure between these two steps
                 // leaves only the temporary file.
-                File.Copy(compath, app_path, true);
-                File.Delete(compath);
+                File.Copy(compactedPath, appPath, true);
+                File.Delete(compactedPath);
                 //release resource  
                 System.Runtime.InteropServices.Marshal.ReleaseComObject(objJRO);
-                objJRO = null;
 
                 return true;
             }
@@ -62,13 +61,13 @@ namespace Welronia.Fpsico.Helpers
         /// </summary>
         public static void CreateJetDatabase(string fileName, params string[] scriptNames)
         {
-            string app_path = AppDomain.CurrentDomain.BaseDirectory + fileName;
-            if (File.Exists(app_path))
+            string appPath = AppDomain.CurrentDomain.BaseDirectory + fileName;
+            if (File.Exists(appPath))
             {
                 return;
             }
 
-            string connectionString = string.Format(AccessOleDbConnectionStringFormat, app_path);
+            string connectionString = string.Format(AccessOleDbConnectionStringFormat, appPath);
             object objCatalog = Activator.CreateInstance(Type.GetTypeFromProgID("ADOX.Catalog"));
             object objConnection = objCatalog.GetType().InvokeMember("Create", System.Reflection.BindingFlags.InvokeMethod, null, objCatalog, new object[] { connectionString + "Jet OLEDB:Engine Type=5;" });
             objConnection.GetType().InvokeMember("Close", System.Reflection.BindingFlags.InvokeMethod, null, objConnection, null);
