@@ -260,7 +260,7 @@ namespace Welronia.Fpsico.Helpers
                                 var newQuestionId = (int)cmdGetLastId.ExecuteScalar();
 
                                 // Insert question literals 
-                                using (OleDbCommand source2 = new OleDbCommand(String.Format("SELECT LanguageId, LiteralText FROM Literal WHERE QuestionId = {0}", oldQuestionId), sourceConnection))
+                                using (OleDbCommand questionLiteralsSource = new OleDbCommand(String.Format("SELECT LanguageId, LiteralText FROM Literal WHERE QuestionId = {0}", oldQuestionId), sourceConnection))
                                 {
                                     using (OleDbCommand destQuery = new OleDbCommand("INSERT INTO Literal (LanguageId, LiteralText, QuestionId) VALUES (?, ?, ?)", destConnection))
                                     {
@@ -271,21 +271,21 @@ namespace Welronia.Fpsico.Helpers
                                         var questionId = new OleDbParameter("@QuestionId", OleDbType.Integer);
                                         destQuery.Parameters.Add(questionId);
 
-                                        OleDbDataReader sourceReader2 = source2.ExecuteReader();
-                                        while (sourceReader2.Read())
+                                        OleDbDataReader questionLiteralsReader = questionLiteralsSource.ExecuteReader();
+                                        while (questionLiteralsReader.Read())
                                         {
-                                            languageId.Value = sourceReader2["LanguageId"];
-                                            literalText.Value = sourceReader2["LiteralText"];
+                                            languageId.Value = questionLiteralsReader["LanguageId"];
+                                            literalText.Value = questionLiteralsReader["LiteralText"];
                                             questionId.Value = newQuestionId;
                                             destQuery.ExecuteNonQuery();
                                         }
 
-                                        sourceReader2.Close();
+                                        questionLiteralsReader.Close();
                                     }
                                 }
 
                                 // Insert answers 
-                                using (OleDbCommand source3 = new OleDbCommand(String.Format("SELECT AnswerId, Weight, AnswerTemplateId FROM Answer WHERE QuestionId = {0}", oldQuestionId), sourceConnection))
+                                using (OleDbCommand answersSource = new OleDbCommand(String.Format("SELECT AnswerId, Weight, AnswerTemplateId FROM Answer WHERE QuestionId = {0}", oldQuestionId), sourceConnection))
                                 {
                                     using (OleDbCommand destQuery = new OleDbCommand("INSERT INTO Answer (Weight, QuestionId, AnswerTemplateId) VALUES (?, ?, ?)", destConnection))
                                     {
@@ -296,76 +296,76 @@ namespace Welronia.Fpsico.Helpers
                                         var answerTemplateId = new OleDbParameter("@AnswerTemplateId", OleDbType.Integer);
                                         destQuery.Parameters.Add(answerTemplateId);
 
-                                        OleDbDataReader sourceReader3 = source3.ExecuteReader();
-                                        while (sourceReader3.Read())
+                                        OleDbDataReader answersReader = answersSource.ExecuteReader();
+                                        while (answersReader.Read())
                                         {
-                                            weight.Value = sourceReader3["Weight"];
+                                            weight.Value = answersReader["Weight"];
                                             questionId.Value = newQuestionId;
-                                            answerTemplateId.Value = sourceReader3["AnswerTemplateId"];
+                                            answerTemplateId.Value = answersReader["AnswerTemplateId"];
                                             destQuery.ExecuteNonQuery();
 
-                                            var oldAnswerId = (int)sourceReader3["AnswerId"];
+                                            var oldAnswerId = (int)answersReader["AnswerId"];
                                             // Read right after the Answer insert so @@Identity
                                             // returns the answer id. Any other insert in between
                                             // would change it.
                                             var newAnswerId = (int)cmdGetLastId.ExecuteScalar();
 
                                             // Insert answers literals 
-                                            using (OleDbCommand source4 = new OleDbCommand(String.Format("SELECT LanguageId, LiteralText FROM Literal WHERE AnswerId = {0}", oldAnswerId), sourceConnection))
+                                            using (OleDbCommand answerLiteralsSource = new OleDbCommand(String.Format("SELECT LanguageId, LiteralText FROM Literal WHERE AnswerId = {0}", oldAnswerId), sourceConnection))
                                             {
-                                                using (OleDbCommand destQuery2 = new OleDbCommand("INSERT INTO Literal (LanguageId, LiteralText, AnswerId) VALUES (?, ?, ?)", destConnection))
+                                                using (OleDbCommand answerLiteralsQuery = new OleDbCommand("INSERT INTO Literal (LanguageId, LiteralText, AnswerId) VALUES (?, ?, ?)", destConnection))
                                                 {
                                                     var languageId = new OleDbParameter("@LanguageId", OleDbType.SmallInt);
-                                                    destQuery2.Parameters.Add(languageId);
+                                                    answerLiteralsQuery.Parameters.Add(languageId);
                                                     var literalText = new OleDbParameter("@LiteralText", OleDbType.VarChar);
-                                                    destQuery2.Parameters.Add(literalText);
+                                                    answerLiteralsQuery.Parameters.Add(literalText);
                                                     var answerId = new OleDbParameter("@AnswerId", OleDbType.Integer);
-                                                    destQuery2.Parameters.Add(answerId);
+                                                    answerLiteralsQuery.Parameters.Add(answerId);
 
-                                                    OleDbDataReader sourceReader4 = source4.ExecuteReader();
-                                                    while (sourceReader4.Read())
+                                                    OleDbDataReader answerLiteralsReader = answerLiteralsSource.ExecuteReader();
+                                                    while (answerLiteralsReader.Read())
                                                     {
-                                                        languageId.Value = sourceReader4["LanguageId"];
-                                                        literalText.Value = sourceReader4["LiteralText"];
+                                                        languageId.Value = answerLiteralsReader["LanguageId"];
+                                                        literalText.Value = answerLiteralsReader["LiteralText"];
                                                         answerId.Value = newAnswerId;
-                                                        destQuery2.ExecuteNonQuery();
+                                                        answerLiteralsQuery.ExecuteNonQuery();
                                                     }
 
-                                                    sourceReader4.Close();
+                                                    answerLiteralsReader.Close();
                                                 }
                                             }
 
                                             // Insert survey answer 
                                             if (includeSurveys)
                                             {
-                                                using (OleDbCommand source5 = new OleDbCommand(String.Format("SELECT SurveyId FROM SurveyAnswer WHERE AnswerId = {0}", oldAnswerId), sourceConnection))
+                                                using (OleDbCommand surveyAnswersSource = new OleDbCommand(String.Format("SELECT SurveyId FROM SurveyAnswer WHERE AnswerId = {0}", oldAnswerId), sourceConnection))
                                                 {
-                                                    using (OleDbCommand destQuery3 = new OleDbCommand("INSERT INTO SurveyAnswer (SurveyId, QuestionId, AnswerId) VALUES (?, ?, ?)", destConnection))
+                                                    using (OleDbCommand surveyAnswersQuery = new OleDbCommand("INSERT INTO SurveyAnswer (SurveyId, QuestionId, AnswerId) VALUES (?, ?, ?)", destConnection))
                                                     {
                                                         var surveyId = new OleDbParameter("@SurveyId", OleDbType.Integer);
-                                                        destQuery3.Parameters.Add(surveyId);
-                                                        var questionId2 = new OleDbParameter("@QuestionId", OleDbType.Integer);
-                                                        destQuery3.Parameters.Add(questionId2);
+                                                        surveyAnswersQuery.Parameters.Add(surveyId);
+                                                        var surveyAnswerQuestionId = new OleDbParameter("@QuestionId", OleDbType.Integer);
+                                                        surveyAnswersQuery.Parameters.Add(surveyAnswerQuestionId);
                                                         var answerId = new OleDbParameter("@AnswerId", OleDbType.Integer);
-                                                        destQuery3.Parameters.Add(answerId);
+                                                        surveyAnswersQuery.Parameters.Add(answerId);
 
-                                                        OleDbDataReader sourceReader5 = source5.ExecuteReader();
-                                                        while (sourceReader5.Read())
+                                                        OleDbDataReader surveyAnswersReader = surveyAnswersSource.ExecuteReader();
+                                                        while (surveyAnswersReader.Read())
                                                         {
                                                             // Only surveys of the source study are in the map. A
                                                             // SurveyAnswer that points at a survey of another
                                                             // study makes the indexer throw.
-                                                            surveyId.Value = surveyDictionary[(int)sourceReader5["SurveyId"]];
-                                                            questionId2.Value = newQuestionId;
+                                                            surveyId.Value = surveyDictionary[(int)surveyAnswersReader["SurveyId"]];
+                                                            surveyAnswerQuestionId.Value = newQuestionId;
                                                             answerId.Value = newAnswerId;
-                                                            destQuery3.ExecuteNonQuery();
+                                                            surveyAnswersQuery.ExecuteNonQuery();
                                                         }
-                                                        sourceReader5.Close();
+                                                        surveyAnswersReader.Close();
                                                     }
                                                 }
                                             }
                                         }
-                                        sourceReader3.Close();
+                                        answersReader.Close();
                                     }
                                 }
 
