@@ -110,7 +110,7 @@ namespace Welronia.Fpsico.Helpers
             string tempPath2 = Path.GetTempFileName();
 
             PdfReader reader = new PdfReader(tempPath);
-            using (FileStream stream = new FileStream(tempPath2, System.IO.FileMode.Create, FileAccess.ReadWrite))
+            using (FileStream stream = new FileStream(tempPath2, FileMode.Create, FileAccess.ReadWrite))
             {
                 PdfStamper stamper = new PdfStamper(reader, stream);
                 var info = reader.Info;
@@ -122,10 +122,10 @@ namespace Welronia.Fpsico.Helpers
                 MemoryStream msXmp = new MemoryStream();
 
                 //Implement XmpWriter class
-                XmpWriter x = new XmpWriter(msXmp);
-                x.AddRdfDescription("xmlns:dc=\"http://purl.org/dc/elements/1.1/\"", $"<dc:rights><rdf:Alt><rdf:li xml:lang=\"x-default\">{copyright}</rdf:li></rdf:Alt></dc:rights>");
-                x.AddRdfDescription("xmlns:xmpRights=\"http://ns.adobe.com/xap/1.0/rights/\"", $"<xmpRights:Marked>True</xmpRights:Marked><xmpRights:WebStatement>{webStatement}</xmpRights:WebStatement>");
-                x.Close();
+                XmpWriter xmp = new XmpWriter(msXmp);
+                xmp.AddRdfDescription("xmlns:dc=\"http://purl.org/dc/elements/1.1/\"", $"<dc:rights><rdf:Alt><rdf:li xml:lang=\"x-default\">{copyright}</rdf:li></rdf:Alt></dc:rights>");
+                xmp.AddRdfDescription("xmlns:xmpRights=\"http://ns.adobe.com/xap/1.0/rights/\"", $"<xmpRights:Marked>True</xmpRights:Marked><xmpRights:WebStatement>{webStatement}</xmpRights:WebStatement>");
+                xmp.Close();
 
                 stamper.MoreInfo = info;
                 stamper.XmpMetadata = msXmp.ToArray();
@@ -199,7 +199,7 @@ namespace Welronia.Fpsico.Helpers
             PdfPCell cell = new PdfPCell();
             Paragraph p = new Paragraph(18, text, font);
 
-            cell.Border = 0;
+            cell.Border = PdfPCell.NO_BORDER;
             cell.ExtraParagraphSpace = 50;
             cell.AddElement(p);
 
@@ -210,24 +210,24 @@ namespace Welronia.Fpsico.Helpers
         {
             var png = new MemoryStream();
             bmp.Save(png, ImageFormat.Png);
-            iTextSharp.text.Image _img = iTextSharp.text.Image.GetInstance(png.ToArray());
+            iTextSharp.text.Image img = iTextSharp.text.Image.GetInstance(png.ToArray());
             // Scales the image to a third of its pixel size; a 300×150 bitmap is placed as 100×50
             // points.
-            _img.ScaleAbsoluteWidth((float)decimal.Divide(bmp.Width, 3));
-            _img.ScaleAbsoluteHeight((float)decimal.Divide(bmp.Height, 3));
-            return new PdfPCell(_img) { BorderWidth = 0, HorizontalAlignment = iTextSharp.text.Element.ALIGN_LEFT, };
+            img.ScaleAbsoluteWidth((float)decimal.Divide(bmp.Width, 3));
+            img.ScaleAbsoluteHeight((float)decimal.Divide(bmp.Height, 3));
+            return new PdfPCell(img) { BorderWidth = 0, HorizontalAlignment = iTextSharp.text.Element.ALIGN_LEFT, };
 
         }
 
-        public void SetCell(ref PdfPTable tableX4, string text)
+        public void SetCell(ref PdfPTable table, string text)
         {
             PdfPCell cell = new PdfPCell(new Phrase(text, FontNormal));
-            // 15 sets all four border flags, top, bottom, left and right, so the cell is boxed.
-            cell.Border = 15;
+            // BOX sets all four border flags, top, bottom, left and right, so the cell is boxed.
+            cell.Border = PdfPCell.BOX;
             cell.BorderColor = iTextSharp.text.BaseColor.Black;
             cell.Padding = 4f;
             cell.HorizontalAlignment = iTextSharp.text.Element.ALIGN_CENTER;
-            tableX4.AddCell(cell);
+            table.AddCell(cell);
         }
 
         public void SetCell2(ref PdfPTable table, string text, int borderWidth, int padding, Font font, int colSpan = 1, int alignment = iTextSharp.text.Element.ALIGN_CENTER)
@@ -249,14 +249,14 @@ namespace Welronia.Fpsico.Helpers
             var image = new BitmapImage(uri);
             using (var outStream = new MemoryStream())
             {
-                BmpBitmapEncoder enc = new BmpBitmapEncoder();
-                enc.Frames.Add(BitmapFrame.Create(image));
-                enc.Save(outStream);
+                BmpBitmapEncoder encoder = new BmpBitmapEncoder();
+                encoder.Frames.Add(BitmapFrame.Create(image));
+                encoder.Save(outStream);
                 using var bitmap = new Bitmap(outStream);
-                using (MemoryStream memory_stream = new MemoryStream())
+                using (MemoryStream memoryStream = new MemoryStream())
                 {
-                    bitmap.Save((System.IO.Stream)memory_stream, ImageFormat.Bmp);
-                    return iTextSharp.text.Image.GetInstance(memory_stream.ToArray());
+                    bitmap.Save(memoryStream, ImageFormat.Bmp);
+                    return iTextSharp.text.Image.GetInstance(memoryStream.ToArray());
                 }
             }
         }
@@ -382,13 +382,13 @@ namespace Welronia.Fpsico.Helpers
                     // narrows the ids left by the previous filter, so the filters combine as AND.
                     if (item.SelectedAnswerId != 0)
                     {
-                        var varsurveyId = (from SA in App.Current.DB.SurveyAnswers
+                        var filteredSurveyIds = (from SA in App.Current.DB.SurveyAnswers
                                            where _lSurveyIdList.Contains(SA.SurveyId) &&
                                            SA.QuestionId == item.QuestionId &&
                                            SA.AnswerId == item.SelectedAnswerId
                                            select SA.SurveyId).Distinct().ToList();
                         _lSurveyIdList.Clear();
-                        _lSurveyIdList = varsurveyId;
+                        _lSurveyIdList = filteredSurveyIds;
                     }
                 }
 
@@ -514,13 +514,13 @@ namespace Welronia.Fpsico.Helpers
                     // narrows the ids left by the previous filter, so the filters combine as AND.
                     if (item.SelectedAnswerId != 0)
                     {
-                        var varsurveyId = (from SA in App.Current.DB.SurveyAnswers
+                        var filteredSurveyIds = (from SA in App.Current.DB.SurveyAnswers
                                            where _lSurveyIdList.Contains(SA.SurveyId) &&
                                            SA.QuestionId == item.QuestionId &&
                                            SA.AnswerId == item.SelectedAnswerId
                                            select SA.SurveyId).Distinct().ToList();
                         _lSurveyIdList.Clear();
-                        _lSurveyIdList = varsurveyId;
+                        _lSurveyIdList = filteredSurveyIds;
                     }
                 }
 
@@ -542,11 +542,11 @@ namespace Welronia.Fpsico.Helpers
                 }
 
                 // Integer division gives the index of the last chunk, so the loop below runs
-                // iIterator + 1 times and the remainder is also fetched.
-                var iIterator = _lSurveyIdList.Count() / 10000;
-                var laux2 = new List<SurveyAnswer>();
+                // iLastChunk + 1 times and the remainder is also fetched.
+                var iLastChunk = _lSurveyIdList.Count() / 10000;
+                var auSurveyAnswers = new List<SurveyAnswer>();
                 // Distribuimos las encuestas en trozos de 10.000
-                for (int i = 0; i <= iIterator; i++)
+                for (int i = 0; i <= iLastChunk; i++)
                 {
                     // Takes chunk i of at most 10,000 ids; for 25,000 ids the chunks are 0–9,999,
                     // 10,000–19,999 and 20,000–24,999. When the count is an exact multiple, such
@@ -556,7 +556,7 @@ namespace Welronia.Fpsico.Helpers
                     // Surveys are sent in chunks so that the Contains list in each Entity
                     // Framework query stays bounded. Only the answers to the analysis-unit
                     // question are loaded.
-                    laux2 = laux2.Concat(App.Current.DB.SurveyAnswers.Where(x => x.QuestionId == SelectedAnalysisUnitId && sublist.Contains(x.SurveyId)).ToList()).ToList();
+                    auSurveyAnswers = auSurveyAnswers.Concat(App.Current.DB.SurveyAnswers.Where(x => x.QuestionId == SelectedAnalysisUnitId && sublist.Contains(x.SurveyId)).ToList()).ToList();
                 }
 
                 foreach (var sId in _lSurveyIdList)
@@ -565,7 +565,7 @@ namespace Welronia.Fpsico.Helpers
                     si.SurveyId = sId;
                     // SingleOrDefault gives 0 when a survey has no answer to the analysis-unit
                     // question and throws when it has more than one.
-                    si.AU = laux2.Where(x => x.SurveyId == sId).Select(x => x.AnswerId).SingleOrDefault();
+                    si.AU = auSurveyAnswers.Where(x => x.SurveyId == sId).Select(x => x.AnswerId).SingleOrDefault();
                     // When AU is 0 and no answer group has AnswerId 0, AUText stays null.
                     si.AUText = AUList.Where(x => x.AnswerId == si.AU).Select(x => x.AnswerText).SingleOrDefault();
                     foreach (var param in parameters)
