@@ -24,7 +24,7 @@ namespace Welronia.Fpsico.Helpers
         public PageEvents2(GeneralReportToPdf parent)
         {
             rc = new ReportClasses();
-            rc.BaseFont = BaseFont.CreateFont("Helvetica", BaseFont.CP1252, BaseFont.NOT_EMBEDDED);
+            rc.BaseFont = BaseFont.CreateFont(BaseFont.HELVETICA, BaseFont.CP1252, BaseFont.NOT_EMBEDDED);
             _parent = parent;
 
             string logoURI = $"pack://application:,,,/{Assembly.GetExecutingAssembly().GetName().Name};component/Images/Logo_SELNELIX.jpg";
@@ -41,10 +41,10 @@ namespace Welronia.Fpsico.Helpers
                 // OnCloseDocument, so every page shows the same final figure.
                 _footerTemplate = _cb.CreateTemplate(800, 450);
             }
-            catch (DocumentException de)
+            catch (DocumentException)
             {
             }
-            catch (IOException ioe)
+            catch (IOException)
             {
             }
         }
@@ -81,27 +81,27 @@ namespace Welronia.Fpsico.Helpers
             _cb.SetFontAndSize(rc.BaseFont, 10);
             // Right-aligns the paging text: its measured width plus a 12-point gap is kept clear
             // of the right margin, leaving room for the total.
-            _cb.SetTextMatrix(document.PageSize.GetRight(83 + textSize + 12), document.PageSize.GetTop(80 - tabHeader.TotalHeight + 8));
+            _cb.SetTextMatrix(document.PageSize.GetRight(GeneralReportToPdf.ContentMarginRight + textSize + 12), document.PageSize.GetTop(GeneralReportToPdf.ContentMarginTop - tabHeader.TotalHeight + 8));
             _cb.ShowText(sText);
             _cb.EndText();
 
             //Paint total pages template, filled in when the document closes
-            _cb.AddTemplate(_footerTemplate, document.PageSize.GetRight(95), document.PageSize.GetTop(80 - tabHeader.TotalHeight + 8));
+            _cb.AddTemplate(_footerTemplate, document.PageSize.GetRight(95), document.PageSize.GetTop(GeneralReportToPdf.ContentMarginTop - tabHeader.TotalHeight + 8));
 
             //Write header
-            float headerX = document.PageSize.GetLeft(83);
+            float headerX = document.PageSize.GetLeft(GeneralReportToPdf.ContentMarginLeft);
             // The header depends on the table's height, so TotalWidth must be set before
             // TotalHeight is read.
-            float headerY = document.PageSize.GetTop(80 - tabHeader.TotalHeight - 18);
+            float headerY = document.PageSize.GetTop(GeneralReportToPdf.ContentMarginTop - tabHeader.TotalHeight - 18);
             tabHeader.WriteSelectedRows(0, -1, headerX, headerY, _cb);
 
             _cb.BeginText();
             _cb.SetFontAndSize(rc.BaseFont, 8);
 
-            _cb.SetTextMatrix(83, document.PageSize.GetBottom(40));
+            _cb.SetTextMatrix(GeneralReportToPdf.ContentMarginLeft, document.PageSize.GetBottom(40));
             _cb.ShowText("INFORME AGRUPADO. ESTUDIO: " + sFileName);
 
-            _cb.SetTextMatrix(83, document.PageSize.GetBottom(30));
+            _cb.SetTextMatrix(GeneralReportToPdf.ContentMarginLeft, document.PageSize.GetBottom(30));
             _cb.ShowText("Unidad de análisis: " + sTitle);
 
             _cb.EndText();

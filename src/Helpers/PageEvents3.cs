@@ -15,7 +15,7 @@ namespace Welronia.Fpsico.Helpers
 
         private ReportClasses rc;
 
-        private iTextSharp.text.Image _logo;
+        private Image _logo;
         /// <summary>
         /// Pages already emitted by the earlier part; zero when this report stands alone.
         /// </summary>
@@ -60,24 +60,24 @@ namespace Welronia.Fpsico.Helpers
             base.OnEndPage(writer, document);
 
             //Agregamos el logotipo
-            PdfPTable tabFoot = new PdfPTable(2);
+            PdfPTable tabHeader = new PdfPTable(2);
             // Leaves 83-point margins on both sides, matching the left offset used when the rows
             // are written.
-            tabFoot.TotalWidth = document.PageSize.Width - 166;
-            tabFoot.SetWidths(new float[] { 33f,//logo
+            tabHeader.TotalWidth = document.PageSize.Width - 166;
+            tabHeader.SetWidths(new float[] { 33f,//logo
                                             67f });
 
-            PdfPCell pPic = new PdfPCell();
-            pPic.HorizontalAlignment = Element.ALIGN_LEFT;
-            pPic.BorderWidth = 0;
-            pPic.AddElement(_logo);
-            tabFoot.AddCell(pPic);
+            PdfPCell cellLogo = new PdfPCell();
+            cellLogo.HorizontalAlignment = Element.ALIGN_LEFT;
+            cellLogo.BorderWidth = 0;
+            cellLogo.AddElement(_logo);
+            tabHeader.AddCell(cellLogo);
 
-            PdfPCell sPg = new PdfPCell(new Phrase(new Paragraph("", rc.FontBold)));
-            sPg.HorizontalAlignment = Element.ALIGN_RIGHT;
-            sPg.VerticalAlignment = Element.ALIGN_MIDDLE;
-            sPg.BorderWidth = 0;
-            tabFoot.AddCell(sPg);
+            PdfPCell cellTitle = new PdfPCell(new Phrase(new Paragraph("", rc.FontBold)));
+            cellTitle.HorizontalAlignment = Element.ALIGN_RIGHT;
+            cellTitle.VerticalAlignment = Element.ALIGN_MIDDLE;
+            cellTitle.BorderWidth = 0;
+            tabHeader.AddCell(cellTitle);
 
             //Agregamos la paginación
             var sPage = string.Format((string)_parent.ResourceDictionary["PrintedSurveyPaging"], writer.PageNumber + numPagesPart1);
@@ -87,27 +87,27 @@ namespace Welronia.Fpsico.Helpers
             _cb.SetFontAndSize(rc.BaseFont, 10);
             // Right-aligns the paging text: its measured width plus a 12-point gap is taken from
             // the 83-point right margin, keeping it clear of the total template at 95.
-            _cb.SetTextMatrix(document.PageSize.GetRight(83 + widthFromText + 12), document.PageSize.GetTop(80 - tabFoot.TotalHeight + 8));
+            _cb.SetTextMatrix(document.PageSize.GetRight(ComparativeReportToPdf.ContentMarginRight + widthFromText + 12), document.PageSize.GetTop(ComparativeReportToPdf.ContentMarginTop - tabHeader.TotalHeight + 8));
             _cb.ShowText(sPage);
             _cb.EndText();
             // Places the shared template whose total is written only on close; every page shows
             // the same final count.
             _cb.AddTemplate(_footerTemplate, document.PageSize.GetRight(95),
-                                     document.PageSize.GetTop(80 - tabFoot.TotalHeight + 8));
+                                     document.PageSize.GetTop(ComparativeReportToPdf.ContentMarginTop - tabHeader.TotalHeight + 8));
 
-            //Agregamos el pie de página
-            float PosTabla = document.PageSize.GetLeft(83);
+            //Agregamos la cabecera
+            float headerX = document.PageSize.GetLeft(ComparativeReportToPdf.ContentMarginLeft);
             // TotalHeight is only known once TotalWidth is set, so the table width is assigned
             // before these positions are computed.
-            float PosFilas = document.PageSize.GetTop(80 - tabFoot.TotalHeight - 18);
-            tabFoot.WriteSelectedRows(0, -1, PosTabla, PosFilas, _cb);
+            float headerY = document.PageSize.GetTop(ComparativeReportToPdf.ContentMarginTop - tabHeader.TotalHeight - 18);
+            tabHeader.WriteSelectedRows(0, -1, headerX, headerY, _cb);
 
             //Renglon
             _cb.BeginText();
             _cb.SetFontAndSize(rc.BaseFont, 8);
-            _cb.SetTextMatrix(83, document.PageSize.GetBottom(40));
+            _cb.SetTextMatrix(ComparativeReportToPdf.ContentMarginLeft, document.PageSize.GetBottom(40));
             _cb.ShowText("INFORME COMPARATIVO POR UNIDAD DE ANÁLISIS. ESTUDIO: " + sFileName);
-            _cb.SetTextMatrix(83, document.PageSize.GetBottom(30));
+            _cb.SetTextMatrix(ComparativeReportToPdf.ContentMarginLeft, document.PageSize.GetBottom(30));
             _cb.ShowText("Unidad de análisis: " + sTitle);
             _cb.EndText();
             _cb.Stroke();
