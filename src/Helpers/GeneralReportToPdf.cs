@@ -23,7 +23,6 @@ namespace Welronia.Fpsico.Helpers
         public const float ContentMarginLeft = 83f;
         public const float ContentMarginRight = 83f;
         public const float ContentSpacing = 20f;
-        private ReportClasses.ReportInfoAgrupado rInfo;
         private ReportClasses rc;
         private FpsicoModel _database;
         public IProgressProperties ProgressProperties { get; set; }
@@ -32,15 +31,15 @@ namespace Welronia.Fpsico.Helpers
         public GeneralReportToPdf(IProgressProperties progressProperties)
         {
             rc = new ReportClasses();
-            rc.BaseFont = BaseFont.CreateFont("Helvetica", "Cp1252", false);// BaseFont.CreateFont(BaseFont.HELVETICA, BaseFont.CP1252, false);
-            rc.FontNormal = new Font(FontFactory.GetFont("Arial", 10, Font.NORMAL, iTextSharp.text.BaseColor.Black));
-            rc.FontUnderline = new Font(FontFactory.GetFont("Arial", 10, Font.UNDERLINE, iTextSharp.text.BaseColor.Black));
-            rc.FontBold = new Font(FontFactory.GetFont("Arial", 10, Font.BOLD, iTextSharp.text.BaseColor.Black));
-            rc.FontSmall = new Font(rc.BaseFont, 10, Font.NORMAL, iTextSharp.text.BaseColor.Black);
-            rc.FontXSmall = new Font(rc.BaseFont, 8, Font.NORMAL, iTextSharp.text.BaseColor.Black);
-            rc.FontBig = new Font(rc.BaseFont, 16, Font.NORMAL, iTextSharp.text.BaseColor.Black);
-            rc.FontBigBold = new Font(rc.BaseFont, 18, Font.NORMAL, iTextSharp.text.BaseColor.Black);
-            rc.FontXtraSmall = new Font(FontFactory.GetFont("Arial", 4, Font.NORMAL, iTextSharp.text.BaseColor.Black)); //1.8p
+            rc.BaseFont = BaseFont.CreateFont(BaseFont.HELVETICA, BaseFont.CP1252, false);
+            rc.FontNormal = new Font(FontFactory.GetFont("Arial", 10, Font.NORMAL, BaseColor.Black));
+            rc.FontUnderline = new Font(FontFactory.GetFont("Arial", 10, Font.UNDERLINE, BaseColor.Black));
+            rc.FontBold = new Font(FontFactory.GetFont("Arial", 10, Font.BOLD, BaseColor.Black));
+            rc.FontSmall = new Font(rc.BaseFont, 10, Font.NORMAL, BaseColor.Black);
+            rc.FontXSmall = new Font(rc.BaseFont, 8, Font.NORMAL, BaseColor.Black);
+            rc.FontBig = new Font(rc.BaseFont, 16, Font.NORMAL, BaseColor.Black);
+            rc.FontBigBold = new Font(rc.BaseFont, 18, Font.NORMAL, BaseColor.Black);
+            rc.FontXtraSmall = new Font(FontFactory.GetFont("Arial", 4, Font.NORMAL, BaseColor.Black)); //1.8p
             ProgressProperties = progressProperties;
         }
         public override async Task Generate(Study study, string path, int languageId, ObservableCollection<AdminGeneralReportParam> parameters, ReportClasses.ReportInfoAgrupado rInfo, string sUaName = "", int SelectedAnalysisUnitId = 0)
@@ -90,7 +89,6 @@ namespace Welronia.Fpsico.Helpers
                 var localTemplatepathFile = AppDomain.CurrentDomain.BaseDirectory + "\\" + this.ResourceDictionary["PdfReportAgrupadoTemplate"];
                 var targetPdfFinal = Path.GetTempFileName();
                 var targetPdfFromTemplate = Path.GetTempFileName();
-                var filePath = path;
                 var iTotalPages = 0;
                 // GetTempFileName has already created the file empty, so Append starts writing at
                 // offset 0.
@@ -99,10 +97,10 @@ namespace Welronia.Fpsico.Helpers
 
                     Application.Current.Dispatcher.Invoke(new Action(() =>
                     {
-                        ProgressProperties.ProgressMessage = $@"Creando un fichero PDF ...";
+                        ProgressProperties.ProgressMessage = @"Creando un fichero PDF ...";
                     }), DispatcherPriority.Send);
                     Document doc = new Document(new Rectangle(PageSize.A4));
-                    PdfWriter PDFwriter = PdfWriter.GetInstance(doc, fs);
+                    PdfWriter pdfWriter = PdfWriter.GetInstance(doc, fs);
                     PdfReader reader = new PdfReader(localTemplatepathFile);
                     iTotalPages = reader.NumberOfPages;
                     PageEvents2 pageEvents = new PageEvents2(this);
@@ -114,7 +112,7 @@ namespace Welronia.Fpsico.Helpers
                     // The reader is opened only to count the template pages. The template itself
                     // is stamped separately in UpdateTemplate.
                     reader.Close();
-                    PDFwriter.PageEvent = pageEvents;
+                    pdfWriter.PageEvent = pageEvents;
 
                     doc.Open();
 
@@ -123,11 +121,11 @@ namespace Welronia.Fpsico.Helpers
 
 
                     // 4. RESULTADOS
-                    GenerateSectionResultados(doc, PDFwriter, titleFooter, study, parameters, ref currentY, rInfo);
+                    GenerateSectionResultados(doc, pdfWriter, titleFooter, study, parameters, ref currentY, rInfo);
 
                     // Total shown in the page footer. It counts the template pages plus the
                     // generated pages, because the template is merged in front of them.
-                    iTotalPages += PDFwriter.PageNumber;
+                    iTotalPages += pdfWriter.PageNumber;
 
                     doc.Close();
                 }
@@ -143,11 +141,11 @@ namespace Welronia.Fpsico.Helpers
                 UpdateTemplate(localTemplatepathFile, targetPdfFinal, titleFooter, iTotalPages, Path.GetFileNameWithoutExtension(path));
                 Application.Current.Dispatcher.Invoke(new Action(() =>
                 {
-                    ProgressProperties.ProgressMessage = $@"Finalizando...";
+                    ProgressProperties.ProgressMessage = @"Finalizando...";
                 }), DispatcherPriority.Send);
                 // Combines the stamped template with the generated results, in that order, into
                 // the destination file.
-                rc.MergeAndEncrypt(targetPdfFinal, targetPdfFromTemplate, filePath, "ERP Informe agrupado");
+                rc.MergeAndEncrypt(targetPdfFinal, targetPdfFromTemplate, path, "ERP Informe agrupado");
 
                 //Delete temporary files
                 try { File.Delete(targetPdfFinal); } catch (Exception) { }
@@ -184,16 +182,13 @@ namespace Welronia.Fpsico.Helpers
 
             stamper.RotateContents = false;
 
-            PdfContentByte cb = new PdfContentByte(stamper.Writer);
             // Page 1 of the template is the cover. It receives the study name and the filter text
             // instead of a footer.
-            cb = stamper.GetOverContent(1);
-
             Phrase comun = new Phrase(TitleFooter, rc.FontBig);
             PdfPTable totalT = new PdfPTable(1);
             totalT.SetWidths(new float[] { 400 });
             totalT.TotalWidth = 400;
-            totalT.DefaultCell.Border = 2;
+            totalT.DefaultCell.Border = PdfPCell.BOTTOM_BORDER;
             totalT.HorizontalAlignment = Element.ALIGN_CENTER;
             PdfPCell total = new PdfPCell(new Paragraph($@"ESTUDIO: {sFileName}", rc.FontBigBold));
             total.BorderWidth = 0;
@@ -205,13 +200,13 @@ namespace Welronia.Fpsico.Helpers
             ctHeader.AddElement(totalT);
             // The study name is placed in a column with its top edge at y = 440. The filter text
             // below uses a column with its top at 340.
-            ctHeader.SetSimpleColumn(GeneralReportToPdf.ContentMarginBottom, GeneralReportToPdf.ContentMarginBottom, 530, 440);
+            ctHeader.SetSimpleColumn(ContentMarginBottom, ContentMarginBottom, 530, 440);
             ctHeader.Go();
 
             totalT = new PdfPTable(1);
             totalT.SetWidths(new float[] { 400 });
             totalT.TotalWidth = 400;
-            totalT.DefaultCell.Border = 2;
+            totalT.DefaultCell.Border = PdfPCell.BOTTOM_BORDER;
             totalT.HorizontalAlignment = Element.ALIGN_CENTER;
             total = new PdfPCell(new Paragraph(comun));
             total.BorderWidth = 0;
@@ -221,7 +216,7 @@ namespace Welronia.Fpsico.Helpers
             totalT.AddCell(total);
             ctHeader = new ColumnText(stamper.GetOverContent(1));
             ctHeader.AddElement(totalT);
-            ctHeader.SetSimpleColumn(GeneralReportToPdf.ContentMarginBottom, GeneralReportToPdf.ContentMarginBottom, 530, 340);
+            ctHeader.SetSimpleColumn(ContentMarginBottom, ContentMarginBottom, 530, 340);
             ctHeader.Go();
 
             // Footers start at page 2, which skips the cover. The page number uses the template's
@@ -249,7 +244,7 @@ namespace Welronia.Fpsico.Helpers
             //////////////////// Inicio del Título
             Application.Current.Dispatcher.Invoke(new Action(() =>
             {
-                ProgressProperties.ProgressMessage = $@"Generando el texto inicial...";
+                ProgressProperties.ProgressMessage = @"Generando el texto inicial...";
             }), DispatcherPriority.Send);
             // This evaluates to 595 - 286 = 309. With a single column only the proportion matters,
             // because CreateTextTable overrides the total width with 429.
@@ -257,15 +252,15 @@ namespace Welronia.Fpsico.Helpers
             float[] widths = new float[] { largoAjustado };
             PdfPTable textTable = CreateTextTable(doc, widths);
             textTable.AddCell(rc.AddParagraph(doc, "4. RESULTADOS", rc.FontBold));
-            textTable.AddCell(rc.AddParagraph(doc, $"4.1 Identificación del colectivo", rc.FontBold));
+            textTable.AddCell(rc.AddParagraph(doc, "4.1 Identificación del colectivo", rc.FontBold));
             textTable.AddCell(rc.AddParagraph(doc, sFooter.ToUpper(), rc.FontNormal));
-            textTable.AddCell(rc.AddParagraph(doc, $"4.2 Datos sociodemográficos de la población", rc.FontBold));
-            textTable.AddCell(rc.AddParagraph(doc, $@"Se muestran los gráficos de distribución de la población por las diferentes unidades de análisis o variables independientes que se hayan definido Asímismo, se incluyen los gráficos en los que se refleja la tasa de participación general.", rc.FontNormal));
+            textTable.AddCell(rc.AddParagraph(doc, "4.2 Datos sociodemográficos de la población", rc.FontBold));
+            textTable.AddCell(rc.AddParagraph(doc, @"Se muestran los gráficos de distribución de la población por las diferentes unidades de análisis o variables independientes que se hayan definido Asímismo, se incluyen los gráficos en los que se refleja la tasa de participación general.", rc.FontNormal));
             currentY = InsertTable(doc, writer, currentY, textTable);
 
             Application.Current.Dispatcher.Invoke(new Action(() =>
             {
-                ProgressProperties.ProgressMessage = $@"Generando el gráfico ""Tasa de participación""...";
+                ProgressProperties.ProgressMessage = @"Generando el gráfico ""Tasa de participación""...";
             }), DispatcherPriority.Send);
             PdfPTable textTableIMG = CreateTextTable(doc, widths);
             Bitmap imgReportBitmap = GraphicsMaker.Agrupado.GetParticipationRate(study, Language, 430, rInfo);
@@ -274,25 +269,25 @@ namespace Welronia.Fpsico.Helpers
 
             Application.Current.Dispatcher.Invoke(new Action(() =>
             {
-                ProgressProperties.ProgressMessage = $@"Generando los gráficos de preguntas variables...";
+                ProgressProperties.ProgressMessage = @"Generando los gráficos de preguntas variables...";
             }), DispatcherPriority.Send);
-            var dbQuestions = App.Current.DB.Questions.OrderBy(x => x.QuestionId).Where(x => x.StudyId == study.StudyId && x.IsVariable == true).Select(x => x);
+            var dbQuestions = App.Current.DB.Questions.OrderBy(x => x.QuestionId).Where(x => x.StudyId == study.StudyId && x.IsVariable == true);
             PdfPTable tablaPreguntasP = new PdfPTable(2);
             float[] widths2col = new float[] { 270f, 270f };
             tablaPreguntasP.SetWidths(widths2col);
             // Two equal columns share the 429 pt content width, so each gets about 214 pt. That
             // roughly matches the 210 px charts.
             tablaPreguntasP.TotalWidth = doc.PageSize.Width - 166;
-            int v = 0;
+            int iCharts = 0;
             foreach (var item in dbQuestions)
             {
-                v++;
+                iCharts++;
                 Bitmap imgBitmap = GraphicsMaker.Agrupado.GetParticipationRate_byVariable(study, Language, 210, rInfo, item);
                 tablaPreguntasP.AddCell(rc.AddImage(doc, imgBitmap, 1));
 
                 // After every second chart, two empty cells add a blank spacer row between pairs
                 // of charts.
-                if ((v % 2) == 0)
+                if ((iCharts % 2) == 0)
                 {
                     PdfPCell enBlanco = new PdfPCell();
                     enBlanco.BorderWidth = 0;
@@ -302,7 +297,7 @@ namespace Welronia.Fpsico.Helpers
             }
             // With an odd number of charts the last row holds only one cell. An empty cell
             // completes it so that PdfPTable renders the row.
-            if ((v % 2) != 0)
+            if ((iCharts % 2) != 0)
             {
                 PdfPCell enBlanco = new PdfPCell();
                 enBlanco.BorderWidth = 0;
@@ -312,18 +307,18 @@ namespace Welronia.Fpsico.Helpers
 
             Application.Current.Dispatcher.Invoke(new Action(() =>
             {
-                ProgressProperties.ProgressMessage = $@"Generando el gráfico ""Valoración de la exposición a los factores de riesgo psicosocial""...";
+                ProgressProperties.ProgressMessage = @"Generando el gráfico ""Valoración de la exposición a los factores de riesgo psicosocial""...";
             }), DispatcherPriority.Send);
             PdfPTable introTable1 = CreateTextTable(doc, widths);
-            introTable1.AddCell(rc.AddParagraph(doc, $@"4.3.	Valoración de la exposición a los factores de riesgo psicosocial", rc.FontBold));
+            introTable1.AddCell(rc.AddParagraph(doc, @"4.3.	Valoración de la exposición a los factores de riesgo psicosocial", rc.FontBold));
             introTable1.AddCell(rc.AddParagraph(doc, $@"Se muestra el gráfico resumen de la exposición para cada uno de los nueve factores que analiza el método FPSICO 4.0 para las siguientes unidades de análisis: {sFooter.ToUpper()}", rc.FontNormal));
             currentY = InsertTable(doc, writer, currentY, introTable1);
 
             Application.Current.Dispatcher.Invoke(new Action(() =>
             {
-                ProgressProperties.ProgressMessage = $@"Generando el gráfico principal...";
+                ProgressProperties.ProgressMessage = @"Generando el gráfico principal...";
             }), DispatcherPriority.Send);
-            var lFactors = App.Current.DB.Factors.OrderBy(x => x.FactorId).Select(x => x).ToList();
+            var lFactors = App.Current.DB.Factors.OrderBy(x => x.FactorId).ToList();
             Bitmap imgFactorMainBitmap = GraphicsMaker.Agrupado.GetMainFactorsImage(study, Language, 430, rInfo, lFactors, true, true);
 
             PdfPTable imgTable = CreateTextTable(doc, widths);
@@ -331,7 +326,7 @@ namespace Welronia.Fpsico.Helpers
             currentY = InsertTable(doc, writer, currentY, imgTable);
 
             PdfPTable introTable2 = CreateTextTable(doc, widths);
-            introTable2.AddCell(rc.AddParagraph(doc, $@"A continuación se exponen detalladamente los distintos factores de riesgo psicosocial.", rc.FontNormal));
+            introTable2.AddCell(rc.AddParagraph(doc, @"A continuación se exponen detalladamente los distintos factores de riesgo psicosocial.", rc.FontNormal));
             currentY = InsertTable(doc, writer, currentY, introTable2);
 
             int iFactorNumber = 0;
@@ -360,15 +355,15 @@ namespace Welronia.Fpsico.Helpers
                 currentY = InsertTable(doc, writer, currentY, textFactor);
 
                 //Factor graphic
-                PdfPTable imgFactorBananaTable = CreateTextTable(doc, widths);
-                Bitmap imgFactorOnScaleDerecho = GraphicsMaker.Agrupado.GetOneFactorImage(study, Language, 430, rInfo, lZones, item.FactorId, item.Code, item.Description, true, true);
-                imgFactorBananaTable.AddCell(rc.AddImage(doc, imgFactorOnScaleDerecho, 1));
-                currentY = InsertTable(doc, writer, currentY, imgFactorBananaTable);
+                PdfPTable imgFactorTable = CreateTextTable(doc, widths);
+                Bitmap imgFactorBitmap = GraphicsMaker.Agrupado.GetOneFactorImage(study, Language, 430, rInfo, lZones, item.FactorId, item.Code, item.Description, true, true);
+                imgFactorTable.AddCell(rc.AddImage(doc, imgFactorBitmap, 1));
+                currentY = InsertTable(doc, writer, currentY, imgFactorTable);
 
                 //Table with zones & number of surveys for each zone
                 PdfPTable tableZones = new PdfPTable(4);
-                float[] widths3 = new float[] { 108f, 108f, 108f, 108f };
-                tableZones.SetWidths(widths3);
+                float[] widthsZones = new float[] { 108f, 108f, 108f, 108f };
+                tableZones.SetWidths(widthsZones);
                 tableZones.TotalWidth = doc.PageSize.Width - 166;
                 PdfPCell cellTableTitle = new PdfPCell(new Phrase("Nº de trabajadores en cada nivel de riesgo", rc.FontNormal));
                 cellTableTitle.BorderWidth = 1f;
@@ -396,21 +391,21 @@ namespace Welronia.Fpsico.Helpers
                     // The colour names must match the stored Colour text exactly. Any other value
                     // leaves the cell without a background.
                     if (itemZone.Colour == "Verde")
-                        cellTableValue.BackgroundColor = new iTextSharp.text.BaseColor(System.Drawing.ColorTranslator.FromHtml("#00b04f"));
+                        cellTableValue.BackgroundColor = new BaseColor(System.Drawing.ColorTranslator.FromHtml("#00b04f"));
                     if (itemZone.Colour == "Amarillo")
-                        cellTableValue.BackgroundColor = new iTextSharp.text.BaseColor(System.Drawing.ColorTranslator.FromHtml("#ffff00"));
+                        cellTableValue.BackgroundColor = new BaseColor(System.Drawing.ColorTranslator.FromHtml("#ffff00"));
                     if (itemZone.Colour == "Naranja")
-                        cellTableValue.BackgroundColor = new iTextSharp.text.BaseColor(System.Drawing.ColorTranslator.FromHtml("#ffbf00"));
+                        cellTableValue.BackgroundColor = new BaseColor(System.Drawing.ColorTranslator.FromHtml("#ffbf00"));
                     if (itemZone.Colour == "Rojo")
-                        cellTableValue.BackgroundColor = new iTextSharp.text.BaseColor(System.Drawing.ColorTranslator.FromHtml("#ff0000"));
+                        cellTableValue.BackgroundColor = new BaseColor(System.Drawing.ColorTranslator.FromHtml("#ff0000"));
                     cellTableValue.HorizontalAlignment = Element.ALIGN_CENTER;
                     tableZones.AddCell(cellTableValue);
                 }
                 currentY = InsertTable(doc, writer, currentY, tableZones);
 
                 PdfPTable tableStat = new PdfPTable(4);
-                float[] widths4 = new float[] { 85f, 85f, 85f, 85f };
-                tableStat.SetWidths(widths4);
+                float[] widthsStat = new float[] { 85f, 85f, 85f, 85f };
+                tableStat.SetWidths(widthsStat);
                 // The top margin constant is reused here as a width reduction.
                 tableStat.TotalWidth = doc.PageSize.Width - 166 - ContentMarginTop;
                 rc.SetCell(ref tableStat, "Rango");
@@ -455,7 +450,7 @@ namespace Welronia.Fpsico.Helpers
                         currentY = WriteDatosPreguntas(doc, writer, study, currentY, widths, lqAU, iSurveyCount, lAU);
 
                         PdfPTable textTableQ2 = CreateTextTable(doc, widths);
-                        textTableQ2.AddCell(rc.AddParagraph(doc, $"Autonomía decisional", rc.FontUnderline));
+                        textTableQ2.AddCell(rc.AddParagraph(doc, "Autonomía decisional", rc.FontUnderline));
                         currentY = InsertTable(doc, writer, currentY, textTableQ2);
                         
 
@@ -476,7 +471,7 @@ namespace Welronia.Fpsico.Helpers
                         currentY = WriteDatosPreguntas(doc, writer, study, currentY, widths, lqCT, iSurveyCount, lCT);
 
                         textTableQ2 = CreateTextTable(doc, widths);
-                        textTableQ2.AddCell(rc.AddParagraph(doc, $"Esfuerzo de atención", rc.FontUnderline));
+                        textTableQ2.AddCell(rc.AddParagraph(doc, "Esfuerzo de atención", rc.FontUnderline));
                         currentY = InsertTable(doc, writer, currentY, textTableQ2);
 
 
@@ -487,7 +482,7 @@ namespace Welronia.Fpsico.Helpers
 
 
                         var textTableQ3 = CreateTextTable(doc, widths);
-                        textTableQ3.AddCell(rc.AddParagraph(doc, $"Cantidad y dificultad de la tarea", rc.FontUnderline));
+                        textTableQ3.AddCell(rc.AddParagraph(doc, "Cantidad y dificultad de la tarea", rc.FontUnderline));
                         currentY = InsertTable(doc, writer, currentY, textTableQ3);
 
                         lCodesCT = new List<string>() { "26", "28", "29", "4" };
@@ -507,7 +502,7 @@ namespace Welronia.Fpsico.Helpers
                         currentY = WriteDatosPreguntas(doc, writer, study, currentY, widths, lqDP, iSurveyCount, lDP);
 
                         textTableQ2 = CreateTextTable(doc, widths);
-                        textTableQ2.AddCell(rc.AddParagraph(doc, $"Exigencias emocionales", rc.FontUnderline));
+                        textTableQ2.AddCell(rc.AddParagraph(doc, "Exigencias emocionales", rc.FontUnderline));
                         currentY = InsertTable(doc, writer, currentY, textTableQ2);
 
 
@@ -526,16 +521,15 @@ namespace Welronia.Fpsico.Helpers
 
             }
             oleDbOpReport.Dispose();
-            oleDbOpReport = null;
         }
 
 
         private float WriteDatosPreguntas(Document doc, PdfWriter writer, Study study, float currentY, float[] widths, List<PreguntasPorFactor> lPreguntas, int iSurveys, List<string> Preguntas)
         {
-            foreach (var Question in Preguntas)
+            foreach (var question in Preguntas)
             {
                 // Questions is built from lPreguntas, so First always finds a match here.
-                var item = lPreguntas.Where(x => x.Pregunta == Question).Select(x => x).First();
+                var item = lPreguntas.Where(x => x.Pregunta == question).First();
                 string sPregunta = item.Pregunta;
                 // Questions with these codes get a note that they are shown only for description.
                 string[] lExclude = new string[] { "19", "21", "22" };
@@ -545,10 +539,10 @@ namespace Welronia.Fpsico.Helpers
                 }
 
                 //Titulo para cada pregunta
-                string sCode = lPreguntas.Where(x => x.Pregunta == Question).Select(x => x.Code).First();
+                string sCode = lPreguntas.Where(x => x.Pregunta == question).Select(x => x.Code).First();
                 // The answers are sorted by AnswerId. Both the last-nonzero rule for the rounding
                 // and the order of the chart bars depend on that order.
-                var lPreguntasFiltradas = lPreguntas.OrderBy(x => x.AnswerId).Where(x => x.Pregunta == Question).ToList();
+                var lPreguntasFiltradas = lPreguntas.OrderBy(x => x.AnswerId).Where(x => x.Pregunta == question).ToList();
 
                 PdfPTable textTableQ = CreateTextTable(doc, widths);
                 textTableQ.AddCell(rc.AddParagraph(doc, sCode + " - " + sPregunta, rc.FontNormal));
@@ -556,15 +550,15 @@ namespace Welronia.Fpsico.Helpers
 
                 //Tabla para las respuestas debajo de la primera tabla y un espacio a la derecha pasa mostrar el grafico
                 PdfPTable textTableD = new PdfPTable(2);
-                float[] widths3 = new float[] { 139f, 290f };
-                textTableD.SetWidths(widths3);
-                textTableD.DefaultCell.Border = 0;
+                float[] widthsD = new float[] { 139f, 290f };
+                textTableD.SetWidths(widthsD);
+                textTableD.DefaultCell.Border = PdfPCell.NO_BORDER;
                 textTableD.TotalWidth = doc.PageSize.Width - 166;
 
                 //Tabla para escribir las respuestas y la cantidad y porcentaje en cada caso
                 PdfPTable textTableD1 = new PdfPTable(2);
-                float[] widths31 = new float[] { 90f, 40f };
-                textTableD1.SetWidths(widths31);
+                float[] widthsD1 = new float[] { 90f, 40f };
+                textTableD1.SetWidths(widthsD1);
                 // The inner table is 90 + 40 = 130 pt wide and sits in the 139 pt left column of
                 // textTableD. The chart goes in the 290 pt right column.
                 textTableD1.TotalWidth = 130f;
@@ -578,26 +572,26 @@ namespace Welronia.Fpsico.Helpers
                 int iRespuestaUltima = lPreguntasFiltradas.Where(x => x.Count != 0).LastOrDefault()?.AnswerId ?? 0;
                 // Remainder that brings the column to exactly 100. In the 3 × 33.3 example it is
                 // 0.1, so the last answer shows 33.4.
-                double d = Math.Round(100 - dPorcentaje, 1);
+                double remainder = Math.Round(100 - dPorcentaje, 1);
 
                 foreach (var itemResp in lPreguntasFiltradas)
                 {
                     rc.SetCell(ref textTableD1, itemResp.Respuesta);
-                    // Same rounding as the sum above, so that adding d afterwards makes the shown
-                    // values add up to 100.0.
-                    double r = iSurveys > 0 ? (double)Decimal.Round(Decimal.Divide(itemResp.Count, iSurveys) * 100, 1) : 0;
+                    // Same rounding as the sum above, so that adding the remainder afterwards makes
+                    // the shown values add up to 100.0.
+                    double share = iSurveys > 0 ? (double)Decimal.Round(Decimal.Divide(itemResp.Count, iSurveys) * 100, 1) : 0;
                     // Only one answer gets the correction. Answers with a zero count are never
                     // adjusted, so they always print 0 %.
-                    if (d != 0 && itemResp.AnswerId == iRespuestaUltima)
+                    if (remainder != 0 && itemResp.AnswerId == iRespuestaUltima)
                     {
-                        r = Math.Round(r + d, 1);
+                        share = Math.Round(share + remainder, 1);
                     }
-                    rc.SetCell(ref textTableD1, (iSurveys > 0 ? r : 0).ToString() + " %");
+                    rc.SetCell(ref textTableD1, (iSurveys > 0 ? share : 0).ToString() + " %");
                 }
                 textTableD.AddCell(textTableD1);
 
                 textTableD1 = CreateTextTable(doc, widths);
-                Bitmap imgBitmap = GraphicsMaker.Agrupado.GetQuestionDetailImage(study, Language, 280, iSurveys, lPreguntasFiltradas.OrderBy(x => x.AnswerId).Where(x => x.Pregunta == Question).ToList(), false, true);
+                Bitmap imgBitmap = GraphicsMaker.Agrupado.GetQuestionDetailImage(study, Language, 280, iSurveys, lPreguntasFiltradas.OrderBy(x => x.AnswerId).Where(x => x.Pregunta == question).ToList(), false, true);
                 textTableD1.AddCell(rc.AddImage(doc, imgBitmap, 1));
                 textTableD.AddCell(textTableD1);
 
