@@ -32,7 +32,7 @@ namespace Welronia.Fpsico.Helpers
 
         public IProgressProperties ProgressProperties { get; set; }
         public Language Language { get; set; }
-        public System.Windows.ResourceDictionary ResourceDictionary { get; set; }
+        public ResourceDictionary ResourceDictionary { get; set; }
 
         #endregion
 
@@ -66,16 +66,16 @@ namespace Welronia.Fpsico.Helpers
             rc = new ReportClasses();
             // Standard Helvetica in CP1252, not embedded. Text outside that code page cannot be
             // shown with these fonts.
-            rc.BaseFont = iTextSharp.text.pdf.BaseFont.CreateFont("Helvetica", iTextSharp.text.pdf.BaseFont.CP1252, false);
-            rc.FontNormal = new iTextSharp.text.Font(iTextSharp.text.FontFactory.GetFont("Arial", 10, 0, iTextSharp.text.BaseColor.Black));
-            rc.FontUnderline = new iTextSharp.text.Font(iTextSharp.text.FontFactory.GetFont("Arial", 10, 4, iTextSharp.text.BaseColor.Black));
-            rc.FontBold = new iTextSharp.text.Font(iTextSharp.text.FontFactory.GetFont("Arial", 10, 1, iTextSharp.text.BaseColor.Black));
-            rc.FontSmall = new iTextSharp.text.Font(rc.BaseFont, 10, 0, iTextSharp.text.BaseColor.Black);
-            rc.FontXSmall = new iTextSharp.text.Font(rc.BaseFont, 8, 0, iTextSharp.text.BaseColor.Black);
-            rc.FontBig = new iTextSharp.text.Font(rc.BaseFont, 16, 0, iTextSharp.text.BaseColor.Black);
-            rc.FontBigBold = new iTextSharp.text.Font(rc.BaseFont, 18, 1, iTextSharp.text.BaseColor.Black);
-            rc.FontXtraSmall = new iTextSharp.text.Font(iTextSharp.text.FontFactory.GetFont("Arial", 4, 0, iTextSharp.text.BaseColor.Black));
-            rc.FontCursive = new iTextSharp.text.Font(rc.BaseFont, 16, 2, iTextSharp.text.BaseColor.Black);
+            rc.BaseFont = BaseFont.CreateFont(BaseFont.HELVETICA, BaseFont.CP1252, false);
+            rc.FontNormal = new iTextSharp.text.Font(FontFactory.GetFont("Arial", 10, iTextSharp.text.Font.NORMAL, BaseColor.Black));
+            rc.FontUnderline = new iTextSharp.text.Font(FontFactory.GetFont("Arial", 10, iTextSharp.text.Font.UNDERLINE, BaseColor.Black));
+            rc.FontBold = new iTextSharp.text.Font(FontFactory.GetFont("Arial", 10, iTextSharp.text.Font.BOLD, BaseColor.Black));
+            rc.FontSmall = new iTextSharp.text.Font(rc.BaseFont, 10, iTextSharp.text.Font.NORMAL, BaseColor.Black);
+            rc.FontXSmall = new iTextSharp.text.Font(rc.BaseFont, 8, iTextSharp.text.Font.NORMAL, BaseColor.Black);
+            rc.FontBig = new iTextSharp.text.Font(rc.BaseFont, 16, iTextSharp.text.Font.NORMAL, BaseColor.Black);
+            rc.FontBigBold = new iTextSharp.text.Font(rc.BaseFont, 18, iTextSharp.text.Font.BOLD, BaseColor.Black);
+            rc.FontXtraSmall = new iTextSharp.text.Font(FontFactory.GetFont("Arial", 4, iTextSharp.text.Font.NORMAL, BaseColor.Black));
+            rc.FontCursive = new iTextSharp.text.Font(rc.BaseFont, 16, iTextSharp.text.Font.ITALIC, BaseColor.Black);
             this.ProgressProperties = progressProperties;
         }
         #endregion
@@ -83,11 +83,11 @@ namespace Welronia.Fpsico.Helpers
         //=================================================================================================================
         // METHODS 
         //=================================================================================================================
-        public override async Task Generate(Welronia.Fpsico.Data.Study study, string path, int languageId, ObservableCollection<Welronia.Fpsico.ViewModels.AdminGeneralReportParam> parameters, ReportClasses.ReportInfoAgrupado rInfo2N, string sUaName, int SelectedAnalysisUnitId)
+        public override async Task Generate(Study study, string path, int languageId, ObservableCollection<AdminGeneralReportParam> parameters, ReportClasses.ReportInfoAgrupado rInfo2N, string sUaName, int SelectedAnalysisUnitId)
         {
             // First throws if languageId is unknown, before any progress is shown.
             Language = App.Current.DB.Languages.First(x => x.LanguageId == languageId);
-            ResourceDictionary = new System.Windows.ResourceDictionary();
+            ResourceDictionary = new ResourceDictionary();
             ResourceDictionary.Source = App.GetLanguageUri(Language.Code);
 
             _database = new FpsicoModel();
@@ -135,22 +135,20 @@ namespace Welronia.Fpsico.Helpers
                 string sFiltro = ObtenerTextoFiltro(languageId, parameters);
 
                 //-- Get absolute PDF path in ouput
-                String localTemplatepathFile = System.AppDomain.CurrentDomain.BaseDirectory + "\\" + ResourceDictionary["PdfReportComparativoTemplate"];
+                String localTemplatepathFile = AppDomain.CurrentDomain.BaseDirectory + "\\" + ResourceDictionary["PdfReportComparativoTemplate"];
                 //--  create a file for the content
-                String tempPDF = System.IO.Path.GetTempFileName();
+                String tempPDF = Path.GetTempFileName();
                 //--  -create a file for the bookmark
-                String tempPDFBookmark = System.IO.Path.GetTempFileName();
-                //--get output filename
-                String newFile = path;
+                String tempPDFBookmark = Path.GetTempFileName();
                 int totalPages = 0;
 
                 #region STAGE1 -- CONTENT (input: Datatable and output contentfile)
                 // GetTempFileName has already created an empty file, so Append still writes from
                 // the start of it.
-                using (System.IO.FileStream fs = new System.IO.FileStream(tempPDF, System.IO.FileMode.Append, System.IO.FileAccess.Write, System.IO.FileShare.None))
+                using (FileStream fs = new FileStream(tempPDF, FileMode.Append, FileAccess.Write, FileShare.None))
                 {
-                    Document documentContent = new Document(new iTextSharp.text.Rectangle(iTextSharp.text.PageSize.A4));
-                    PdfWriter pDFWritterContent = iTextSharp.text.pdf.PdfWriter.GetInstance(documentContent, fs);
+                    Document documentContent = new Document(new iTextSharp.text.Rectangle(PageSize.A4));
+                    PdfWriter pdfWriterContent = PdfWriter.GetInstance(documentContent, fs);
 
                     //read template to catch number of pages
                     PdfReader reader = new PdfReader(localTemplatepathFile);
@@ -158,20 +156,20 @@ namespace Welronia.Fpsico.Helpers
                     // toward the total shown in the footer.
                     totalPages = reader.NumberOfPages;
 
-                    PageEvents3 PageEvents = new PageEvents3(this);
+                    PageEvents3 pageEvents = new PageEvents3(this);
                     // Page events need the template page count so that content page numbers carry
                     // on after the cover.
-                    PageEvents.numPagesPart1 = reader.NumberOfPages;
+                    pageEvents.numPagesPart1 = reader.NumberOfPages;
 
-                    PageEvents.sTitle = sTitleUA.ToString();
-                    PageEvents.sSubTitle = sTitleUA.ToString();
-                    PageEvents.sFileName = System.IO.Path.GetFileNameWithoutExtension(path);
+                    pageEvents.sTitle = sTitleUA;
+                    pageEvents.sSubTitle = sTitleUA;
+                    pageEvents.sFileName = Path.GetFileNameWithoutExtension(path);
 
                     // The reader was only opened to count pages. The template is read again in
                     // UpdateTemplate.
                     reader.Close();
                     //Write PageNumbers and Header/Footer
-                    pDFWritterContent.PageEvent = PageEvents;
+                    pdfWriterContent.PageEvent = pageEvents;
 
                     documentContent.Open();
 
@@ -180,11 +178,11 @@ namespace Welronia.Fpsico.Helpers
                     currentY = documentContent.PageSize.Height - ContentMarginTop;
 
                     //- Information About UA. Title
-                    GenerateSectionResultados(documentContent, pDFWritterContent, sTitleUA, sFiltro, study, parameters, ref currentY);
+                    GenerateSectionResultados(documentContent, pdfWriterContent, sTitleUA, sFiltro, study, parameters, ref currentY);
 
                     // After writing, PageNumber is the last content page, so totalPages = template
                     // pages + content pages. This is taken before Close.
-                    totalPages += pDFWritterContent.PageNumber;
+                    totalPages += pdfWriterContent.PageNumber;
 
                     documentContent.Close();
                 }
@@ -201,14 +199,14 @@ namespace Welronia.Fpsico.Helpers
 
                 // Stamping needs totalPages, so it can only run after the content file is
                 // complete.
-                UpdateTemplate(localTemplatepathFile, tempPDFBookmark, sTitleUA, sFiltro, totalPages, System.IO.Path.GetFileNameWithoutExtension(path));
+                UpdateTemplate(localTemplatepathFile, tempPDFBookmark, sTitleUA, sFiltro, totalPages, Path.GetFileNameWithoutExtension(path));
 
                 //--- final document
-                rc.MergeAndEncrypt(tempPDFBookmark, tempPDF, newFile, "ERP Informe comparativo");
-                //-- cleanup, delte the work files:
+                rc.MergeAndEncrypt(tempPDFBookmark, tempPDF, path, "ERP Informe comparativo");
+                //-- cleanup, delete the work files:
                 try
                 {
-                    System.IO.File.Delete(tempPDFBookmark);
+                    File.Delete(tempPDFBookmark);
                 }
                 catch (Exception)
                 {
@@ -217,7 +215,7 @@ namespace Welronia.Fpsico.Helpers
 
                 try
                 {
-                    System.IO.File.Delete(tempPDF);
+                    File.Delete(tempPDF);
                 }
                 catch (Exception)
                 {
@@ -273,12 +271,12 @@ namespace Welronia.Fpsico.Helpers
             footerTbl.TotalWidth = 400f;
             // Colspan 4 is set on a one-column table. The cell still takes the single column.
             footerTbl.DefaultCell.Border = PdfPCell.BOTTOM_BORDER;
-            footerTbl.HorizontalAlignment = 1;
+            footerTbl.HorizontalAlignment = Element.ALIGN_CENTER;
             PdfPCell cellu = new PdfPCell(new Paragraph("ESTUDIO: " + sFileName, rc.FontBigBold));
             cellu.BorderWidth = 0;
             cellu.Padding = 4;
             cellu.Colspan = 4;
-            cellu.HorizontalAlignment = 1; //0=Left, 1=Centre, 2=Right
+            cellu.HorizontalAlignment = Element.ALIGN_CENTER;
             footerTbl.AddCell(cellu);
             ColumnText ctu = new ColumnText(pdfStamper.GetOverContent(1));
             ctu.AddElement(footerTbl);
@@ -292,12 +290,12 @@ namespace Welronia.Fpsico.Helpers
             footerTbl.SetWidths(hwidths);
             footerTbl.TotalWidth = 400f;
             footerTbl.DefaultCell.Border = PdfPCell.BOTTOM_BORDER;
-            footerTbl.HorizontalAlignment = 1;
+            footerTbl.HorizontalAlignment = Element.ALIGN_CENTER;
             cellu = new PdfPCell(new Paragraph(p));
             cellu.BorderWidth = 0;
             cellu.Padding = 4;
             cellu.Colspan = 4;
-            cellu.HorizontalAlignment = 1; //0=Left, 1=Centre, 2=Right
+            cellu.HorizontalAlignment = Element.ALIGN_CENTER;
             footerTbl.AddCell(cellu);
 
             cellu = new PdfPCell(new Paragraph(""));
@@ -310,7 +308,7 @@ namespace Welronia.Fpsico.Helpers
             cellu.BorderWidth = 0;
             cellu.Padding = 4;
             cellu.Colspan = 4;
-            cellu.HorizontalAlignment = 1; //0=Left, 1=Centre, 2=Right
+            cellu.HorizontalAlignment = Element.ALIGN_CENTER;
             footerTbl.AddCell(cellu);
 
             ColumnText ct = new ColumnText(pdfStamper.GetOverContent(1));
@@ -333,9 +331,9 @@ namespace Welronia.Fpsico.Helpers
 
                 // The resource string formats the current page number, and the total is appended
                 // after it.
-                string s_ = string.Format((string)ResourceDictionary["PrintedSurveyPaging"], ipa) + TotalPages.ToString();
+                string sPaging = string.Format((string)ResourceDictionary["PrintedSurveyPaging"], ipa) + TotalPages.ToString();
                 ColumnText.ShowTextAligned(pdfPageContents, Element.ALIGN_LEFT,
-                     new Phrase(s_, rc.FontNormal), 440, 783, 0);
+                     new Phrase(sPaging, rc.FontNormal), 440, 783, 0);
             }
 
             pdfStamper.Close();
@@ -414,7 +412,7 @@ namespace Welronia.Fpsico.Helpers
             tableImgPregs.TotalWidth = doc.PageSize.Width - ContentMarginLeft * 2;
 
             int qSeq = 0;
-            foreach (var iQuestions in queryVariables)
+            foreach (var question in queryVariables)
             {
                 // A full pair is flushed before a third chart is added, so each written table is
                 // exactly one row high.
@@ -426,7 +424,7 @@ namespace Welronia.Fpsico.Helpers
                     tableImgPregs.SetWidths(hwidths);
                     tableImgPregs.TotalWidth = doc.PageSize.Width - ContentMarginLeft * 2;
                 }
-                Bitmap bmQuestionDetail = GraphicsMaker.Agrupado.GetParticipationRate_byVariable(study, Language, 210, rInfo, iQuestions);
+                Bitmap bmQuestionDetail = GraphicsMaker.Agrupado.GetParticipationRate_byVariable(study, Language, 210, rInfo, question);
                 tableImgPregs.AddCell(rc.AddImage(doc, bmQuestionDetail));
 
                 qSeq++;
@@ -436,9 +434,9 @@ namespace Welronia.Fpsico.Helpers
                 // Same reason: without the filler cell the odd last chart would not be drawn.
                 if (qSeq % 2 != 0)// si es impar añadimos una celda en blanco para que el renderizado no se descuadre
                 {
-                    PdfPCell EmptyCell = new PdfPCell();
-                    EmptyCell.BorderWidth = 0;
-                    tableImgPregs.AddCell(EmptyCell);
+                    PdfPCell emptyCell = new PdfPCell();
+                    emptyCell.BorderWidth = 0;
+                    tableImgPregs.AddCell(emptyCell);
                 }
                 currentY = InsertTable(doc, writer, currentY, tableImgPregs);
             }
@@ -486,13 +484,13 @@ namespace Welronia.Fpsico.Helpers
 
             // Each option of the selected analysis-unit question, in AnswerId order, becomes one
             // column or row of every comparison below.
-            IOrderedQueryable<Answer> AnswersQuery = from x in _database.Answers
+            IOrderedQueryable<Answer> answersQuery = from x in _database.Answers
                                                      where x.QuestionId == rInfo.SelectedAnalysisUnitId
                                                      orderby x.AnswerId
                                                      select x;
             List<string> lAUText = new List<string>();
 
-            foreach (var item in AnswersQuery)
+            foreach (var item in answersQuery)
             {
                 // A missing literal for this language adds null. More than one literal makes
                 // SingleOrDefault throw.
@@ -527,9 +525,9 @@ namespace Welronia.Fpsico.Helpers
                 // would be lost without this empty cell.
                 if (i % 2 != 0)// si es impar añadimos una celda en blanco para que el renderizado no se descuadre
                 {
-                    PdfPCell EmptyCell = new PdfPCell();
-                    EmptyCell.BorderWidth = 0;
-                    tableImgFactors.AddCell(EmptyCell);
+                    PdfPCell emptyCell = new PdfPCell();
+                    emptyCell.BorderWidth = 0;
+                    tableImgFactors.AddCell(emptyCell);
                 }
                 currentY = InsertTable(doc, writer, currentY, tableImgFactors);
             }
@@ -539,54 +537,54 @@ namespace Welronia.Fpsico.Helpers
             // The first column holds the option names and the other nine hold one factor each. The
             // header loop adds one cell per factor, so more than nine factors would wrap onto a
             // new row.
-            PdfPTable MainTable = new PdfPTable(10);
-            MainTable.SetWidths(new float[] { 80f, 37f, 37f, 37f, 37f, 37f, 37f, 37f, 37f, 37f });
-            MainTable.TotalWidth = doc.PageSize.Width - ContentMarginLeft * 2;
+            PdfPTable mainTable = new PdfPTable(10);
+            mainTable.SetWidths(new float[] { 80f, 37f, 37f, 37f, 37f, 37f, 37f, 37f, 37f, 37f });
+            mainTable.TotalWidth = doc.PageSize.Width - ContentMarginLeft * 2;
 
             PdfPCell cell = new PdfPCell(new Phrase("", rc.FontNormal));
             cell.BorderWidth = 0;
-            MainTable.AddCell(cell);
+            mainTable.AddCell(cell);
 
-            PdfPCell cell2 = new PdfPCell(new Phrase("Mapa de riesgos psicosociales: " + sTitleUA.ToString().ToUpper() + " / factor de riesgo", rc.FontBold));
+            PdfPCell cell2 = new PdfPCell(new Phrase("Mapa de riesgos psicosociales: " + sTitleUA.ToUpper() + " / factor de riesgo", rc.FontBold));
             cell2.BorderWidth = 0;
             cell2.Padding = cellPadding;
             cell2.Colspan = 9;
-            cell2.HorizontalAlignment = 1; //0=Left, 1=Centre, 2=Right
-            MainTable.AddCell(cell2);
+            cell2.HorizontalAlignment = Element.ALIGN_CENTER;
+            mainTable.AddCell(cell2);
 
             // Empty corner cell above the option-name column, so the factor codes line up with the
             // value columns.
-            MainTable.AddCell(cell);
+            mainTable.AddCell(cell);
 
-            List<Factor> OrderedFactors = (from x in App.Current.DB.Factors
+            List<Factor> orderedFactors = (from x in App.Current.DB.Factors
                                            orderby x.FactorId
                                            select x).ToList();
 
-            foreach (var item in OrderedFactors)
+            foreach (var item in orderedFactors)
             {
                 PdfPCell cell3 = new PdfPCell(new Phrase(item.Code, rc.FontNormal));
                 cell3.BorderWidth = 1;
-                cell3.HorizontalAlignment = 1; //0=Left, 1=Centre, 2=Right
-                MainTable.AddCell(cell3);
+                cell3.HorizontalAlignment = Element.ALIGN_CENTER;
+                mainTable.AddCell(cell3);
             }
 
-            OleDbOperations_Reports FPSICODB = new OleDbOperations_Reports();
-            List<ComparativoResumen> ComparativoResumen = rInfo.ComparativoResumen();
-            List<string> Factors = (from x in lFactors orderby x.FactorId select x.Code).ToList();
+            OleDbOperations_Reports oleDbReports = new OleDbOperations_Reports();
+            List<ComparativoResumen> lComparativoResumen = rInfo.ComparativoResumen();
+            List<string> factorCodes = (from x in lFactors orderby x.FactorId select x.Code).ToList();
             foreach (var AU in lAUText)
             {
                 PdfPCell cell5 = new PdfPCell(new Phrase(AU, rc.FontNormal));
                 cell5.BorderWidth = 1;
-                cell5.HorizontalAlignment = 1; //0=Left, 1=Centre, 2=Right
-                MainTable.AddCell(cell5);
+                cell5.HorizontalAlignment = Element.ALIGN_CENTER;
+                mainTable.AddCell(cell5);
 
-                foreach (var factor in Factors)
+                foreach (var factor in factorCodes)
                 {
                     // Rows are matched to an option by its literal text, so two options with the
                     // same text in this language are counted together.
-                    int iTotal = ComparativoResumen.Where(x => x.Code == factor && x.AU == AU).Count();
-                    int negative = ComparativoResumen.Where(x => x.Code == factor && x.AU == AU && (x.ZoneId == 3 || x.ZoneId == 4)).Count();
-                    int positive = ComparativoResumen.Where(x => x.Code == factor && x.AU == AU && (x.ZoneId == 1 || x.ZoneId == 2)).Count();
+                    int iTotal = lComparativoResumen.Where(x => x.Code == factor && x.AU == AU).Count();
+                    int negative = lComparativoResumen.Where(x => x.Code == factor && x.AU == AU && (x.ZoneId == 3 || x.ZoneId == 4)).Count();
+                    int positive = lComparativoResumen.Where(x => x.Code == factor && x.AU == AU && (x.ZoneId == 1 || x.ZoneId == 2)).Count();
                     // Share of the option's workers in zones 1–2, as a percentage rounded to one
                     // decimal. For example, 6 of 10 gives 60.0. When the option has no workers in
                     // this factor it is 0 and no division is done.
@@ -600,24 +598,24 @@ namespace Welronia.Fpsico.Helpers
                     PdfPCell cell4 = new PdfPCell(new Phrase(total.ToString() + "%", rc.FontNormal));
                     // Green when the favourable share is at least the unfavourable one, so a tie
                     // (including 0 vs 0) is green.
-                    cell4.BackgroundColor = (pos >= neg) ? new iTextSharp.text.BaseColor(ColorTranslator.FromHtml("#00b04f")) : new iTextSharp.text.BaseColor(ColorTranslator.FromHtml("#ff0000"));
+                    cell4.BackgroundColor = (pos >= neg) ? new BaseColor(ColorTranslator.FromHtml("#00b04f")) : new BaseColor(ColorTranslator.FromHtml("#ff0000"));
                     cell4.BorderWidth = 1;
-                    cell4.HorizontalAlignment = 1; //0=Left, 1=Centre, 2=Right
-                    MainTable.AddCell(cell4);
+                    cell4.HorizontalAlignment = Element.ALIGN_CENTER;
+                    mainTable.AddCell(cell4);
                 }
             }
-            currentY = InsertTable(doc, writer, currentY, MainTable);
+            currentY = InsertTable(doc, writer, currentY, mainTable);
 
             #endregion
 
             #region Comparativa detalle
             PdfPTable table_confor = CreateTextTable(doc, Widths);
-            table_confor.AddCell(rc.AddParagraph(doc, "Se expone detalladamente la comparativa de las distintas opciones de respuesta de la Unidad de análisis " + sTitleUA.ToString().ToUpper() + " en los nueve factores distintos.", rc.FontNormal));
+            table_confor.AddCell(rc.AddParagraph(doc, "Se expone detalladamente la comparativa de las distintas opciones de respuesta de la Unidad de análisis " + sTitleUA.ToUpper() + " en los nueve factores distintos.", rc.FontNormal));
 
             currentY = InsertTable(doc, writer, currentY, table_confor);
 
             int iFactor = 0;
-            foreach (var factor in OrderedFactors)
+            foreach (var factor in orderedFactors)
             {
 
                 iFactor += 1;
@@ -638,7 +636,7 @@ namespace Welronia.Fpsico.Helpers
                 currentY = InsertTable(doc, writer, currentY, tableFactor);
 
                 PdfPTable tableFactorDetail = CreateTextTable(doc, Widths);
-                Bitmap bmFactor = GraphicsMaker.Comparativo.GetComparativoFactorsImage(study, Language, 430, rInfo, lFactors.Where(x => x.FactorId == factor.FactorId).Select(x => x).SingleOrDefault(), true, true, lAUText);
+                Bitmap bmFactor = GraphicsMaker.Comparativo.GetComparativoFactorsImage(study, Language, 430, rInfo, lFactors.Where(x => x.FactorId == factor.FactorId).SingleOrDefault(), true, true, lAUText);
                 tableFactorDetail.AddCell(rc.AddImage(doc, bmFactor));
                 currentY = InsertTable(doc, writer, currentY, tableFactorDetail);
 
@@ -659,13 +657,13 @@ namespace Welronia.Fpsico.Helpers
                 cell2.BorderWidth = 1;
                 cell2.Padding = cellPadding;
                 cell2.Colspan = 4;
-                cell2.HorizontalAlignment = 1; //0=Left, 1=Centre, 2=Right
+                cell2.HorizontalAlignment = Element.ALIGN_CENTER;
                 tableFactorNivelRiesgo.AddCell(cell2);
 
                 // Label of the first analysis-unit question. First throws when AUList is empty.
                 cell2 = new PdfPCell(new Phrase(rInfo.AUList.Select(X => X.QuestionText).First(), rc.FontNormal));
                 cell2.BorderWidth = 1;
-                cell2.HorizontalAlignment = 1; //0=Left, 1=Centre, 2=Right
+                cell2.HorizontalAlignment = Element.ALIGN_CENTER;
                 tableFactorNivelRiesgo.AddCell(cell2);
 
                 // Zone columns follow the order the Zones set returns. Each count cell below is
@@ -674,7 +672,7 @@ namespace Welronia.Fpsico.Helpers
                 {
                     cell2 = new PdfPCell(new Phrase(zone.Description, rc.FontNormal));
                     cell2.BorderWidth = 1;
-                    cell2.HorizontalAlignment = 1; //0=Left, 1=Centre, 2=Right
+                    cell2.HorizontalAlignment = Element.ALIGN_CENTER;
                     tableFactorNivelRiesgo.AddCell(cell2);
                 }
 
@@ -686,27 +684,27 @@ namespace Welronia.Fpsico.Helpers
                     foreach (var Zone in App.Current.DB.Zones)
                     {
                         // Number of workers of this option in this factor and zone.
-                        int zoneTotal = ComparativoResumen.Where(x => x.Code == factor.Code && x.AU == AU && x.ZoneId == Zone.ZoneId).Count();
+                        int zoneTotal = lComparativoResumen.Where(x => x.Code == factor.Code && x.AU == AU && x.ZoneId == Zone.ZoneId).Count();
                         cell2 = new PdfPCell(new Phrase(zoneTotal.ToString(), rc.FontNormal));
                         cell2.BorderWidth = 1;
                         cell2.Padding = cellPadding;
                         if (Zone.Colour == "Verde")
                         {
-                            cell2.BackgroundColor = new iTextSharp.text.BaseColor(ColorTranslator.FromHtml("#00b04f"));
+                            cell2.BackgroundColor = new BaseColor(ColorTranslator.FromHtml("#00b04f"));
                         }
                         if (Zone.Colour == "Amarillo")
                         {
-                            cell2.BackgroundColor = new iTextSharp.text.BaseColor(ColorTranslator.FromHtml("#ffff00"));
+                            cell2.BackgroundColor = new BaseColor(ColorTranslator.FromHtml("#ffff00"));
                         }
                         if (Zone.Colour == "Naranja")
                         {
-                            cell2.BackgroundColor = new iTextSharp.text.BaseColor(ColorTranslator.FromHtml("#ffbf00"));
+                            cell2.BackgroundColor = new BaseColor(ColorTranslator.FromHtml("#ffbf00"));
                         }
                         if (Zone.Colour == "Rojo")
                         {
-                            cell2.BackgroundColor = new iTextSharp.text.BaseColor(ColorTranslator.FromHtml("#ff0000"));
+                            cell2.BackgroundColor = new BaseColor(ColorTranslator.FromHtml("#ff0000"));
                         }
-                        cell2.HorizontalAlignment = 1; //0=Left, 1=Centre, 2=Right
+                        cell2.HorizontalAlignment = Element.ALIGN_CENTER;
                         tableFactorNivelRiesgo.AddCell(cell2);
                     }
                 }
@@ -734,7 +732,7 @@ namespace Welronia.Fpsico.Helpers
 
                 foreach (var AU in lAUText)
                 {
-                    StatisticData statistics = FPSICODB.GetComparativoDatosPorFactor(study.StudyId, factor.FactorId, ComparativoResumen, AU);
+                    StatisticData statistics = oleDbReports.GetComparativoDatosPorFactor(study.StudyId, factor.FactorId, lComparativoResumen, AU);
 
                     rc.SetCell(ref tableComparativaGeneral, AU);
                     rc.SetCell(ref tableComparativaGeneral, statistics.Rank);
@@ -754,14 +752,14 @@ namespace Welronia.Fpsico.Helpers
 
                 // The filter matches on the loop position iFactor, not on factor.FactorId. It
                 // picks the right questions only when FactorIds run 1, 2, 3 … in the same order as
-                // OrderedFactors.
+                // orderedFactors.
                 List<PreguntasPorFactor> Preguntas = rInfo.PreguntasPorFactor().Where(x => x.FactorId == iFactor).ToList();
 
                 PdfPTable tableFactorDesc;
                 switch (factor.Code)
                 {
 
-                    #region  AU - LISTO
+                    #region AU
                     case "AU":
                         tableFactorDesc = CreateTextTable(doc, Widths);
                         tableFactorDesc.AddCell(rc.AddParagraph(doc, string.Format("La evaluación de {0} se recoge en dos grandes bloques partir de los siguientes 12 ítems de los que se adjuntan el porcentaje de respuestas dadas a cada pregunta y el gráfico que lo representa:", factor.Description), rc.FontNormal));
@@ -791,7 +789,7 @@ namespace Welronia.Fpsico.Helpers
                         break;
                     #endregion
 
-                    #region CT - LISTO
+                    #region CT
                     case "CT":
 
                         tableFactorDesc = CreateTextTable(doc, Widths);
@@ -828,7 +826,7 @@ namespace Welronia.Fpsico.Helpers
                         break;
                     #endregion
 
-                    #region DP - LISTO
+                    #region DP
                     case "DP":
 
                         tableFactorDesc = CreateTextTable(doc, Widths);
@@ -869,8 +867,7 @@ namespace Welronia.Fpsico.Helpers
                         #endregion
                 }
             }
-            FPSICODB.Dispose();
-            FPSICODB = null;
+            oleDbReports.Dispose();
             #endregion
         }
         /// <summary>
@@ -880,35 +877,35 @@ namespace Welronia.Fpsico.Helpers
         /// </summary>
         private float WriteDatosPreguntas(Document doc, PdfWriter writer, float currentY, float[] widths, int cellPadding, List<string> lAU, List<PreguntasPorFactor> lPreguntas, List<string> Preguntas )
         {
-            foreach (var Question in Preguntas)
+            foreach (var question in Preguntas)
             {
                 // Rows are matched on the question text, so two items with the same text are
                 // merged and the first one's code is the one shown.
-                PreguntasPorFactor tmp = lPreguntas.Where(x => x.Pregunta == Question).Select(x => x).First();
+                PreguntasPorFactor firstItem = lPreguntas.Where(x => x.Pregunta == question).First();
                 
-                string QuestionText = tmp.Pregunta;
+                string questionText = firstItem.Pregunta;
                 // Items with these codes are labelled as descriptive only in the report text.
-                if (new List<string> { "19", "21", "22" }.Contains(tmp.Code))
+                if (new List<string> { "19", "21", "22" }.Contains(firstItem.Code))
                 {
-                    QuestionText = tmp.Pregunta + " (Sólo a título descriptivo)";
+                    questionText = firstItem.Pregunta + " (Sólo a título descriptivo)";
                 }
-                string Code = lPreguntas.Where(x => x.Pregunta == Question).Select(x => x.Code).First();
-                List<PreguntasPorFactor> Raw_Data = lPreguntas.OrderBy(x => x.AnswerId).Where(x => x.Pregunta == Question).ToList();
+                string code = lPreguntas.Where(x => x.Pregunta == question).Select(x => x.Code).First();
+                List<PreguntasPorFactor> rawData = lPreguntas.OrderBy(x => x.AnswerId).Where(x => x.Pregunta == question).ToList();
 
                 PdfPTable tablePreg = CreateTextTable(doc, widths);
-                tablePreg.AddCell(rc.AddParagraph(doc, Code + " - " + QuestionText, rc.FontNormal));
+                tablePreg.AddCell(rc.AddParagraph(doc, code + " - " + questionText, rc.FontNormal));
                 currentY = InsertTable(doc, writer, currentY, tablePreg);
 
                 // One label column plus one column per analysis-unit option, in the same order as
                 // lAU.
-                PdfPTable table = new PdfPTable(lAU.ToList().Count + 1);
-                float[] widthsResults = new float[lAU.ToList().Count + 1];
+                PdfPTable table = new PdfPTable(lAU.Count + 1);
+                float[] widthsResults = new float[lAU.Count + 1];
                 widthsResults[0] = 100;
                 // The 310 points left for the option columns are shared out by integer division,
                 // e.g. three options get 103 each. The widths only set proportions, and TotalWidth
                 // fixes the real size at 410. With an empty option list this divides by zero.
-                int widthResults = 310 / lAU.ToList().Count;
-                for (int iRe = 1; iRe <= lAU.ToList().Count; iRe++)
+                int widthResults = 310 / lAU.Count;
+                for (int iRe = 1; iRe <= lAU.Count; iRe++)
                 {
                     widthsResults[iRe] = widthResults;
                 }
@@ -924,17 +921,17 @@ namespace Welronia.Fpsico.Helpers
 
                 // Answer texts are ordered by AnswerId and de-duplicated, and this order sets both
                 // the table rows and the chart series.
-                List<string> lstResp = Raw_Data.OrderBy(x => x.AnswerId).Select(x => x.Respuesta).Distinct().ToList();
+                List<string> lstResp = rawData.OrderBy(x => x.AnswerId).Select(x => x.Respuesta).Distinct().ToList();
                 List<List<double>> values = new List<List<double>>();
-                List<string> LParametersBar = new List<string>();
+                List<string> lParametersBar = new List<string>();
 
                 // Bar legend labels come from the selected analysis-unit question's answers
                 // ordered by AnswerId, the same order used to build lAU in
                 // GenerateSectionResultados.
-                foreach (var Literal in _database.Answers.Where(x => x.QuestionId == rInfo.SelectedAnalysisUnitId).OrderBy(x => x.AnswerId))
+                foreach (var answer in _database.Answers.Where(x => x.QuestionId == rInfo.SelectedAnalysisUnitId).OrderBy(x => x.AnswerId))
                 {
-                    string sLiteral = _database.Literals.Where(x => x.AnswerId == Literal.AnswerId && x.LanguageId == Language.LanguageId).Select(x => x.LiteralText).SingleOrDefault();
-                    LParametersBar.Add(sLiteral);
+                    string sLiteral = _database.Literals.Where(x => x.AnswerId == answer.AnswerId && x.LanguageId == Language.LanguageId).Select(x => x.LiteralText).SingleOrDefault();
+                    lParametersBar.Add(sLiteral);
                 }
                                                 
                 foreach (string sResp in lstResp)
@@ -944,9 +941,9 @@ namespace Welronia.Fpsico.Helpers
                     {
                         // SingleOrDefault gives 0 when an option has no row for this answer. It
                         // throws if the same option and answer text appear twice.
-                        int itmpValues = Raw_Data.Where(x => x.AU == AU && x.Respuesta == sResp).Select(x => x.Count).SingleOrDefault();
+                        int itmpValues = rawData.Where(x => x.AU == AU && x.Respuesta == sResp).Select(x => x.Count).SingleOrDefault();
                                                
-                        int iTotalAU = Raw_Data.Where(x => x.AU == AU).Select(x => x.Count).Sum();
+                        int iTotalAU = rawData.Where(x => x.AU == AU).Select(x => x.Count).Sum();
                         // The percentage is the share of this answer among all answers given by
                         // the same option, rounded to one decimal, e.g. 7 of 20 gives 35.0. When
                         // an option has no answers it shows 0 and no division is done.
@@ -1011,9 +1008,9 @@ namespace Welronia.Fpsico.Helpers
                 }
 
                 int j = 0;
-                foreach (var Resp in lstResp)
+                foreach (var resp in lstResp)
                 {
-                    rc.SetCell2(ref table, Resp, 1, cellPadding, rc.FontXSmall);
+                    rc.SetCell2(ref table, resp, 1, cellPadding, rc.FontXSmall);
                     int i = 0;
                     foreach (var item in lAU)
                     {
@@ -1028,7 +1025,7 @@ namespace Welronia.Fpsico.Helpers
                 PdfPTable tableGraphs = CreateTextTable(doc, widths);
                 currentY -= 10;
 
-                Bitmap bmQuestionDetail = GraphicsMaker.Comparativo.GetComparativeQuestionDetailImage(lstResp, resultsToShow, LParametersBar, "", 410, false, true);
+                Bitmap bmQuestionDetail = GraphicsMaker.Comparativo.GetComparativeQuestionDetailImage(lstResp, resultsToShow, lParametersBar, "", 410, false, true);
                 tableGraphs.AddCell(rc.AddImage(doc, bmQuestionDetail));
                 currentY = InsertTable(doc, writer, currentY, tableGraphs);
             }
@@ -1068,10 +1065,10 @@ namespace Welronia.Fpsico.Helpers
             tableText.TotalWidth = doc.PageSize.Width - ContentMarginLeft * 2;
             return tableText;
         }
-        public string ObtenerTextoFiltro(int languageId, ObservableCollection<Welronia.Fpsico.ViewModels.AdminGeneralReportParam> parameters)
+        public string ObtenerTextoFiltro(int languageId, ObservableCollection<AdminGeneralReportParam> parameters)
         {
             string sFiltro = "";
-            using FpsicoModel FPSICODB = new FpsicoModel();
+            using FpsicoModel db = new FpsicoModel();
             foreach (var item in parameters)
             {
                 // An answer id of 0 means no filter on that question.
@@ -1079,8 +1076,8 @@ namespace Welronia.Fpsico.Helpers
                 {
                     // A missing literal gives null and the text shows blank. Duplicate literals
                     // make SingleOrDefault throw.
-                    string sFiltroPregunta = FPSICODB.Literals.Where(x => x.QuestionId == item.QuestionId && x.LanguageId == languageId).Select(x => x.LiteralText).SingleOrDefault();
-                    string sFiltroRespuesta = FPSICODB.Literals.Where(x => x.AnswerId == item.SelectedAnswerId && x.LanguageId == languageId).Select(x => x.LiteralText).SingleOrDefault();
+                    string sFiltroPregunta = db.Literals.Where(x => x.QuestionId == item.QuestionId && x.LanguageId == languageId).Select(x => x.LiteralText).SingleOrDefault();
+                    string sFiltroRespuesta = db.Literals.Where(x => x.AnswerId == item.SelectedAnswerId && x.LanguageId == languageId).Select(x => x.LiteralText).SingleOrDefault();
                     sFiltro = sFiltro + string.Format("{0} {1}, ", sFiltroPregunta, sFiltroRespuesta);
                 }
             }
