@@ -14,7 +14,6 @@ namespace Welronia.Fpsico.Helpers
     /// </summary>
     public class GraphicsMaker
     {
-        private bool _hasError;
         /// <summary>
         /// Every pixel size and font size is multiplied by this, so layout constants below are in
         /// unscaled units.
@@ -30,10 +29,10 @@ namespace Welronia.Fpsico.Helpers
 
             public int value { get; set; }
 
-            public ListBar1(string p1, int p2)
+            public ListBar1(string sLabel, int iValue)
             {
-                label = p1;
-                value = p2;
+                label = sLabel;
+                value = iValue;
             }
         }
 
@@ -49,11 +48,11 @@ namespace Welronia.Fpsico.Helpers
 
             public string color { get; set; }
 
-            public ListBar2(string p1, int p2, string p3)
+            public ListBar2(string sLabel, int iValue, string sColor)
             {
-                label = p1;
-                value = p2;
-                color = p3;
+                label = sLabel;
+                value = iValue;
+                color = sColor;
             }
         }
 
@@ -91,14 +90,6 @@ namespace Welronia.Fpsico.Helpers
                 {
                     List<double> listZoneValors = new List<double>();
                     var resultValorsFactor = ValorsFactor.Where(x => x.Code == item).ToList();
-                    double valorParticipationRate = 0;
-                    // The participation value is read from the entry with FactorId 2 but is not
-                    // used further in this method.
-                    if (resultValorsFactor.Find(x => x.FactorId == 2) != null)
-                    {
-                        valorParticipationRate = resultValorsFactor.Find(x => x.FactorId == 2).Percent;
-                    }
-
                     // if there is no data, we have to put 0
                     listZoneValors.Add(resultValorsFactor.Find(x => x.ZoneId == 1) != null ? resultValorsFactor.Find(x => x.ZoneId == 1).Percent : 0);
                     listZoneValors.Add(resultValorsFactor.Find(x => x.ZoneId == 2) != null ? resultValorsFactor.Find(x => x.ZoneId == 2).Percent : 0);
@@ -113,9 +104,7 @@ namespace Welronia.Fpsico.Helpers
                 // index throws.
                 string strMainFactor = lFactors.Where(x => x.Code == stringNomsFactors[0].ToString()).Select(x => x.Description).SingleOrDefault();
 
-                Bitmap bf = createGraphic_Bar100(stringZones, listFactorValors, stringNomsFactors, lFactors.Count() > 1 ? "Valoración resumen de la exposición" : strMainFactor, width, bTitle, bBorder);
-
-                return bf;
+                return createGraphic_Bar100(stringZones, listFactorValors, stringNomsFactors, lFactors.Count() > 1 ? "Valoración resumen de la exposición" : strMainFactor, width, bTitle, bBorder);
             }
 
             /// <summary>
@@ -137,7 +126,6 @@ namespace Welronia.Fpsico.Helpers
                 var listFactorValors = new List<List<double>>();
 
                 List<double> listZoneValors = new List<double>();
-                double valorParticipationRate = ValorsFactor.Find(x => x.FactorId == 2) != null ? ValorsFactor.Find(x => x.FactorId == 2).Percent : 0;
 
                 // if there is no data, we have to put 0
                 listZoneValors.Add(ValorsFactor.Find(x => x.ZoneId == 1) != null ? ValorsFactor.Find(x => x.ZoneId == 1).Percent : 0);
@@ -147,9 +135,7 @@ namespace Welronia.Fpsico.Helpers
                 listFactorValors.Add(listZoneValors);
 
                 stringNomsFactors.Add(sFactorCode);
-                Bitmap bf = createGraphic_Bar100(lZonas, listFactorValors, stringNomsFactors, sFactorDescription, width, bTitle, bBorder);
-
-                return bf;
+                return createGraphic_Bar100(lZonas, listFactorValors, stringNomsFactors, sFactorDescription, width, bTitle, bBorder);
             }
 
             /// <summary>
@@ -165,8 +151,6 @@ namespace Welronia.Fpsico.Helpers
             /// <returns></returns>
             public static Bitmap GetQuestionDetailImage(Study Study, Language Language, int width, int iSurveys, List<PreguntasPorFactor> lRespuestas, bool bTitle, bool bBorder)
             {
-                using FpsicoModel _database = new FpsicoModel();
-
                 // Legend labels are sorted by AnswerId, but the values below follow the order of
                 // lRespuestas as given, so lRespuestas must already be in AnswerId order or the
                 // legend colours will not match the bar segments.
@@ -218,9 +202,7 @@ namespace Welronia.Fpsico.Helpers
 
                 // A single row with an empty description is drawn, and the title comes from the
                 // first element, so lRespuestas must not be empty or First throws.
-                Bitmap bf = createGraphic_Bar100_SingleQuestion(stringAnswers, listFactorValors, stringRows, lRespuestas.Select(x => x.Pregunta).First(), width, bTitle, bBorder);
-
-                return bf;
+                return createGraphic_Bar100_SingleQuestion(stringAnswers, listFactorValors, stringRows, lRespuestas.Select(x => x.Pregunta).First(), width, bTitle, bBorder);
             }
 
             /// <summary>
@@ -234,15 +216,15 @@ namespace Welronia.Fpsico.Helpers
             {
                 using FpsicoModel _database = new FpsicoModel();
 
-                int iCountEP1 = rInfo.SurveyListToListId().Count();
+                int iCountSurveys = rInfo.SurveyListToListId().Count();
                 // Population is a nullable column; .Value throws when it is null or when no study
                 // matches. The result is cast to short.
                 short population = (short)_database.Studies.Where(x => x.StudyId == study.StudyId).Select(x => x.Population).SingleOrDefault().Value;
 
                 List<ListBar1> data = new List<ListBar1>
                 {
-                    new ListBar1("No contestan", population - iCountEP1),
-                    new ListBar1("Contestan", iCountEP1)
+                    new ListBar1("No contestan", population - iCountSurveys),
+                    new ListBar1("Contestan", iCountSurveys)
                 };
 
                 return createGraphic_HrzBar(data, "Tasa de participación", width, true, true);
@@ -307,12 +289,6 @@ namespace Welronia.Fpsico.Helpers
             private static Bitmap createGraphic_Bar100(List<string> listLeyenda, List<List<double>> llistaValorsSituacions, List<string> listRowDescriptions, string titolGrafic, int imageWidth, bool bTitle, bool bBorder)
             {
                 int alt = GraphicsMaker.iIncreaseResolutionFactor;
-                // Both branches give the same factor; bTitle only changes fonts and the title area
-                // below.
-                if (bTitle)
-                {
-                    alt = GraphicsMaker.iIncreaseResolutionFactor; //títol blanc
-                }
                 int width = imageWidth * alt;
 
                 List<Color> listColores = new List<Color>();
@@ -342,11 +318,11 @@ namespace Welronia.Fpsico.Helpers
                 drawFormatLeftVerticalCenter.LineAlignment = StringAlignment.Center;
                 drawFormatLeftVerticalCenter.Alignment = StringAlignment.Center;
 
-                StringFormat drawFormatCenterVerticalCenter = new System.Drawing.StringFormat();
+                StringFormat drawFormatCenterVerticalCenter = new StringFormat();
                 drawFormatCenterVerticalCenter.LineAlignment = StringAlignment.Center;
                 drawFormatCenterVerticalCenter.Alignment = StringAlignment.Far;
 
-                StringFormat drawFormatCenterVerticalCenterNear = new System.Drawing.StringFormat();
+                StringFormat drawFormatCenterVerticalCenterNear = new StringFormat();
                 drawFormatCenterVerticalCenterNear.LineAlignment = StringAlignment.Center;
                 drawFormatCenterVerticalCenterNear.Alignment = StringAlignment.Near;
 
@@ -389,7 +365,7 @@ namespace Welronia.Fpsico.Helpers
                         }
 
                         Pen penGraffic = new Pen(Color.FromArgb(189, 189, 189));
-                        int scaleSteps = 5; // 5;
+                        int scaleSteps = 5;
                         for (float i = 0; i <= scaleSteps; i++)
                         {
                             // Gridline positions step across the plot from the left offset
@@ -480,7 +456,7 @@ namespace Welronia.Fpsico.Helpers
                             int leyendaTop = (int)(height - leyendaHeight + leyendaHeight / 2 + 5 * alt);
                             int leyendaHeightNew = (int)leyendaHeight - (int)(leyendaHeight / 2 + 5 * alt); // 60 - posInici
 
-                            if (bColorSquare == true)
+                            if (bColorSquare)
                             {
                                 labelLeft = posLegend;
                                 // A square slot is a quarter of the plot width divided by (entries
@@ -498,7 +474,7 @@ namespace Welronia.Fpsico.Helpers
                             }
 
                             RectangleF leyendaTxt = new RectangleF(labelLeft, leyendaTop, labelWidth, leyendaHeightNew);
-                            if (bColorSquare == false)
+                            if (!bColorSquare)
                             {
                                 g.DrawString(listLeyenda.ElementAt(i), fontLeyenda, bTexto, leyendaTxt, drawFormatLeftVerticalCenter); // 48
                                 i++;
@@ -548,11 +524,11 @@ namespace Welronia.Fpsico.Helpers
                 drawFormatLeftVerticalCenter.LineAlignment = StringAlignment.Center;
                 drawFormatLeftVerticalCenter.Alignment = StringAlignment.Center;
 
-                StringFormat drawFormatCenterVerticalCenter = new System.Drawing.StringFormat();
+                StringFormat drawFormatCenterVerticalCenter = new StringFormat();
                 drawFormatCenterVerticalCenter.LineAlignment = StringAlignment.Center;
                 drawFormatCenterVerticalCenter.Alignment = StringAlignment.Far;
 
-                StringFormat drawFormatCenterVerticalCenterNear = new System.Drawing.StringFormat();
+                StringFormat drawFormatCenterVerticalCenterNear = new StringFormat();
                 drawFormatCenterVerticalCenterNear.LineAlignment = StringAlignment.Center;
                 drawFormatCenterVerticalCenterNear.Alignment = StringAlignment.Near;
 
@@ -593,7 +569,7 @@ namespace Welronia.Fpsico.Helpers
                         }
 
                         Pen penGraffic = new Pen(Color.FromArgb(189, 189, 189));
-                        int scaleSteps = 5; // 5;
+                        int scaleSteps = 5;
                         for (float i = 0; i <= scaleSteps; i++)
                         {
                             int start = (int)linearaScaleAltura + (int)i * (width - ((int)linearScaleTrozo + (int)linearaScaleAltura)) / (int)scaleSteps;
@@ -664,7 +640,7 @@ namespace Welronia.Fpsico.Helpers
                             int leyendaTop = height - (int)leyendaHeight + (int)(leyendaHeight / 2 + 5 * alt);
                             int leyendaHeightNew = (int)leyendaHeight - (int)(leyendaHeight / 2 + 5 * alt);
 
-                            if (bColorSquare == true)
+                            if (bColorSquare)
                             {
                                 labelLeft = posLegend;
                                 labelWidth = (int)((width - (linearScaleTrozo + linearaScaleAltura)) / (listLeyenda.Count() + 1) / 4);
@@ -678,7 +654,7 @@ namespace Welronia.Fpsico.Helpers
                             }
 
                             RectangleF leyendaTxt = new RectangleF(labelLeft, leyendaTop, labelWidth, leyendaHeightNew);
-                            if (bColorSquare == false)
+                            if (!bColorSquare)
                             {
                                 g.DrawString(listLeyenda.ElementAt(i), fontLeyenda2, bTexto, leyendaTxt, drawFormatLeftVerticalCenter);
                                 i++;
@@ -707,24 +683,22 @@ namespace Welronia.Fpsico.Helpers
             /// <returns></returns>
             private static Bitmap createGraphic_HrzBar(List<ListBar1> llistaValors, string titolGrafic, int imageWidth, bool bTitle, bool bBorder)
             {
-                // The same tripling factor as iIncreaseResolutionFactor, kept as a separate
-                // literal.
-                int iRotate = 3;
-                int imgWidth = imageWidth * iRotate;
+                int alt = GraphicsMaker.iIncreaseResolutionFactor;
+                int imgWidth = imageWidth * alt;
 
-                Font fontRows = new Font(new FontFamily("Arial"), 10 * iRotate, FontStyle.Regular);
-                Font fontVals = new Font(new FontFamily("Arial"), 6 * iRotate, FontStyle.Regular);
-                Font fontTitolGrafic = new Font(new FontFamily("Arial"), 10 * iRotate, FontStyle.Regular);
+                Font fontRows = new Font(new FontFamily("Arial"), 10 * alt, FontStyle.Regular);
+                Font fontVals = new Font(new FontFamily("Arial"), 6 * alt, FontStyle.Regular);
+                Font fontTitolGrafic = new Font(new FontFamily("Arial"), 10 * alt, FontStyle.Regular);
 
                 StringFormat drawFormatLeftVerticalCenter = new StringFormat();
                 drawFormatLeftVerticalCenter.LineAlignment = StringAlignment.Center;
                 drawFormatLeftVerticalCenter.Alignment = StringAlignment.Center;
 
-                StringFormat drawFormatCenterVerticalCenter = new System.Drawing.StringFormat();
+                StringFormat drawFormatCenterVerticalCenter = new StringFormat();
                 drawFormatCenterVerticalCenter.LineAlignment = StringAlignment.Center;
                 drawFormatCenterVerticalCenter.Alignment = StringAlignment.Far;
 
-                StringFormat drawFormatCenterVerticalCenterNear = new System.Drawing.StringFormat();
+                StringFormat drawFormatCenterVerticalCenterNear = new StringFormat();
                 drawFormatCenterVerticalCenterNear.LineAlignment = StringAlignment.Center;
                 drawFormatCenterVerticalCenterNear.Alignment = StringAlignment.Near;
 
@@ -734,23 +708,22 @@ namespace Welronia.Fpsico.Helpers
                 Brush bBorderGrafic = new SolidBrush(Color.FromArgb(189, 189, 189));
                 Brush cAreaGraffic = new SolidBrush(Color.FromArgb(79, 129, 189));
 
-                int rowHeight = 25 * iRotate;
+                int rowHeight = 25 * alt;
 
-                int filaHeight = 15 * iRotate;
+                int filaHeight = 15 * alt;
 
-                int titoloHeight = 25 * iRotate;
-                int linearaScaleAltura = 20 * iRotate;
-                int linearScaleTrozo = 20 * iRotate;
-                int rowDescriptionTop = 80 * iRotate;
+                int titoloHeight = 25 * alt;
+                int linearaScaleAltura = 20 * alt;
+                int linearScaleTrozo = 20 * alt;
+                int rowDescriptionTop = 80 * alt;
 
                 // The multiplier comes from the longest label: one extra row height for each 30
                 // characters.
                 int fCorrectAltura = GetFactorCorreccionHeight(llistaValors);
 
-                int imgHeight = int.Parse((titoloHeight + linearaScaleAltura + llistaValors.Count() * rowHeight * fCorrectAltura).ToString());
-                // Max and Min throw if llistaValors is empty.
+                int imgHeight = titoloHeight + linearaScaleAltura + llistaValors.Count() * rowHeight * fCorrectAltura;
+                // Max throws if llistaValors is empty.
                 int maxValue = llistaValors.Max(x => x.value);
-                int minValue = llistaValors.Min(x => x.value);
 
                 Bitmap b = new Bitmap(imgWidth, imgHeight, System.Drawing.Imaging.PixelFormat.Format32bppPArgb);
                 using (Graphics g = Graphics.FromImage(b))
@@ -760,15 +733,14 @@ namespace Welronia.Fpsico.Helpers
                         int width = imgWidth - (rowDescriptionTop + linearScaleTrozo);
                         int height = imgHeight - (titoloHeight + linearaScaleAltura);
 
-                        // A full grey fill followed by a white fill inset by iRotate leaves an
-                        // iRotate-pixel grey frame; bBorder is ignored and the frame is always
-                        // drawn.
+                        // A full grey fill followed by a white fill inset by alt leaves an alt-pixel
+                        // grey frame; bBorder is ignored and the frame is always drawn.
                         g.FillRectangle(bBorderGrafic, new Rectangle(0, 0, imgWidth, imgHeight));
-                        g.FillRectangle(bBgndGlobal, new Rectangle(iRotate, iRotate, imgWidth - (2 * iRotate), imgHeight - (2 * iRotate)));
+                        g.FillRectangle(bBgndGlobal, new Rectangle(alt, alt, imgWidth - (2 * alt), imgHeight - (2 * alt)));
                         g.FillRectangle(brush, new Rectangle(rowDescriptionTop, titoloHeight, width, height));
 
                         Pen penGraffic = new Pen(Color.FromArgb(189, 189, 189));
-                        int scaleSteps = 5; // 5;
+                        int scaleSteps = 5;
                         int linealScaleVal = maxValue;
 
                         int resto;
@@ -779,7 +751,7 @@ namespace Welronia.Fpsico.Helpers
                         // smallest multiple of 5 at or above the largest value. For example, a
                         // maximum of 23 gives steps of 5 and a top label of 25. When every value
                         // is 0, the steps are 1 and the top label 5.
-                        labelHeight = resto != 0 || maxValue == 0 ? int.Parse((linealScaleVal / scaleSteps).ToString()) + 1 : int.Parse((linealScaleVal / scaleSteps).ToString());
+                        labelHeight = resto != 0 || maxValue == 0 ? linealScaleVal / scaleSteps + 1 : linealScaleVal / scaleSteps;
 
                         int maxLabel = (labelHeight * scaleSteps);
                         for (int i = 0; i <= scaleSteps; i++)
@@ -787,13 +759,13 @@ namespace Welronia.Fpsico.Helpers
                             int start = rowDescriptionTop + i * width / scaleSteps;
                             int bottom = titoloHeight;
                             int end = start;
-                            int top = imgHeight - linearaScaleAltura + 5 * iRotate;
+                            int top = imgHeight - linearaScaleAltura + 5 * alt;
                             g.DrawLine(penGraffic, start, bottom, end, top);
 
                             // Works out to the width of one scale step, allowing for integer
                             // rounding.
                             int labelWidth = rowDescriptionTop + (i + 1) * width / scaleSteps - (rowDescriptionTop + i * (width / scaleSteps));
-                            RectangleF percentLabel = new RectangleF(end - labelWidth / 2, top, labelWidth, 18 * iRotate);
+                            RectangleF percentLabel = new RectangleF(end - labelWidth / 2, top, labelWidth, 18 * alt);
                             g.DrawString((i * labelHeight).ToString(), fontVals, bTexto, percentLabel, drawFormatLeftVerticalCenter);
                         }
                         RectangleF rectTitol = new RectangleF(0, 0, imgWidth, titoloHeight);
@@ -807,7 +779,7 @@ namespace Welronia.Fpsico.Helpers
                             int heightLabel = rowHeight * fCorrectAltura;
                             RectangleF nameLabel = new RectangleF(left, top, widthLabel, heightLabel);
 
-                            StringFormat drawFormatCenterVerticalCenter2 = new System.Drawing.StringFormat();
+                            StringFormat drawFormatCenterVerticalCenter2 = new StringFormat();
                             drawFormatCenterVerticalCenter2.LineAlignment = StringAlignment.Center;
                             drawFormatCenterVerticalCenter2.Alignment = StringAlignment.Far;
 
@@ -876,9 +848,7 @@ namespace Welronia.Fpsico.Helpers
             {
                 // The values, row labels and legend are passed through unchanged, so the caller
                 // must supply rows whose values sum to 100 for full-width bars.
-                Bitmap bf = createGraphic_Bar100_SingleQuestion_Comparativo(listLeyenda, llistaValors, listRowDescriptions, titolGrafic, imageWidth, bTitle, bBorder);
-
-                return bf;
+                return createGraphic_Bar100_SingleQuestion_Comparativo(listLeyenda, llistaValors, listRowDescriptions, titolGrafic, imageWidth, bTitle, bBorder);
             }
 
             /// <summary>
@@ -890,11 +860,10 @@ namespace Welronia.Fpsico.Helpers
             /// <returns></returns>
             public static List<Bitmap> GetComparativoResumenImage(Study Study, Language language, int width, ReportClasses.ReportInfoComparativo rInfo, List<Factor> lFactors, bool bTitle, bool bBorder, List<string> lAU)
             {
-                using FpsicoModel _database = new FpsicoModel();
                 List<Bitmap> listGraficos = new List<Bitmap>();
 
                 OleDbOperations_Reports oleOps_Reports = new OleDbOperations_Reports();
-                var DTComparativoResumen = rInfo.ComparativoResumen();
+                var lComparativoResumen = rInfo.ComparativoResumen();
 
                 var ZonesFactorsList = lFactors.OrderBy(x => x.FactorId).Select(x => x.Code).ToList();
 
@@ -904,9 +873,9 @@ namespace Welronia.Fpsico.Helpers
                     List<ListBar2> listBar2 = new List<ListBar2>();
                     foreach (string factor in ZonesFactorsList)
                     {
-                        int totPreguntes = DTComparativoResumen.Where(x => x.Code == factor && x.AU == AU).Count();
-                        int verde = DTComparativoResumen.Where(x => x.Code == factor && x.AU == AU && (x.ZoneId == 1 || x.ZoneId == 2)).Count();
-                        int rojo = DTComparativoResumen.Where(x => x.Code == factor && x.AU == AU && (x.ZoneId == 3 || x.ZoneId == 4)).Count();
+                        int totPreguntes = lComparativoResumen.Where(x => x.Code == factor && x.AU == AU).Count();
+                        int verde = lComparativoResumen.Where(x => x.Code == factor && x.AU == AU && (x.ZoneId == 1 || x.ZoneId == 2)).Count();
+                        int rojo = lComparativoResumen.Where(x => x.Code == factor && x.AU == AU && (x.ZoneId == 3 || x.ZoneId == 4)).Count();
                         // Each unit/factor bar shows only the larger of two shares: zones 1 and 2
                         // counted as green, zones 3 and 4 as red. Ties go to green. For example, 3
                         // green out of 5 gives 60, shown in green.
@@ -917,8 +886,7 @@ namespace Welronia.Fpsico.Helpers
                         // "green", and everything else is drawn red.
                         listBar2.Add(new ListBar2(factor, iVerde >= iRojo ? iVerde : iRojo, iVerde >= iRojo ? "green" : "red"));
                     }
-                    Bitmap bf = createGraphic_HrzBar2(listBar2, AU, width, bTitle, bBorder);
-                    listGraficos.Add(bf);
+                    listGraficos.Add(createGraphic_HrzBar2(listBar2, AU, width, bTitle, bBorder));
                 }
                 return listGraficos;
             }
@@ -934,21 +902,21 @@ namespace Welronia.Fpsico.Helpers
             /// <returns></returns>
             public static Bitmap createGraphic_HrzBar2(List<ListBar2> llistaValors, string titolGrafic, int imageWidth, bool bTitle, bool bBorder)
             {
-                int iRotate = 3;
-                int imgWidth = imageWidth * iRotate;
+                int alt = GraphicsMaker.iIncreaseResolutionFactor;
+                int imgWidth = imageWidth * alt;
 
-                Font fontRows = new Font(new FontFamily("Arial"), 6 * iRotate, FontStyle.Regular);
-                Font fontTitolGrafic = new Font(new FontFamily("Arial"), 8 * iRotate, FontStyle.Regular);
+                Font fontRows = new Font(new FontFamily("Arial"), 6 * alt, FontStyle.Regular);
+                Font fontTitolGrafic = new Font(new FontFamily("Arial"), 8 * alt, FontStyle.Regular);
 
                 StringFormat drawFormatLeftVerticalCenter = new StringFormat();
                 drawFormatLeftVerticalCenter.LineAlignment = StringAlignment.Center;
                 drawFormatLeftVerticalCenter.Alignment = StringAlignment.Center;
 
-                StringFormat drawFormatCenterVerticalCenter = new System.Drawing.StringFormat();
+                StringFormat drawFormatCenterVerticalCenter = new StringFormat();
                 drawFormatCenterVerticalCenter.LineAlignment = StringAlignment.Center;
                 drawFormatCenterVerticalCenter.Alignment = StringAlignment.Far;
 
-                StringFormat drawFormatCenterVerticalCenterNear = new System.Drawing.StringFormat();
+                StringFormat drawFormatCenterVerticalCenterNear = new StringFormat();
                 drawFormatCenterVerticalCenterNear.LineAlignment = StringAlignment.Center;
                 drawFormatCenterVerticalCenterNear.Alignment = StringAlignment.Near;
 
@@ -966,13 +934,13 @@ namespace Welronia.Fpsico.Helpers
                 Brush cAreaRojo = new SolidBrush(ColorTranslator.FromHtml("#ff0000"));
                 Brush cAreaVerde = new SolidBrush(ColorTranslator.FromHtml("#00b04f"));
 
-                int filaHeight = 20 * iRotate;
-                int barraHeight = 10 * iRotate;
+                int filaHeight = 20 * alt;
+                int barraHeight = 10 * alt;
 
-                int titoloHeight = 25 * iRotate;
-                int linearaScaleAltura = 20 * iRotate;
-                int linearScaleTrozo = 25 * iRotate;
-                int rowDescriptionTop = 30 * iRotate;
+                int titoloHeight = 25 * alt;
+                int linearaScaleAltura = 20 * alt;
+                int linearScaleTrozo = 25 * alt;
+                int rowDescriptionTop = 30 * alt;
 
                 int iLongLabel = 0;
                 foreach (ListBar2 data in llistaValors)
@@ -987,10 +955,9 @@ namespace Welronia.Fpsico.Helpers
                 // The image height reserves the title and the scale area plus one row block per
                 // bar; the per-row top below divides the remaining height evenly, so both agree
                 // only because height is exactly Count * filaHeight * iCorrectHeight.
-                int imgHeight = int.Parse((titoloHeight + linearaScaleAltura + llistaValors.Count() * filaHeight * iCorrectHeight).ToString());
-                // Max and Min throw on an empty list, so at least one bar is required.
+                int imgHeight = titoloHeight + linearaScaleAltura + llistaValors.Count() * filaHeight * iCorrectHeight;
+                // Max throws on an empty list, so at least one bar is required.
                 int maxValue = llistaValors.Max(x => x.value);
-                int minValue = llistaValors.Min(x => x.value);
 
                 Bitmap b = new Bitmap(imgWidth, imgHeight, System.Drawing.Imaging.PixelFormat.Format32bppPArgb);
                 using (Graphics g = Graphics.FromImage(b))
@@ -1001,7 +968,7 @@ namespace Welronia.Fpsico.Helpers
                         int height = imgHeight - (titoloHeight + linearaScaleAltura);
 
                         g.FillRectangle(bBorderGrafic, new Rectangle(0, 0, imgWidth, imgHeight));
-                        g.FillRectangle(bBgndGlobal, new Rectangle(iRotate, iRotate, imgWidth - (2 * iRotate), imgHeight - (2 * iRotate)));
+                        g.FillRectangle(bBgndGlobal, new Rectangle(alt, alt, imgWidth - (2 * alt), imgHeight - (2 * alt)));
                         g.FillRectangle(brush, new Rectangle(rowDescriptionTop, titoloHeight, width, height));
 
                         Pen penGraffic = new Pen(Color.FromArgb(189, 189, 189));
@@ -1014,11 +981,11 @@ namespace Welronia.Fpsico.Helpers
                             int start = rowDescriptionTop + i * width / scaleSteps;
                             int bottom = titoloHeight;
                             int end = start;
-                            int top = imgHeight - linearaScaleAltura + 5 * iRotate;
+                            int top = imgHeight - linearaScaleAltura + 5 * alt;
                             g.DrawLine(penGraffic, start, bottom, end, top);
 
                             int labelWidth = rowDescriptionTop + (i + 1) * width / scaleSteps - (rowDescriptionTop + i * (width / scaleSteps));
-                            RectangleF percentLabel = new RectangleF(end - labelWidth / 2, top, labelWidth, 18 * iRotate);
+                            RectangleF percentLabel = new RectangleF(end - labelWidth / 2, top, labelWidth, 18 * alt);
                             g.DrawString((i * labelHeight) + "%", fontRows, bTexto, percentLabel, drawFormatLeftVerticalCenter);
                         }
                         RectangleF rectTitol = new RectangleF(0, 0, imgWidth, titoloHeight);
@@ -1032,7 +999,7 @@ namespace Welronia.Fpsico.Helpers
                             int heightLabel = filaHeight * iCorrectHeight;
                             RectangleF nameLabel = new RectangleF(left, top, widthLabel, heightLabel);
 
-                            StringFormat drawFormatCenterVerticalCenter2 = new System.Drawing.StringFormat();
+                            StringFormat drawFormatCenterVerticalCenter2 = new StringFormat();
                             drawFormatCenterVerticalCenter2.LineAlignment = StringAlignment.Center;
                             drawFormatCenterVerticalCenter2.Alignment = StringAlignment.Far;
 
@@ -1079,7 +1046,7 @@ namespace Welronia.Fpsico.Helpers
                 using FpsicoModel _database = new FpsicoModel();
                 OleDbOperations_Reports oleOps_Reports = new OleDbOperations_Reports();
 
-                var DTComparativoResumen = rInfo.ComparativoResumen();
+                var lComparativoResumen = rInfo.ComparativoResumen();
                 var listFactorValors = new List<List<double>>();
                 // Zone descriptions ordered by ZoneId label the four segments built in the same
                 // order below.
@@ -1090,11 +1057,11 @@ namespace Welronia.Fpsico.Helpers
                     // totPreguntes counts every row for this factor and unit, including rows whose
                     // ZoneId is outside 1 to 4, so the four zone counts can add up to less than
                     // the total.
-                    int totPreguntes = DTComparativoResumen.Where(x => x.Code == factor.Code && x.AU == AU).Count();
-                    int zone1 = DTComparativoResumen.Where(x => x.Code == factor.Code && x.AU == AU && x.ZoneId == 1).Count();
-                    int zone2 = DTComparativoResumen.Where(x => x.Code == factor.Code && x.AU == AU && x.ZoneId == 2).Count();
-                    int zone3 = DTComparativoResumen.Where(x => x.Code == factor.Code && x.AU == AU && x.ZoneId == 3).Count();
-                    int zone4 = DTComparativoResumen.Where(x => x.Code == factor.Code && x.AU == AU && x.ZoneId == 4).Count();
+                    int totPreguntes = lComparativoResumen.Where(x => x.Code == factor.Code && x.AU == AU).Count();
+                    int zone1 = lComparativoResumen.Where(x => x.Code == factor.Code && x.AU == AU && x.ZoneId == 1).Count();
+                    int zone2 = lComparativoResumen.Where(x => x.Code == factor.Code && x.AU == AU && x.ZoneId == 2).Count();
+                    int zone3 = lComparativoResumen.Where(x => x.Code == factor.Code && x.AU == AU && x.ZoneId == 3).Count();
+                    int zone4 = lComparativoResumen.Where(x => x.Code == factor.Code && x.AU == AU && x.ZoneId == 4).Count();
                     double valorZone1 = double.Parse(totPreguntes > 0 ? decimal.Round(decimal.Divide((zone1 * 100), totPreguntes), 1).ToString() : "0");
                     double valorZone2 = double.Parse(totPreguntes > 0 ? decimal.Round(decimal.Divide((zone2 * 100), totPreguntes), 1).ToString() : "0");
                     double valorZone3 = double.Parse(totPreguntes > 0 ? decimal.Round(decimal.Divide((zone3 * 100), totPreguntes), 1).ToString() : "0");
@@ -1140,9 +1107,7 @@ namespace Welronia.Fpsico.Helpers
 
                 // The row labels are the unit names, in the same order in which their value rows
                 // were added.
-                Bitmap bf = createGraphic_Bar100_Comparativo(stringZones, listFactorValors, lAU, factor.Description, width, bTitle, bBorder);
-
-                return bf;
+                return createGraphic_Bar100_Comparativo(stringZones, listFactorValors, lAU, factor.Description, width, bTitle, bBorder);
             }
 
             #region Métodos privados
@@ -1160,10 +1125,6 @@ namespace Welronia.Fpsico.Helpers
             private static Bitmap createGraphic_Bar100_Comparativo(List<string> listLeyenda, List<List<double>> llistaValorsSituacions, List<string> listRowDescriptions, string titolGrafic, int imageWidth, bool bTitle, bool bBorder)
             {
                 int alt = GraphicsMaker.iIncreaseResolutionFactor;
-                if (bTitle)
-                {
-                    alt = GraphicsMaker.iIncreaseResolutionFactor; // títol blanc
-                }
                 int width = imageWidth * alt;
 
                 // colores para las zonas-factores
@@ -1180,11 +1141,11 @@ namespace Welronia.Fpsico.Helpers
                 drawFormatLeftVerticalCenter.LineAlignment = StringAlignment.Center;
                 drawFormatLeftVerticalCenter.Alignment = StringAlignment.Center;
 
-                StringFormat drawFormatCenterVerticalCenter = new System.Drawing.StringFormat();
+                StringFormat drawFormatCenterVerticalCenter = new StringFormat();
                 drawFormatCenterVerticalCenter.LineAlignment = StringAlignment.Center;
                 drawFormatCenterVerticalCenter.Alignment = StringAlignment.Far;
 
-                StringFormat drawFormatCenterVerticalCenterNear = new System.Drawing.StringFormat();
+                StringFormat drawFormatCenterVerticalCenterNear = new StringFormat();
                 drawFormatCenterVerticalCenterNear.LineAlignment = StringAlignment.Center;
                 drawFormatCenterVerticalCenterNear.Alignment = StringAlignment.Near;
 
@@ -1223,7 +1184,7 @@ namespace Welronia.Fpsico.Helpers
                         }
 
                         Pen penGraffic = new Pen(Color.FromArgb(189, 189, 189));
-                        int scaleSteps = 5; // 5;
+                        int scaleSteps = 5;
                         for (float i = 0; i <= scaleSteps; i++)
                         {
                             int start = (int)linearaScaleAltura + (int)i * (width - ((int)linearScaleTrozo + (int)linearaScaleAltura)) / (int)scaleSteps;
@@ -1298,7 +1259,7 @@ namespace Welronia.Fpsico.Helpers
                             int leyendaTop = (int)(height - leyendaHeight + leyendaHeight / 2 + 5 * alt);
                             int leyendaHeightNew = (int)leyendaHeight - (int)(leyendaHeight / 2 + 5 * alt); // 60 - posInici
 
-                            if (bColorSquare == true)
+                            if (bColorSquare)
                             {
                                 labelLeft = posLegend;
                                 labelWidth = (int)((width - (linearScaleTrozo + linearaScaleAltura)) / (listLeyenda.Count() + 1) / 4);
@@ -1312,7 +1273,7 @@ namespace Welronia.Fpsico.Helpers
                             }
 
                             RectangleF leyendaTxt = new RectangleF(labelLeft, leyendaTop, labelWidth, leyendaHeightNew);
-                            if (bColorSquare == false)
+                            if (!bColorSquare)
                             {
                                 g.DrawString(listLeyenda.ElementAt(i), fontRows, bTexto, leyendaTxt, drawFormatLeftVerticalCenter); // 48
                                 i++;
@@ -1361,7 +1322,7 @@ namespace Welronia.Fpsico.Helpers
                 drawFormatLeftVerticalCenter.LineAlignment = StringAlignment.Center;
                 drawFormatLeftVerticalCenter.Alignment = StringAlignment.Center;
 
-                StringFormat drawFormatCenterVerticalCenter = new System.Drawing.StringFormat();
+                StringFormat drawFormatCenterVerticalCenter = new StringFormat();
                 drawFormatCenterVerticalCenter.LineAlignment = StringAlignment.Center;
                 drawFormatCenterVerticalCenter.Alignment = StringAlignment.Far;
 
@@ -1404,7 +1365,7 @@ namespace Welronia.Fpsico.Helpers
                         }
 
                         Pen penGraffic = new Pen(Color.FromArgb(189, 189, 189));
-                        int scaleSteps = 5; // 5;
+                        int scaleSteps = 5;
                         for (float i = 0; i <= scaleSteps; i++)
                         {
                             int start = (int)linearaScaleAltura + (int)i * (width - ((int)linearScaleTrozo + (int)linearaScaleAltura)) / (int)scaleSteps;
@@ -1476,7 +1437,7 @@ namespace Welronia.Fpsico.Helpers
                             // label as the legend band height.
                             int leyendaHeightNew = (listLeyenda[0].Length > 40 ? 48 : 28) * alt;
 
-                            if (bColorSquare == true)
+                            if (bColorSquare)
                             {
                                 labelLeft = posLegend;
                                 // The legend spreads across the whole width between two
@@ -1497,7 +1458,7 @@ namespace Welronia.Fpsico.Helpers
                             // readable over the background.
                             g.FillRectangle(bBgndGlobal, leyendaTxt);
 
-                            if (bColorSquare == false)
+                            if (!bColorSquare)
                             {
                                 g.DrawString(listLeyenda.ElementAt(i), fontRows, bTexto, leyendaTxt, drawFormatLeftVerticalCenter); // 48
                                 i++;
