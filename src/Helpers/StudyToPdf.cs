@@ -230,11 +230,11 @@ namespace Welronia.Fpsico.Helpers
         {
             // The image is passed through a BMP encoding to get bytes that Image.GetInstance can
             // read.
-            BitmapImage bn = new BitmapImage(new Uri(uriString));
+            BitmapImage bitmapImage = new BitmapImage(new Uri(uriString));
             using (var ms = new MemoryStream())
             {
                 var bitmapEncoder = new BmpBitmapEncoder();
-                bitmapEncoder.Frames.Add(BitmapFrame.Create(bn));
+                bitmapEncoder.Frames.Add(BitmapFrame.Create(bitmapImage));
                 bitmapEncoder.Save(ms);
 
                 using var tempBitmap = new System.Drawing.Bitmap(ms);
