@@ -63,10 +63,10 @@ namespace Welronia.Fpsico.ViewModels
         private string _progressMessage;
         #endregion IProgressProperties
 
-        public System.Windows.ResourceDictionary ResourceDictionary { get; set; }
-        public Prism.Commands.DelegateCommand BackCommand { get; set; }
-        public Prism.Commands.DelegateCommand<object> ExportPdfCommand { get; set; }
-        public Prism.Commands.DelegateCommand<object> ExportExcelCommand { get; set; }
+        public ResourceDictionary ResourceDictionary { get; set; }
+        public DelegateCommand BackCommand { get; set; }
+        public DelegateCommand<object> ExportPdfCommand { get; set; }
+        public DelegateCommand<object> ExportExcelCommand { get; set; }
 
         public Study Study { get; set; }
         public ObservableCollection<AdminGeneralReportParam> Parameters { get; }
@@ -111,12 +111,12 @@ namespace Welronia.Fpsico.ViewModels
         /// </summary>
         string GetHashParameters(ObservableCollection<AdminGeneralReportParam> Parameters)
         {
-            var re = "";
+            var key = "";
             foreach (var p in Parameters)
             {
-                re += p.SelectedAnswerId + ",";
+                key += p.SelectedAnswerId + ",";
             }
-            return re;
+            return key;
         }
         public ImageSource GetMainImage
         {
@@ -132,7 +132,7 @@ namespace Welronia.Fpsico.ViewModels
                 // same selections still redraws because _MainImage has not been updated.
                 _old_HashParameters = GetHashParameters(Parameters);
 
-                List<Factor> factors = App.Current.DB.Factors.Select(x => x).ToList();
+                List<Factor> factors = App.Current.DB.Factors.ToList();
 
                 using var image = GraphicsMaker.Agrupado.GetMainFactorsImage(Study, App.Current.CurrentLanguage, 495, rInfo, factors, false, false);
 
@@ -142,7 +142,7 @@ namespace Welronia.Fpsico.ViewModels
                 IntPtr hBitmap = image.GetHbitmap();
                 this._MainImage = Imaging.CreateBitmapSourceFromHBitmap(
                     hBitmap,
-                    IntPtr.Zero, System.Windows.Int32Rect.Empty,
+                    IntPtr.Zero, Int32Rect.Empty,
                     System.Windows.Media.Imaging.BitmapSizeOptions.FromWidthAndHeight(image.Width, image.Height));
                 DeleteObject(hBitmap);
 
@@ -241,7 +241,7 @@ namespace Welronia.Fpsico.ViewModels
 
             this.Parameters = new ObservableCollection<AdminGeneralReportParam>();
 
-            this.ResourceDictionary = new System.Windows.ResourceDictionary();
+            this.ResourceDictionary = new ResourceDictionary();
             this.ResourceDictionary.Source = App.GetLanguageUri(App.Current.CurrentLanguage.Code);
 
             this.ReportTypes = new List<AdminGeneralReportReportType>
@@ -321,7 +321,7 @@ namespace Welronia.Fpsico.ViewModels
             }
         }
 
-        private async Task GetReport(int languageId, string sTitle, string sReportPdf, System.Windows.Forms.SaveFileDialog dialog, int SelectedReportType)
+        private async Task GetReport(int languageId, string sTitle, string sReportPdf, System.Windows.Forms.SaveFileDialog dialog, int reportType)
         {
             string sFileName = string.Format((string)ResourceDictionary[sReportPdf], Study.Name);
             dialog.FileName = sFileName + ".pdf";
@@ -331,15 +331,15 @@ namespace Welronia.Fpsico.ViewModels
             {
                 Mouse.OverrideCursor = Cursors.Wait;
 
-                FPSICOReport ReportToPdf = null;
+                FPSICOReport reportToPdf = null;
                 string sUaName = "";
-                if (SelectedReportType == 0)
+                if (reportType == 0)
                 {
-                    ReportToPdf = new GeneralReportToPdf(this);
+                    reportToPdf = new GeneralReportToPdf(this);
                 }
-                if (SelectedReportType == 1)
+                if (reportType == 1)
                 {
-                    ReportToPdf = new ComparativeReportToPdf(this);
+                    reportToPdf = new ComparativeReportToPdf(this);
                     // SingleOrDefault returns null when no literal exists for the unit in this
                     // language, and reading LiteralText would then throw outside the try block.
                     sUaName = App.Current.DB.Literals.Where(x => x.QuestionId == this._selectedAnalysisUnitId && x.LanguageId == languageId).SingleOrDefault().LiteralText;
@@ -349,7 +349,7 @@ namespace Welronia.Fpsico.ViewModels
                 {
                     // Generation runs off the UI thread. The path is passed without its extension,
                     // so the generator appends its own.
-                    await Task.Run(() => ReportToPdf.Generate(this.Study,
+                    await Task.Run(() => reportToPdf.Generate(this.Study,
                                           Path.GetDirectoryName(dialog.FileName) + "\\" + Path.GetFileNameWithoutExtension(dialog.FileName),
                                           languageId, this.Parameters, rInfo, sUaName, this.SelectedAnalysisUnitId));
 
@@ -450,13 +450,13 @@ namespace Welronia.Fpsico.ViewModels
             this.rInfo = new ReportInfoAgrupado();
             this.rInfo.Load(this.Study, this.Parameters);
 
-            List<Factor> factors = App.Current.DB.Factors.Select(x => x).ToList();
+            List<Factor> factors = App.Current.DB.Factors.ToList();
 
             using var mainFactors = GraphicsMaker.Agrupado.GetMainFactorsImage(Study, App.Current.CurrentLanguage, 495, rInfo, factors, false, false);
             // Setting GetMainImage raises the change notification. The getter then sees the key
             // has changed and draws the chart again and refreshes the counters.
             IntPtr hBitmap = mainFactors.GetHbitmap();
-            GetMainImage = (ImageSource)Imaging.CreateBitmapSourceFromHBitmap(
+            GetMainImage = Imaging.CreateBitmapSourceFromHBitmap(
                 hBitmap,
                 IntPtr.Zero, Int32Rect.Empty,
                 System.Windows.Media.Imaging.BitmapSizeOptions.FromWidthAndHeight(mainFactors.Width, mainFactors.Height));

@@ -41,14 +41,14 @@ namespace Welronia.Fpsico.ViewModels
                 return;
             }
 
-            using (var conection = new OleDbConnection(Constants.GetConnectionstring(App.Current.CurrentProvider, "FPSICO")))
+            using (var connection = new OleDbConnection(Constants.GetConnectionstring(App.Current.CurrentProvider, "FPSICO")))
             {
                 string defaultPwd;
 
-                conection.Open();
+                connection.Open();
 
                 string password;
-                using (var cmd = new OleDbCommand("SELECT ParameterValue FROM Parameter WHERE ParameterName = 'Password'", conection))
+                using (var cmd = new OleDbCommand("SELECT ParameterValue FROM Parameter WHERE ParameterName = 'Password'", connection))
                 {
                     defaultPwd = password = (string)cmd.ExecuteScalar();
                     if (string.IsNullOrEmpty(defaultPwd))
@@ -74,10 +74,10 @@ namespace Welronia.Fpsico.ViewModels
                     sql = "UPDATE Parameter SET ParameterValue = ? WHERE ParameterName = 'Password'";
                 }
 
-                using (var insertCommand = new OleDbCommand(sql, conection))
+                using (var saveCommand = new OleDbCommand(sql, connection))
                 {
-                    insertCommand.Parameters.AddWithValue("@ParameterValue", model.New1);
-                    insertCommand.ExecuteNonQuery();
+                    saveCommand.Parameters.AddWithValue("@ParameterValue", model.New1);
+                    saveCommand.ExecuteNonQuery();
                 }
             }
 

@@ -239,7 +239,7 @@ namespace Welronia.Fpsico.ViewModels
         private void ExecuteCancelCommand()
         {
             // Centres the message box over the main window before it is shown.
-            WPFSetup.Util.MessageBoxHelper.PrepToCenterMessageBoxOnForm(App.Current.MainWindow);
+            MessageBoxHelper.PrepToCenterMessageBoxOnForm(App.Current.MainWindow);
             if (MessageBox.Show((string)Application.Current.FindResource("CancelSurvey"), (string)Application.Current.FindResource("MBoxTitleInformation"), MessageBoxButton.YesNo) == MessageBoxResult.Yes)
             {
                 _regionManager.RequestNavigate("ContentRegion", "UserHome");

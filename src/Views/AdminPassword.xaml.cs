@@ -24,20 +24,20 @@ namespace Welronia.Fpsico.Views
         {
             using var hash = SHA1.Create();
             var encoder = new ASCIIEncoding();
-            var adminLogin = new AdminPasswordModel();
+            var model = new AdminPasswordModel();
             hash.ComputeHash(encoder.GetBytes(Previous.Password));
-            adminLogin.Previous = Convert.ToBase64String(hash.Hash);
+            model.Previous = Convert.ToBase64String(hash.Hash);
 
             hash.ComputeHash(encoder.GetBytes(New1.Password));
-            adminLogin.New1 = New1.Password.Length == 0 ? string.Empty : Convert.ToBase64String(hash.Hash);
+            model.New1 = New1.Password.Length == 0 ? string.Empty : Convert.ToBase64String(hash.Hash);
 
             hash.ComputeHash(encoder.GetBytes(New2.Password));
-            adminLogin.New2 = New2.Password.Length == 0 ? string.Empty : Convert.ToBase64String(hash.Hash);
+            model.New2 = New2.Password.Length == 0 ? string.Empty : Convert.ToBase64String(hash.Hash);
 
             Previous.Password = string.Empty;
             New1.Password = string.Empty;
             New2.Password = string.Empty;
-            ((ViewModels.AdminPasswordViewModel)DataContext).ChangeCommand.Execute(adminLogin);
+            ((AdminPasswordViewModel)DataContext).ChangeCommand.Execute(model);
         }
 
         private void CancelButton_Click(object sender, RoutedEventArgs e)
@@ -45,7 +45,7 @@ namespace Welronia.Fpsico.Views
             Previous.Password = string.Empty;
             New1.Password = string.Empty;
             New2.Password = string.Empty;
-            ((ViewModels.AdminPasswordViewModel)DataContext).CancelCommand.Execute();
+            ((AdminPasswordViewModel)DataContext).CancelCommand.Execute();
         }
     }
 }
