@@ -17,7 +17,7 @@ namespace Welronia.Fpsico.Data
         public FpsicoModel() : base(new JetConnection(Constants.GetConnectionstring(App.Current.CurrentProvider, "FPSICO")), true) { }
         #endregion
 
-        #region Propeties
+        #region Properties
         public virtual DbSet<Answer> Answers { get; set; }
         public virtual DbSet<AnswerTemplate> AnswerTemplates { get; set; }
         public virtual DbSet<Factor> Factors { get; set; }

@@ -10,7 +10,7 @@ namespace Welronia.Fpsico.Data
     [Table("Language")]
     public class Language
     {
-        #region Contructors
+        #region Constructors
         /// <summary>
         /// Collections start empty so that AddLanguageTemplate can add to them before saving.
         /// </summary>

@@ -115,7 +115,7 @@ namespace Welronia.Fpsico.Data
             }
         }
         /// <summary>
-        /// Metodo que se encarga de añadir los nuevos literales traducidos a traves de Plntilla
+        /// Metodo que se encarga de añadir los nuevos literales traducidos a traves de Plantilla
         /// </summary>
         /// <param name="language">Idioma actual con el que se pretende añadir los literales provinientes de la plantilla al estudio</param>
         public void AddLanguageTemplate(Language language)
