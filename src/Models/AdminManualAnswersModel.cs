@@ -276,8 +276,8 @@ namespace Welronia.Fpsico.Models
                 foreach (AdminManualAnswersCell cell in row.Cells)
                 {
                     cell.Value = null;
-                    // Errors are cleared by hand, since a null value does not clear the error list
-                    // in Validate.
+                    // Validate has already cleared the errors for the null value; they are cleared
+                    // here once more.
                     cell.propErrors.Clear();
                 }
             }

@@ -12,7 +12,7 @@ namespace Welronia.Fpsico.Models
       /// </summary>
       public class ExportToXlsDataModel
    {
-       ///Prototypo SQL
+       ///Prototipo SQL
        private const string sVwExportData = @"Select DISTINCT SSAQFL.StudyId, SSAQFL.ISCompleted, SSAQFL.SurveyId, SSAQFL.QuestionId, SSAQFL.Order, SSAQFL.IsVariable, SSAQFL.Factor, SSAQFL.Code as numPregunta, left(Literal.LiteralText,255) as Pregunta, SSAQFL.Respuesta from literal inner join (Select SSAQF.StudyId, SSAQF.ISCompleted, SSAQF.SurveyId, SSAQF.QuestionId, SSAQF.Order, SSAQF.IsVariable, SSAQF.Code, SSAQF.FactorId, SSAQF.Factor, left(Literal.LiteralText,255) as Respuesta from Literal inner join (Select SSAQ.StudyId, SSAQ.ISCompleted, SSAQ.SurveyId, SSAQ.QuestionId, SSAQ.Order, SSAQ.IsVariable, SSAQ.Code, SSAQ.FactorId, SSAQ.AnswerId, Factor.Code as Factor from Factor right join (SELECT  SSA.StudyId, SSA.ISCompleted, SSA.SurveyId, SSA.AnswerId, Question.QuestionId, Question.Order, Question.IsVariable, Question.Code, Question.FactorId from Question inner join (Select S.StudyId, S.IsCompleted, SurveyAnswer.SurveyId, SurveyAnswer.QuestionId, SurveyAnswer.AnswerId from SurveyAnswer inner join (Select StudyId, SurveyId, IsCompleted from Survey  where StudyID = {0}) S on SurveyAnswer.SurveyId = S.SurveyId) SSA  on Question.QuestionId = SSA.QuestionId and Question.StudyID = SSA.StudyID) SSAQ  on SSAQ.FactorId = Factor.FactorId) SSAQF  on SSAQF.AnswerId = Literal.AnswerId where Literal.LanguageId = @AnswerLanguageId) SSAQFL  on SSAQFL.QuestionId = Literal.QuestionId where Literal.LanguageId = @LanguageId ORDER BY SSAQFL.StudyId, SSAQFL.IsVariable DESC, SSAQFL.Order";
 
         public int StudyId { get; set; }
@@ -30,10 +30,10 @@ namespace Welronia.Fpsico.Models
         /// </summary>
         public static List<ExportToXlsDataModel> Get_ExportData(short shLanguage, int iStudyId)
         {
-            string cn = Constants.GetConnectionstring(App.Current.CurrentProvider, "FPSICO");
+            string connectionString = Constants.GetConnectionstring(App.Current.CurrentProvider, "FPSICO");
             using OleDbConnection conn = new OleDbConnection
             {
-                ConnectionString = cn
+                ConnectionString = connectionString
             };
             using OleDbCommand cmd = new OleDbCommand();
             cmd.Connection = conn;
@@ -52,30 +52,30 @@ namespace Welronia.Fpsico.Models
             {
                 while (reader.Read())
                 {
-                    ExportToXlsDataModel FilaAux = new ExportToXlsDataModel();
+                    ExportToXlsDataModel row = new ExportToXlsDataModel();
 
-                    FilaAux.StudyId = (int)reader["StudyId"];
-                    FilaAux.IsCompleted = (bool)reader["IsCompleted"];
-                    FilaAux.SurveyId = (int)reader["SurveyId"];
-                    FilaAux.IsVariable = (bool)reader["IsVariable"];
+                    row.StudyId = (int)reader["StudyId"];
+                    row.IsCompleted = (bool)reader["IsCompleted"];
+                    row.SurveyId = (int)reader["SurveyId"];
+                    row.IsVariable = (bool)reader["IsVariable"];
                     // Factor comes from a right join and is null for questions without a factor;
                     // column 6 is Factor in the SELECT list, so reordering the columns breaks this
                     // index.
                     if (reader.IsDBNull(6))
                     {
-                        FilaAux.Factor = null;
+                        row.Factor = null;
                     }
                     else
                     {
-                        FilaAux.Factor = reader.GetString(6);
+                        row.Factor = reader.GetString(6);
                     }
                     // These casts throw on DBNull; every answered row is expected to have a code
                     // and both literals.
-                    FilaAux.NumPregunta = (string)reader["NumPregunta"];
-                    FilaAux.Pregunta = (string)reader["Pregunta"];
-                    FilaAux.Respuesta = (string)reader["Respuesta"];
+                    row.NumPregunta = (string)reader["NumPregunta"];
+                    row.Pregunta = (string)reader["Pregunta"];
+                    row.Respuesta = (string)reader["Respuesta"];
 
-                    lstRespuestas.Add(FilaAux);
+                    lstRespuestas.Add(row);
                 }
             }
 
