@@ -334,9 +334,10 @@ namespace Welronia.Fpsico.Helpers
             // inside the loop skips that disposal.
             OleDbOperations_Reports oleDbOpReport = new OleDbOperations_Reports();
 
-            // These zone descriptions come from the study's template and feed the per-factor
-            // charts. The zone table below reads the same zones.
-            var lZones = _database.Zones.Where(x => x.StudyTemplateId == study.StudyTemplateId).OrderBy(x => x.ZoneId).Select(x => x.Description).ToList();
+            // The zones of the study's template, read once: their descriptions feed the per-factor
+            // charts, and the zone table of every factor lists them.
+            var templateZones = _database.Zones.Where(x => x.StudyTemplateId == study.StudyTemplateId).OrderBy(x => x.ZoneId).ToList();
+            var lZones = templateZones.Select(x => x.Description).ToList();
 
             foreach (var item in lFactors)
             {
@@ -374,11 +375,11 @@ namespace Welronia.Fpsico.Helpers
                 // The headers and the values come from two passes over the same ZoneId ordering.
                 // This keeps each count under its own zone name, filling one row of four cells
                 // each.
-                foreach (var itemZone in App.Current.DB.Zones.Where(x => x.StudyTemplateId == study.StudyTemplateId).OrderBy(x => x.ZoneId))
+                foreach (var itemZone in templateZones)
                 {
                     rc.SetCell(ref tableZones, itemZone.Description);
                 }
-                foreach (var itemZone in App.Current.DB.Zones.Where(x => x.StudyTemplateId == study.StudyTemplateId).OrderBy(x => x.ZoneId))
+                foreach (var itemZone in templateZones)
                 {
                     // The factor's position in lFactors, counted from 1, is used as the key. This
                     // only works while that position lines up with how rInfo numbers factors. If
