@@ -136,15 +136,7 @@ namespace Welronia.Fpsico.ViewModels
 
                 using var image = GraphicsMaker.Agrupado.GetMainFactorsImage(Study, App.Current.CurrentLanguage, 495, rInfo, factors, false, false);
 
-                // The bitmap is resized to the GDI image's own width and height, so the WPF source
-                // keeps the pixel size that GraphicsMaker drew at the width of 495. The WPF source
-                // is a copy, so the GDI bitmap handle is deleted once it is made.
-                IntPtr hBitmap = image.GetHbitmap();
-                this._MainImage = Imaging.CreateBitmapSourceFromHBitmap(
-                    hBitmap,
-                    IntPtr.Zero, Int32Rect.Empty,
-                    System.Windows.Media.Imaging.BitmapSizeOptions.FromWidthAndHeight(image.Width, image.Height));
-                DeleteObject(hBitmap);
+                this._MainImage = ToImageSource(image);
 
                 Poblacion = App.Current.DB.Studies.Where(x => x.StudyId == Study.StudyId).Select(x => x.Population).SingleOrDefault();
                 // Total responses count the completed surveys in the report plus the study's
@@ -455,13 +447,23 @@ namespace Welronia.Fpsico.ViewModels
             using var mainFactors = GraphicsMaker.Agrupado.GetMainFactorsImage(Study, App.Current.CurrentLanguage, 495, rInfo, factors, false, false);
             // Setting GetMainImage raises the change notification. The getter then sees the key
             // has changed and draws the chart again and refreshes the counters.
-            IntPtr hBitmap = mainFactors.GetHbitmap();
-            GetMainImage = Imaging.CreateBitmapSourceFromHBitmap(
+            GetMainImage = ToImageSource(mainFactors);
+        }
+
+        /// <summary>
+        /// The bitmap is resized to the GDI image's own width and height, so the WPF source keeps
+        /// the pixel size that GraphicsMaker drew. The WPF source is a copy, so the GDI bitmap
+        /// handle is deleted once it is made.
+        /// </summary>
+        private static ImageSource ToImageSource(System.Drawing.Bitmap bitmap)
+        {
+            IntPtr hBitmap = bitmap.GetHbitmap();
+            ImageSource source = Imaging.CreateBitmapSourceFromHBitmap(
                 hBitmap,
                 IntPtr.Zero, Int32Rect.Empty,
-                System.Windows.Media.Imaging.BitmapSizeOptions.FromWidthAndHeight(mainFactors.Width, mainFactors.Height));
+                System.Windows.Media.Imaging.BitmapSizeOptions.FromWidthAndHeight(bitmap.Width, bitmap.Height));
             DeleteObject(hBitmap);
-
+            return source;
         }
     }
 }
